@@ -1,0 +1,13 @@
+using System;
+
+namespace Belviro.Social.Facebook.FacebookSDKData
+{
+	/// <summary>
+	/// Id returned after a picture upload.
+	/// </summary>
+	[Serializable]
+	public class PicuteUploadedResponse
+	{
+		public string id;
+	}
+}
