@@ -1,5 +1,4 @@
 using HSecrets;
-using CBSecrets;
 using HSecrets.Notifications;
 using HSecrets.MapLayout;
 using Belviro;

@@ -1,7 +1,6 @@
 using HSecrets;
 using HSecrets.Audio;
 using HSecrets.HUD;
-using CBSecrets;
 using HSecrets.MapLayout;
 using HSecrets.Notifications;
 using HSecrets.Prizes;
@@ -143,13 +142,13 @@ public static class ChallengeHelper
 	/// </summary>
 	public static void SetCluePieceChallengeFlag()
 	{
-		LocationStatus locationStatus = LocationHelper.GetCurrentLocationStatus();
+		SaveGame.LocationStatus locationStatus = LocationHelper.GetCurrentLocationStatus();
 		locationStatus.IsAttemptingCluePieceChallenge = true;
 	}
 
 	public static void ClearCluePieceChallengeFlag()
 	{
-		LocationStatus locationStatus = LocationHelper.GetCurrentLocationStatus();
+		SaveGame.LocationStatus locationStatus = LocationHelper.GetCurrentLocationStatus();
 		locationStatus.IsAttemptingCluePieceChallenge = false;
 	}
 

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using RsDebugMenu;
 using HSecrets;
-using HSecrets.SettingData;
+using static HSecrets.SettingData;
 
 /// <summary>
 /// Debug-menu hook for testing challenges; the handler currently does nothing with the events it

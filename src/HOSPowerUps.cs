@@ -253,13 +253,13 @@ public class HOSPowerUps : MonoBehaviour
   // Returns false if we are waiting for the user to activate the power up.
   public bool ShouldAutoActivatePowerUp(HSecrets.PowerUps.PowerUpType powerUpType)
   {
-    if (powerUpType == HSecrets.PowerUps.PowerUpType.None) return false;
+    if (powerUpType == HSecrets.PowerUps.PowerUpType.Invalid) return false;
     return true;
   }
 
   public void ActivatePowerUp(HSecrets.PowerUps.PowerUpType powerUpType)
   {
-    // ExtraTime, Boosted and None have no case here and are ignored; they can be started only by
+    // ExtraTime, Boosted and Invalid have no case here and are ignored; they can be started only by
     // their own Activate methods.
     switch (powerUpType)
     {

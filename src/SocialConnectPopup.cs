@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using HSecrets;
-using P31.AdventureX.Gaming;
 using Belviro;
 using Belviro.Core;
 using Belviro.Social;

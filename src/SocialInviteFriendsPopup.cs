@@ -1,6 +1,5 @@
 using UnityEngine;
 using HSecrets;
-using P31.AdventureX.Gaming;
 using Belviro;
 using Belviro.Core;
 using Belviro.Social;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using HSecrets;
-using P31.AdventureX.Gaming;
 using Belviro;
 using Belviro.Core;
 using Belviro.GameEvents;
@@ -10,7 +9,6 @@ using Belviro.Prefs;
 using Belviro.Social;
 using Belviro.Social.Data;
 using Belviro.Social.Custom;
-using P31RestKit;
 using Rect = Belviro.Rect;
 
 // Base Class ==================================================================
@@ -49,7 +47,7 @@ public class SocialManagementMediator : SingletonBehaviour
 	// Callback for calling out of the mediator
 	private OnSocialRequestsSentHandler						m_callback					= null;
 
-	private SocialSelectFriendsPopup.HelpType				m_helpType					= SocialSelectFriendsPopup.HelpType.Undefined;
+	private SocialSelectFriendsPopup.HelpType				m_helpType					= SocialSelectFriendsPopup.HelpType.None;
 	private int												m_requestAmount				= 0;
 
 	private string											m_previousContext			= string.Empty;

@@ -41,7 +41,7 @@ namespace Belviro
         }
 
         // Overrides ProviderBase
-        public override void Initialise(CoreBehaviour.SharedDllSourceCode.CoreBehaviour.SingletonBehaviour.WaitingFor waitingFor)
+        public override void Initialise(global::CoreBehaviour.SharedDllSourceCode.CoreBehaviour.SingletonBehaviour.WaitingFor waitingFor)
         {
             Logging.Log("AchievementProviderBase: Initialise()");
 

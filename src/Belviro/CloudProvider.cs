@@ -424,13 +424,13 @@ namespace Belviro
             // the data is missing, empty or fails to decrypt. Once the version matches, the cached
             // filename and cohort are set even if loading the data then fails. Parse exceptions
             // are not caught here and reach the catch in Initialise.
-            if (! PlayerPrefs.HasKey(PlayerPrefsKey_Version))
+            if (! UnityEngine.PlayerPrefs.HasKey(PlayerPrefsKey_Version))
             {
                 Logging.LogWarning("CloudProvider: Failed to find key CloudProvider_Version");
                 return null;
             }
 
-            int playerPrefsDataVersion = PlayerPrefs.GetInt(PlayerPrefsKey_Version);
+            int playerPrefsDataVersion = UnityEngine.PlayerPrefs.GetInt(PlayerPrefsKey_Version);
             // Raising Version makes every cached save fail this check on the next launch.
             if (playerPrefsDataVersion != CloudProvider<T>.Version)
             {
@@ -439,17 +439,17 @@ namespace Belviro
                 return null;
             }
 
-            if (PlayerPrefs.HasKey(PlayerPrefsKey_Filename))
+            if (UnityEngine.PlayerPrefs.HasKey(PlayerPrefsKey_Filename))
             {
-                m_playerPrefsDownloadedFilename = PlayerPrefs.GetString(PlayerPrefsKey_Filename);
+                m_playerPrefsDownloadedFilename = UnityEngine.PlayerPrefs.GetString(PlayerPrefsKey_Filename);
             } else
             {
                 m_playerPrefsDownloadedFilename = string.Empty;
             }
 
-            if ( PlayerPrefs.HasKey(PlayerPrefsKey_Cohort))
+            if ( UnityEngine.PlayerPrefs.HasKey(PlayerPrefsKey_Cohort))
             {
-                m_playerPrefsCohort = PlayerPrefs.GetInt(PlayerPrefsKey_Cohort);
+                m_playerPrefsCohort = UnityEngine.PlayerPrefs.GetInt(PlayerPrefsKey_Cohort);
             } else
             {
                 m_playerPrefsCohort = null;
@@ -457,13 +457,13 @@ namespace Belviro
 
             // Load
             {
-                if (!PlayerPrefs.HasKey(PlayerPrefsKey_Data))
+                if (!UnityEngine.PlayerPrefs.HasKey(PlayerPrefsKey_Data))
                 {
                     Logging.LogError("CloudProvider: Failed to find key CloudProvider_Data");
                     return null;
                 }
 
-                string encryptedData = PlayerPrefs.GetString(PlayerPrefsKey_Data);
+                string encryptedData = UnityEngine.PlayerPrefs.GetString(PlayerPrefsKey_Data);
                 if (string.IsNullOrEmpty(encryptedData))
                 {
                     Logging.LogError("CloudProvider: Value for key CloudProvider_Data was invalid");
@@ -492,27 +492,27 @@ namespace Belviro
             // The timestamp is written in invariant culture so its format does not depend on the
             // device locale.
             m_lastModified = DateTime.UtcNow;
-            PlayerPrefs.SetString(PlayerPrefsKey_LastModified, m_lastModified.ToString(CultureInfo.InvariantCulture));
+            UnityEngine.PlayerPrefs.SetString(PlayerPrefsKey_LastModified, m_lastModified.ToString(CultureInfo.InvariantCulture));
             // Writing the current Version lets the next load reject data saved under an older
             // format.
-            PlayerPrefs.SetInt(PlayerPrefsKey_Version, CloudProvider<T>.Version);
+            UnityEngine.PlayerPrefs.SetInt(PlayerPrefsKey_Version, CloudProvider<T>.Version);
 
             if (ABTestCohort.HasValue)
             {
-                PlayerPrefs.SetInt(PlayerPrefsKey_Cohort, ABTestCohort.Value);
+                UnityEngine.PlayerPrefs.SetInt(PlayerPrefsKey_Cohort, ABTestCohort.Value);
             }
-            else if ( PlayerPrefs.HasKey(PlayerPrefsKey_Cohort))
+            else if ( UnityEngine.PlayerPrefs.HasKey(PlayerPrefsKey_Cohort))
             {
-                PlayerPrefs.DeleteKey(PlayerPrefsKey_Cohort);
+                UnityEngine.PlayerPrefs.DeleteKey(PlayerPrefsKey_Cohort);
             }
 
             if (!string.IsNullOrEmpty(DownloadedFilename))
             {
-                PlayerPrefs.SetString(PlayerPrefsKey_Filename, DownloadedFilename);
+                UnityEngine.PlayerPrefs.SetString(PlayerPrefsKey_Filename, DownloadedFilename);
             }
-            else if (PlayerPrefs.HasKey(PlayerPrefsKey_Filename))
+            else if (UnityEngine.PlayerPrefs.HasKey(PlayerPrefsKey_Filename))
             {
-                PlayerPrefs.DeleteKey(PlayerPrefsKey_Filename);
+                UnityEngine.PlayerPrefs.DeleteKey(PlayerPrefsKey_Filename);
             }
             
             // Save as encrypted JSON
@@ -531,9 +531,9 @@ namespace Belviro
                 encryptedJSON = m_safeDataCypher.Encrypt(rawJSON, isCryptEnabled);
             }
 
-            PlayerPrefs.SetString(PlayerPrefsKey_Data, encryptedJSON);
+            UnityEngine.PlayerPrefs.SetString(PlayerPrefsKey_Data, encryptedJSON);
             // Writes to disk now instead of waiting for Unity to save on quit.
-            PlayerPrefs.Save();
+            UnityEngine.PlayerPrefs.Save();
         }
 
         protected abstract bool IsDataVersionValid(T data, bool checkTimestamp, string context);

@@ -3,7 +3,6 @@ using GooglePlayGames;
 using Belviro.Social.GooglePlay;
 using UnityEngine.SocialPlatforms;
 using UnityEngine;
-using GooglePlayGames.BasicApi.Achievements;
 
 namespace Belviro
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using P31RestKit;
 using Belviro.Data;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Network;
-using P31Social;
 using Belviro;
 
 namespace HSecrets

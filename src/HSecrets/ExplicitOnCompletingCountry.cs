@@ -6,7 +6,6 @@ using Belviro.Social;
 using Belviro.Social.Common;
 using Belviro.Social.Data;
 using UnityEngine;
-using com.obratia;
 
 namespace HSecrets
 {

@@ -1,7 +1,6 @@
 namespace HSecrets
 {
 
-using P31.Core;
 using Belviro.Localisation;
 using UnityEngine;
 

@@ -1,4 +1,6 @@
 using Belviro;
+using Belviro.Core;
+using Belviro.Localisation;
 using Belviro.Social;
 using Belviro.Social.Data;
 using System;

@@ -80,7 +80,7 @@ public class HOSComboBar : HOSHUDDisplay
         }
 
         // Pulse if new combo
-        if (GameModeHelper.GetCurrentGameMode() == GameMode.Hidden_Object_Safari)
+        if (GameModeHelper.GetCurrentGameMode() == HOSMediator.GameMode.Combo)
         {
             // Pulses only when the multiplier rises, not on drops or repeats.
             if (m_previousComboMultiplier < combo)

@@ -1,5 +1,4 @@
 using Belviro.GameEvents;
-using Belviro.Reflection;
 
 namespace HSecrets
 {

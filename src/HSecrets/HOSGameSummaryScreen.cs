@@ -4,7 +4,6 @@ using Belviro.Core;
 using System;
 using System.Collections.Generic;
 using Belviro.Social;
-using Cyan.Social;
 
 namespace HSecrets
 {
@@ -105,7 +104,7 @@ namespace HSecrets
                 m_hosMediator = mediator;
                 m_showingResultsState = showingResultsState;
 
-                SaveGameData saveGameData = SingletonManager.Get<SaveGameBehaviour>().Data;
+                SaveGame saveGameData = SingletonManager.Get<SaveGameBehaviour>().Data;
                 m_locationName = saveGameData.CurrentLocationName;
 
                 if(m_gameSummaryScreen_ROOT != null)

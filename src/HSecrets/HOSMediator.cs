@@ -26,6 +26,11 @@ namespace HSecrets
             ChainReaction,
             Selection,
             Cascade,
+            /// <summary>
+            /// Not a mode to play: it leaves the current mode as it is. Last, so no stored mode
+            /// number changes.
+            /// </summary>
+            Unchanged,
         }
 
         public enum HOSButtonType
@@ -35,6 +40,14 @@ namespace HSecrets
             SelectChainReactionMode,
             SelectSelectionMode,
             SelectCascadeMode,
+        }
+
+        /// <summary>
+        /// The arguments the hidden-object scene was started with. No caller reads a member of it,
+        /// so it holds none.
+        /// </summary>
+        public class SceneArguments
+        {
         }
 
         [SerializeField]
@@ -178,6 +191,7 @@ namespace HSecrets
         private List<HOSNarratorLine> m_narratorLines = new List<HOSNarratorLine>();
 
         private HOSSceneData m_sceneData = null;
+        private SceneArguments m_sceneArguments = new SceneArguments();
         private int m_totalItemsInSceneNotIncludingTheToad;
 
         private SaveGameBehaviour m_cachedSaveGameBehaviour = null;
@@ -3909,6 +3923,11 @@ namespace HSecrets
         #endregion
 
         #region Replay scene
+
+        public SceneArguments GetSceneArguments()
+        {
+            return m_sceneArguments;
+        }
 
         /// <summary>
         /// Tutorials, a pending dialogue scene and friend or character challenges all prevent a

@@ -342,7 +342,7 @@ namespace HSecrets
             string gameModeString = GameModeHelper.GetCurrentGameModeStringForTelemetry();
             parameters.Add(kReplayHOSParam_GameMode, gameModeString);
 
-            float time = mediator.GetRoundTimeFloat();
+            float time = mediator.GetRoundTimeFloat(null);
             parameters.Add(kParam_RoundTime, time.ToString(CultureInfo.InvariantCulture));
             parameters.Add(kHOSParam_Tracker, mediator.HosTelemetryTrackerId);
             parameters.Add(kReplayHOSParam_HiddenObjectSceneName, SingletonManager.Get<GameState>().HiddenObjectSceneName);

@@ -1,4 +1,3 @@
-using HOGServices;
 using Belviro;
 using Belviro.Accessibility;
 using Belviro.BasicUI;
@@ -7,7 +6,6 @@ using Belviro.Fullscreen;
 using Belviro.Localisation;
 using Belviro.Localisation.LocalisedAudio;
 using Belviro.Localisation.LocalisedSubtitles;
-using TouchScript.Gestures.TransformGestures;
 using UnityEngine;
 
 namespace HSecrets

@@ -1,15 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Fabric.Answers;
-using Facebook.MiniJSON;
 using Belviro;
 using Belviro.Core;
-using Belviro.FB;
 using Belviro.Social;
 using Belviro.Social.Data;
 using UnityEngine;
-using com.obratia;
 
 namespace HSecrets
 {

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Facebook.MiniJSON;
 using Belviro;
-using Belviro.FB;
 using Belviro.Social;
 using Belviro.Social.Data;
 using UnityEngine;

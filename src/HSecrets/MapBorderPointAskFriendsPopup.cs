@@ -50,7 +50,7 @@ public class MapBorderPointAskFriendsPopup : SocialMediatorBase
             m_skipAmountLabel.text = skipAmount;
         }
 
-        if (BorderPointHelper.HasAskFriendsTaskBeenCompleted())
+        if (BorderPointHelper.HasAskFriendsTaskBeenCompleted(null))
         {
             Belviro.Logging.Log( "MapBorderPointAskFriendsPopup: HasAskFriendsTaskBeenCompleted == true ");
             if (m_askFriends != null)

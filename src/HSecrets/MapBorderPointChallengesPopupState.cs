@@ -39,7 +39,7 @@ namespace HSecrets
 		private void UpdateInternalState(MapMediator mediator)
 		{
 			//1. Are we actually done!?
-			if (BorderPointHelper.HasBorderPointChallengesTaskBeenCompleted() == true)
+			if (BorderPointHelper.HasBorderPointChallengesTaskBeenCompleted(null) == true)
 			{
 				m_internalState = InternalState.ShowingChallengeCompletePopup;
 				return;

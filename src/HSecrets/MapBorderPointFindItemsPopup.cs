@@ -1,4 +1,6 @@
 using Belviro;
+using Belviro.Core;
+using Belviro.Localisation;
 using System.Globalization;
 using UnityEngine;
 using HSecrets.Shop;

@@ -1,5 +1,7 @@
 using HSecrets.Shop;
 using Belviro;
+using Belviro.Core;
+using Belviro.Localisation;
 using UnityEngine;
 
 namespace HSecrets

@@ -1,7 +1,6 @@
 using Belviro;
 using Belviro.Localisation;
 using Belviro.Core;
-using Belviro.Logging;
 using Belviro.GameEvents;
 using System;
 using System.Collections;
@@ -84,7 +83,7 @@ namespace HSecrets
 		/// <summary>
 		/// Current state
 		/// </summary>
-		private MapCountdownRewardState m_state = MapCountdownRewardState.None;
+		private MapCountdownRewardState m_state = MapCountdownRewardState.NotInitialised;
 
 		/// <summary>
 		/// Last pigeon hole reward UTC

@@ -523,7 +523,7 @@ namespace HSecrets
 			}
 			
 			int pgcNeededToCompleteTrackBuilding = InGameCurrencyHelper.GetPGCNeededToCompleteTrackBuilding();
-            Belviro.Core.SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
+            SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
             // Telemetry is logged before the deduction so PGCBalanceBefore holds the pre-purchase
             // balance; invariant culture keeps the numbers parseable regardless of device locale.
             TelemetryParams parameters = new TelemetryParams( "CurrentLocation", LocationHelper.GetCurrentLocationName() );

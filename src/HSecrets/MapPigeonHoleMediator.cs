@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using Belviro;
 using Belviro.Core;
-using Belviro.Logging;
 using Belviro.Network.Analytics;
 using Belviro.GameEvents;
 

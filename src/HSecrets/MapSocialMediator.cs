@@ -4,7 +4,6 @@ namespace HSecrets
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using P31.Core;
 using Belviro;
 using Belviro.Core;
 using Belviro.Data;

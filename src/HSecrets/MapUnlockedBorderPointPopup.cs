@@ -1,5 +1,6 @@
 using HSecrets.Shop;
 using Belviro;
+using Belviro.Core;
 using Belviro.Social;
 using System;
 using UnityEngine;

@@ -1,12 +1,9 @@
-using Facebook.MiniJSON;
 using Belviro;
 using Belviro.Core;
-using Belviro.FB;
 using Belviro.Social;
 using Belviro.Social.Common;
 using Belviro.Social.Data;
 using UnityEngine;
-using com.obratia;
 
 namespace HSecrets
 {

@@ -8,7 +8,6 @@ using Belviro.Data;
 using Belviro.Core;
 using Belviro.Data.GameData;
 using Belviro.Localisation;
-using Belviro.Network.Social;
 using Belviro.Network.Analytics;
 using Belviro.Network.Advertising;
 using Belviro.Network.Advertising.AdvertProvider;
@@ -1891,12 +1890,12 @@ namespace HSecrets
                     };
 
                     // The line number comes from the named-text key itself. For example,
-                    // "HOS_Narrator7" maps to Narrator1 + 6. A key that doesn't fit this pattern
+                    // "HOS_Narrator7" maps to NarratorLine001 + 6. A key that doesn't fit this pattern
                     // throws, and only that line is skipped.
                     string rawNumberText = line.NamedText.Replace("HOS_Narrator", string.Empty);
                     int rawNumber = int.Parse(rawNumberText);
-                    // This relies on the Narrator event values being consecutive from Narrator1.
-                    HOSNarratorLineEvent gameEvent = (HOSNarratorLineEvent)((int)HOSNarratorLineEvent.Narrator1 + (rawNumber - 1));
+                    // This relies on the Narrator event values being consecutive from NarratorLine001.
+                    HOSNarratorLineEvent gameEvent = (HOSNarratorLineEvent)((int)HOSNarratorLineEvent.NarratorLine001 + (rawNumber - 1));
                     line.GameEvent = gameEvent;
                     m_hosNarratorLines.Add(line);
                 }
@@ -2160,7 +2159,8 @@ namespace HSecrets
             int gameId = (int)gameMode;
 
             int numChallengeTypes = System.Enum.GetNames(typeof(CharacterChallengeType)).Length;
-            int numModes = System.Enum.GetNames(typeof(HOSMediator.GameMode)).Length;
+            // Unchanged is not a mode to play, so it has no challenge values.
+            int numModes = System.Enum.GetNames(typeof(HOSMediator.GameMode)).Length - 1;
 
             // Flattens (level, type, mode) into one index with the mode varying fastest. With 2
             // challenge types and 3 modes, Medium/Items/mode 1 gives 1*2*3 + 1*3 + 1 = 10. This
@@ -2207,6 +2207,11 @@ namespace HSecrets
                 {
                     foreach (HOSMediator.GameMode mode in Enum.GetValues(typeof(HOSMediator.GameMode)))
                     {
+                        if (mode == HOSMediator.GameMode.Unchanged)
+                        {
+                            continue;
+                        }
+
                         int maxChallengeValue = serverData.GetValueAs<int>("CharacterChallenges", string.Format("{0}Challenge_{1}_Max_{2}", level, type, mode));
                         m_characterChallengeData.ChallengeMaxValues.Add(maxChallengeValue);
 

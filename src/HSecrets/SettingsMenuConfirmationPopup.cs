@@ -1,10 +1,6 @@
-using HOGServices;
-using HOGUI;
-using HOGUI.Cloud;
 using Belviro.BasicUI;
 using Belviro.Core;
 using Belviro.Localisation;
-using TouchScript.Gestures.TransformGestures;
 using Belviro;
 using UnityEngine;
 

@@ -9,7 +9,6 @@ using Belviro.Network.Security;
 using Belviro.GameEvents;
 using Belviro.Social;
 using Belviro.Network.Analytics;
-using Facebook.MiniJSON;
 
 namespace HSecrets
 {

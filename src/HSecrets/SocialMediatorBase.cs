@@ -2,7 +2,6 @@ using UnityEngine;
 using Belviro;
 using Belviro.Social;
 using Belviro.Core;
-using Belviro.Logging;
 using Belviro.Social.Data;
 using Belviro.Social.Facebook;
 using Belviro.Social.GameCenter;

@@ -115,9 +115,9 @@ namespace HSecrets
                         break;
                     case SocialRequestType.FriendChallengeResponse:
                         ChallengeRequestData challengeRequestData = socialRequest.ChallengeRequestData;
-                        // A score of -1 is treated as having no challenge to play, so the response
+                        // B == -1 is a declined challenge, with nothing to play, so the response
                         // is just acknowledged.
-                        if (challengeRequestData.Score == -1)
+                        if (challengeRequestData.B == -1)
                         {
                             replyToSocialRequest = true;
                         }

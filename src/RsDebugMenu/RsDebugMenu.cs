@@ -1,5 +1,4 @@
 using Belviro.Data;
-using Belviro.Patterns;
 
 namespace RsDebugMenu
 {

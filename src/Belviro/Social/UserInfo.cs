@@ -1,4 +1,4 @@
-namespace Belviro.Social
+namespace Belviro.Social.Common
 {
     using UnityEngine;
     

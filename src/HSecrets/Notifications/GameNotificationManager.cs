@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FullInspector;
 using Belviro;
 using Belviro.Core;
 using Belviro.LocalNotifications;

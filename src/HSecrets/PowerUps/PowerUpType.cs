@@ -3,12 +3,18 @@ using System;
 namespace HSecrets.PowerUps
 {
     /// <summary>
-    /// This enum is serializable with explicit values 0 to 7. Members keep their numbers if
-    /// reordered, and TimeFreeze, being 0, is the value of a default-initialised field.
+    /// This enum is serializable with explicit values 0 to 7, plus Invalid (-1) for no power-up.
+    /// Members keep their numbers if reordered, and TimeFreeze, being 0, is the value of a
+    /// default-initialised field.
     /// </summary>
     [System.Serializable]
     public enum PowerUpType
     {
+        /// <summary>
+        /// No power-up; outside the stored range, so no saved value changes.
+        /// </summary>
+        Invalid = -1,
+
         /// <summary>
         /// Pause the time for hidden objects being hunted.
         /// </summary>

@@ -1,6 +1,4 @@
 namespace Uniject.Impl {
-		using Unibill ;
-		using Unibill.Impl;
 		using UnityEngine;
 		
 		public class UnityResourceLoader : IResourceLoader

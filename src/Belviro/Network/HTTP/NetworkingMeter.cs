@@ -104,7 +104,7 @@ namespace Belviro.Network.HTTP
             string verb = request.Verb;
             // Every transaction starts at the 50-byte header estimate, even with an empty body.
             int numBytes = HeaderSizeInBytes;
-            if (trafficDirection == TrafficDirection.Sending)
+            if (trafficDirection == TrafficDirection.Send)
             {
                 if (!string.IsNullOrEmpty(request.RequestText))
                 {
@@ -212,8 +212,8 @@ namespace Belviro.Network.HTTP
                     builder.AppendFormat("\t\t{0}\n", t.UtcTimestamp);
                     builder.AppendFormat("\t\t{0}\n", t.Url);
                     builder.AppendFormat("\t\t{0}\n", ProfileFormatHelper.Format("Size", t.NumberOfBytes));
-                    // Any direction other than Sending is counted as received.
-                    if (t.TrafficDirection == TrafficDirection.Sending)
+                    // Any direction other than Send is counted as received.
+                    if (t.TrafficDirection == TrafficDirection.Send)
                     {
                         sendSize += t.NumberOfBytes;
                     }

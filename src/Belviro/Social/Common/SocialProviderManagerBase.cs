@@ -10,7 +10,7 @@ namespace Belviro.Social.Common
 	/// Generic manager that wraps one social provider of type T, forwarding calls and events and
 	/// persisting whether the last login succeeded under PlayerPrefsAuthenticationKey.
 	/// </summary>
-	public abstract class SocialProviderManagerBase<T> : ProviderManager, ISocialProvider where T : ProviderBase, ISocialProvider
+	public abstract partial class SocialProviderManagerBase<T> : ProviderManager, ISocialProvider where T : ProviderBase, ISocialProvider
 	{
 		/// <summary>
 		/// Key used to store an EnumLoginState value in PlayerPrefs; must be unique per provider so
@@ -36,8 +36,8 @@ namespace Belviro.Social.Common
 		private bool m_connectedToNetworking;
 
 		/// <summary>
-		/// Never assigned in the code shown here; while it stays null, every forwarding member
-		/// returns its default and Login reports failure.
+		/// Assigned by Initialise (SocialProviderManagerBase.2.cs); while it stays null, every
+		/// forwarding member returns its default and Login reports failure.
 		/// </summary>
 		private T m_provider = null;
 
@@ -169,11 +169,11 @@ namespace Belviro.Social.Common
                             waitingForAuthentication = false;
                         });
                     }
-                    else if (PlayerPrefs.HasKey(PlayerPrefsAuthenticationKey))
+                    else if (UnityEngine.PlayerPrefs.HasKey(PlayerPrefsAuthenticationKey))
                     {
                         // Only a stored DidLoginSuccessfully triggers a silent login; DidNotLogin
                         // leaves the player logged out without prompting.
-                        m_hasAuthenticatedBefore = (PlayerPrefs.GetInt(PlayerPrefsAuthenticationKey) == (int)EnumLoginState.DidLoginSuccessfully);
+                        m_hasAuthenticatedBefore = (UnityEngine.PlayerPrefs.GetInt(PlayerPrefsAuthenticationKey) == (int)EnumLoginState.DidLoginSuccessfully);
                         if (m_hasAuthenticatedBefore)
                         {
                             waitingForAuthentication = true;
@@ -187,8 +187,8 @@ namespace Belviro.Social.Common
                     else
                     {
                         // First run: record DidNotLogin so later launches take the HasKey branch.
-                        PlayerPrefs.SetInt(PlayerPrefsAuthenticationKey, (int)EnumLoginState.DidNotLogin);
-                        PlayerPrefs.Save();
+                        UnityEngine.PlayerPrefs.SetInt(PlayerPrefsAuthenticationKey, (int)EnumLoginState.DidNotLogin);
+                        UnityEngine.PlayerPrefs.Save();
                     }
 
                     if (!m_connectedToNetworking)
@@ -287,8 +287,8 @@ namespace Belviro.Social.Common
 					// A failed login clears the completion flag and stores DidNotLogin, so the
 					// next launch will not try a silent login.
 					m_authenticationComplete = success;
-					PlayerPrefs.SetInt(PlayerPrefsAuthenticationKey, success ? (int)EnumLoginState.DidLoginSuccessfully : (int)EnumLoginState.DidNotLogin);
-					PlayerPrefs.Save();
+					UnityEngine.PlayerPrefs.SetInt(PlayerPrefsAuthenticationKey, success ? (int)EnumLoginState.DidLoginSuccessfully : (int)EnumLoginState.DidNotLogin);
+					UnityEngine.PlayerPrefs.Save();
 					FireOnAuthenticateComplete(success);
 					if (callback != null)
 					{
@@ -299,8 +299,8 @@ namespace Belviro.Social.Common
 			else
 			{
 				Logging.LogError(ProviderName + ": Login:  Provider is null");
-				PlayerPrefs.SetInt(PlayerPrefsAuthenticationKey, (int)EnumLoginState.DidNotLogin);
-				PlayerPrefs.Save();
+				UnityEngine.PlayerPrefs.SetInt(PlayerPrefsAuthenticationKey, (int)EnumLoginState.DidNotLogin);
+				UnityEngine.PlayerPrefs.Save();
 
 				if (callback != null)
 				{
@@ -314,8 +314,8 @@ namespace Belviro.Social.Common
 		/// </summary>
 		public void Logout()
 		{
-			PlayerPrefs.SetInt(PlayerPrefsAuthenticationKey, (int)EnumLoginState.DidNotLogin);
-			PlayerPrefs.Save();
+			UnityEngine.PlayerPrefs.SetInt(PlayerPrefsAuthenticationKey, (int)EnumLoginState.DidNotLogin);
+			UnityEngine.PlayerPrefs.Save();
 			if (m_provider != null)
 			{
 				m_provider.Logout();

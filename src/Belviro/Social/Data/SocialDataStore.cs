@@ -2,7 +2,6 @@ using System;
 using Belviro.Data;
 using Shared.Encryption;
 using JsonFx.Json;
-using JsonFx.Serialization;
 using Belviro.Security;
 
 namespace Belviro.Social.Data

@@ -2,7 +2,6 @@ using Belviro.Security;
 using Belviro.Social.Description;
 using System.Collections.Generic;
 using UnityEngine;
-using Shared.JsonFx.Attributes;
 using Belviro.Space.Description;
 using Belviro.Space;
 using Belviro.Social.Requests;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using JsonFx.Serialization;
 using Belviro.Communications.Data;
 using Belviro.Security;
 using Belviro.Social.Requests;
-using Shared.JsonFx.Attributes;
 using Shared.JsonFx.Json;
 using HSecrets;
 

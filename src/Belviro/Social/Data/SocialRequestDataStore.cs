@@ -2,9 +2,7 @@ using System;
 using Belviro.Data;
 using Belviro.Security;
 using Shared.Encryption;
-using Shared.JsonFx.Attributes;
 using JsonFx.Json;
-using JsonFx.Serialization;
 
 namespace Belviro.Social.Data
 {

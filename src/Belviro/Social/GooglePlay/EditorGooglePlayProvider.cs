@@ -5,9 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.SavedGame;
-using GooglePlayGames.BasicApi.Events;
-using GooglePlayGames.BasicApi.Video;
 using GooglePlayGames.BasicApi.Multiplayer;
 
 namespace Belviro.Social.GooglePlay

@@ -226,10 +226,10 @@ namespace HSecrets.Shop.ShopItems
 
                         // figure out if it's already owned
                         int purchaseCount = storeManager.GetPurchaseCountForItem(shopItemData.ProductId);
-                        PurchaseType purchaseType = storeManager.GetPurchaseTypeForItem(shopItemData.ProductId);
+                        Belviro.InAppPurchasing.PurchaseType purchaseType = storeManager.GetPurchaseTypeForItem(shopItemData.ProductId);
                         // Only a non-consumable bought at least once counts as owned; consumables
                         // can always be bought again.
-                        if (purchaseType == PurchaseType.NonConsumable && purchaseCount > 0)
+                        if (purchaseType == Belviro.InAppPurchasing.PurchaseType.NonConsumable && purchaseCount > 0)
                         {
                             m_isItemOwned = true;
                         }

@@ -1,4 +1,3 @@
-using Shared.JsonFx.Reflection;
 
 namespace Shared.JsonFx.Json
 {

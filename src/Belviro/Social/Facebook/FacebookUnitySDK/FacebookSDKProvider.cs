@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using CoreBehaviour.SharedDllSourceCode.CoreBehaviour;
 using Facebook;
-using Json;
 using Belviro.Social.Common;
 using Belviro.Social.Facebook.FacebookSDKData;
 using UnityEngine;
@@ -32,6 +31,18 @@ namespace Belviro.Social.Facebook.FacebookUnitySDK
         /// calls never overlap.
         /// </summary>
         private readonly List<AsyncFBAPIRequest> m_asyncFBRequests = new List<AsyncFBAPIRequest>();
+
+        /// <summary>
+        /// One queued Graph API call; Handled is set after the callback runs (or the call throws)
+        /// and releases the queue to the next entry.
+        /// </summary>
+        private class AsyncFBAPIRequest
+        {
+            public string Query;
+            public HttpMethod Method;
+            public FacebookDelegate Callback;
+            public bool Handled;
+        }
 
         protected override string ProviderName
         {

@@ -1,0 +1,110 @@
+// Stand-in for the Fabric audio middleware (Fabric.EventManager, Fabric.OnEventNotify,
+// Fabric.EventNotificationType): takes the audio events the game posts and remembers them; nothing
+// plays, so no event ever reports that it finished on its own.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Fabric
+{
+	public enum EventNotificationType
+	{
+		OnFinished
+	}
+
+	public delegate void OnEventNotify(EventNotificationType type, string eventName, object info, GameObject gameObject);
+
+	public class EventManager : MonoBehaviour
+	{
+		/// <summary>
+		/// An event as it was posted.
+		/// </summary>
+		public class PostedEvent
+		{
+			public string EventName;
+			public GameObject ParentGameObject;
+			public OnEventNotify NotifyCallback;
+		}
+
+		private static EventManager s_instance;
+
+		private readonly List<PostedEvent> m_postedEvents = new List<PostedEvent>();
+
+		/// <summary>
+		/// The manager in the scene, or null when there is none.
+		/// </summary>
+		public static EventManager Instance
+		{
+			get
+			{
+				if (s_instance == null)
+				{
+					s_instance = (EventManager)FindObjectOfType(typeof(EventManager));
+				}
+				return s_instance;
+			}
+		}
+
+		/// <summary>
+		/// Every event posted so far, oldest first.
+		/// </summary>
+		public IList<PostedEvent> PostedEvents
+		{
+			get { return m_postedEvents; }
+		}
+
+		private void Awake()
+		{
+			s_instance = this;
+		}
+
+		private void OnDestroy()
+		{
+			if (s_instance == this)
+			{
+				s_instance = null;
+			}
+		}
+
+		public bool PostEvent(string eventName)
+		{
+			return PostEvent(eventName, null);
+		}
+
+		public bool PostEvent(string eventName, GameObject parentGameObject)
+		{
+			return PostEventNotify(eventName, parentGameObject, null);
+		}
+
+		/// <summary>
+		/// Posts the event and keeps the callback, which Fabric calls as the sound plays and ends.
+		/// </summary>
+		public bool PostEventNotify(string eventName, GameObject parentGameObject, OnEventNotify notifyCallback)
+		{
+			if (string.IsNullOrEmpty(eventName))
+			{
+				return false;
+			}
+
+			m_postedEvents.Add(new PostedEvent() { EventName = eventName, ParentGameObject = parentGameObject, NotifyCallback = notifyCallback });
+			return true;
+		}
+
+		/// <summary>
+		/// Stand-in only: the sounds of the posted events "end" now, so each kept callback is told
+		/// OnFinished once.
+		/// </summary>
+		public void StandInFinishPostedEvents()
+		{
+			List<PostedEvent> postedEvents = new List<PostedEvent>(m_postedEvents);
+			foreach (PostedEvent postedEvent in postedEvents)
+			{
+				OnEventNotify notifyCallback = postedEvent.NotifyCallback;
+				postedEvent.NotifyCallback = null;
+				if (notifyCallback != null)
+				{
+					notifyCallback(EventNotificationType.OnFinished, postedEvent.EventName, null, postedEvent.ParentGameObject);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,142 @@
+// Stand-in for the Amazon GameCircle plugin's social platform (GameCircleSocial, AGSSocialLocalUser),
+// which the game makes UnityEngine.Social.Active. The service is never ready here: sign-in reports
+// the service as not ready and fails, and every report or load fails or finds nothing, each answered
+// on a later frame.
+using System;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+public class GameCircleSocial : ISocialPlatform
+{
+	private static GameCircleSocial s_instance;
+
+	private readonly AGSSocialLocalUser m_localUser = new AGSSocialLocalUser();
+
+	/// <summary>
+	/// Made on first use, as in the plugin.
+	/// </summary>
+	public static GameCircleSocial Instance
+	{
+		get
+		{
+			if (s_instance == null)
+			{
+				s_instance = new GameCircleSocial();
+			}
+			return s_instance;
+		}
+	}
+
+	public ILocalUser localUser
+	{
+		get { return m_localUser; }
+	}
+
+	public void ReportProgress(string achievementID, double progress, Action<bool> callback)
+	{
+		Answer(callback, false);
+	}
+
+	public void ReportScore(long score, string board, Action<bool> callback)
+	{
+		Answer(callback, false);
+	}
+
+	public void LoadAchievements(Action<IAchievement[]> callback)
+	{
+		Answer(callback, new IAchievement[0]);
+	}
+
+	public void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback)
+	{
+		Answer(callback, new IAchievementDescription[0]);
+	}
+
+	public void LoadScores(string leaderboardID, Action<IScore[]> callback)
+	{
+		Answer(callback, new IScore[0]);
+	}
+
+	public void ShowAchievementsUI()
+	{
+	}
+
+	public void ShowLeaderboardUI()
+	{
+	}
+
+	internal static void Answer<T>(Action<T> callback, T value)
+	{
+		if (callback != null)
+		{
+			GameCircleCallbackQueue.Post(() => callback(value));
+		}
+	}
+}
+
+public class AGSSocialLocalUser : ILocalUser
+{
+	private const string NotReady = "GameCircle is not available on this device";
+
+	private static readonly IUserProfile[] NoFriends = new IUserProfile[0];
+
+	public string userName
+	{
+		get { return string.Empty; }
+	}
+
+	public string id
+	{
+		get { return string.Empty; }
+	}
+
+	public bool isFriend
+	{
+		get { return false; }
+	}
+
+	public UserState state
+	{
+		get { return UserState.Offline; }
+	}
+
+	public Texture2D image
+	{
+		get { return null; }
+	}
+
+	public IUserProfile[] friends
+	{
+		get { return NoFriends; }
+	}
+
+	public bool authenticated
+	{
+		get { return false; }
+	}
+
+	public bool underage
+	{
+		get { return false; }
+	}
+
+	/// <summary>
+	/// The plugin starts the service here; on this device it reports not ready, and sign-in fails.
+	/// </summary>
+	public void Authenticate(Action<bool> callback)
+	{
+		GameCircleCallbackQueue.Post(() =>
+		{
+			AGSClient.RaiseServiceNotReady(NotReady);
+			if (callback != null)
+			{
+				callback(false);
+			}
+		});
+	}
+
+	public void LoadFriends(Action<bool> callback)
+	{
+		GameCircleSocial.Answer(callback, false);
+	}
+}

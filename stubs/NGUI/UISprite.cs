@@ -1,0 +1,108 @@
+// Stand-in for the NGUI widget library: UISprite, a widget showing one sprite of an atlas. It keeps
+// the atlas, sprite name, type and fill amount; nothing is drawn.
+using UnityEngine;
+
+public class UISprite : UIWidget
+{
+	public enum Type
+	{
+		Simple,
+		Sliced,
+		Tiled,
+		Filled,
+	}
+
+	[SerializeField] protected UIAtlas mAtlas;
+	[SerializeField] protected string mSpriteName;
+	[SerializeField] protected Type mType = Type.Simple;
+	[SerializeField] protected float mFillAmount = 1.0f;
+
+	public UIAtlas atlas
+	{
+		get { return mAtlas; }
+		set
+		{
+			if (mAtlas != value)
+			{
+				mAtlas = value;
+				mChanged = true;
+			}
+		}
+	}
+
+	public string spriteName
+	{
+		get { return mSpriteName; }
+		set
+		{
+			if (mSpriteName != value)
+			{
+				mSpriteName = value;
+				mChanged = true;
+			}
+		}
+	}
+
+	public Type type
+	{
+		get { return mType; }
+		set
+		{
+			if (mType != value)
+			{
+				mType = value;
+				mChanged = true;
+			}
+		}
+	}
+
+	/// <summary>
+	/// How much of a filled sprite is shown, from 0 to 1.
+	/// </summary>
+	public float fillAmount
+	{
+		get { return mFillAmount; }
+		set
+		{
+			float val = Mathf.Clamp01(value);
+
+			if (mFillAmount != val)
+			{
+				mFillAmount = val;
+				mChanged = true;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The atlas entry for the current sprite name, or null.
+	/// </summary>
+	public UISpriteData GetAtlasSprite()
+	{
+		if (mAtlas == null || string.IsNullOrEmpty(mSpriteName))
+		{
+			return null;
+		}
+		return mAtlas.GetSprite(mSpriteName);
+	}
+
+	/// <summary>
+	/// Rounds the position and scale, then sizes a simple or filled sprite to the pixel size of its
+	/// atlas entry.
+	/// </summary>
+	public override void MakePixelPerfect()
+	{
+		base.MakePixelPerfect();
+
+		if (mType == Type.Simple || mType == Type.Filled)
+		{
+			UISpriteData sp = GetAtlasSprite();
+
+			if (sp != null)
+			{
+				width = sp.width;
+				height = sp.height;
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for the NGUI widget library: UISpriteData, one sprite's entry in a UIAtlas (its name and
+// pixel rectangle).
+public class UISpriteData
+{
+	public string name = "Sprite";
+	public int x = 0;
+	public int y = 0;
+	public int width = 0;
+	public int height = 0;
+}

@@ -1,0 +1,35 @@
+// Stand-in for the NGUI widget library: UITexture, a widget showing a whole texture. It keeps the
+// texture and the UV rectangle; nothing is drawn.
+using UnityEngine;
+
+public class UITexture : UIWidget
+{
+	[SerializeField] protected Texture mTexture;
+	[SerializeField] protected Rect mRect = new Rect(0f, 0f, 1f, 1f);
+
+	public Texture mainTexture
+	{
+		get { return mTexture; }
+		set
+		{
+			if (mTexture != value)
+			{
+				mTexture = value;
+				mChanged = true;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The part of the texture that is shown, in UV space (0 to 1).
+	/// </summary>
+	public Rect uvRect
+	{
+		get { return mRect; }
+		set
+		{
+			mRect = value;
+			mChanged = true;
+		}
+	}
+}

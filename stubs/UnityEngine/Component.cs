@@ -1,0 +1,253 @@
+// Stand-in for the Unity engine (UnityEngine): Component (a part of a GameObject, forwarding the
+// GameObject's lookups and messages) and Behaviour (a component that can be enabled; toggling
+// calls OnEnable/OnDisable as the engine does).
+using System;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		private GameObject m_gameObject;
+
+		// Life-cycle state kept by the engine stand-in (EngineRuntime).
+		internal bool Internal_awoken;
+		internal bool Internal_onEnableCalled;
+		internal bool Internal_started;
+		internal bool Internal_deferred;
+
+		internal void Internal_Attach(GameObject owner)
+		{
+			m_gameObject = owner;
+		}
+
+		internal override string Internal_GetName()
+		{
+			return m_gameObject != null ? m_gameObject.name : base.Internal_GetName();
+		}
+
+		internal override void Internal_SetName(string value)
+		{
+			if (m_gameObject != null)
+			{
+				m_gameObject.name = value;
+			}
+			else
+			{
+				base.Internal_SetName(value);
+			}
+		}
+
+		public GameObject gameObject
+		{
+			get { return m_gameObject; }
+		}
+
+		public Transform transform
+		{
+			get { return m_gameObject != null ? m_gameObject.transform : null; }
+		}
+
+		public string tag
+		{
+			get { return m_gameObject.tag; }
+			set { m_gameObject.tag = value; }
+		}
+
+		public Animation animation
+		{
+			get { return GetComponent<Animation>(); }
+		}
+
+		public Renderer renderer
+		{
+			get { return GetComponent<Renderer>(); }
+		}
+
+		public Collider collider
+		{
+			get { return GetComponent<Collider>(); }
+		}
+
+		public Camera camera
+		{
+			get { return GetComponent<Camera>(); }
+		}
+
+		public T GetComponent<T>()
+		{
+			return m_gameObject.GetComponent<T>();
+		}
+
+		public Component GetComponent(Type type)
+		{
+			return m_gameObject.GetComponent(type);
+		}
+
+		public Component GetComponent(string type)
+		{
+			return m_gameObject.GetComponent(type);
+		}
+
+		public T[] GetComponents<T>()
+		{
+			return m_gameObject.GetComponents<T>();
+		}
+
+		public Component[] GetComponents(Type type)
+		{
+			return m_gameObject.GetComponents(type);
+		}
+
+		public T GetComponentInChildren<T>()
+		{
+			return m_gameObject.GetComponentInChildren<T>();
+		}
+
+		public T GetComponentInChildren<T>(bool includeInactive)
+		{
+			return m_gameObject.GetComponentInChildren<T>(includeInactive);
+		}
+
+		public Component GetComponentInChildren(Type type)
+		{
+			return m_gameObject.GetComponentInChildren(type);
+		}
+
+		public T[] GetComponentsInChildren<T>()
+		{
+			return m_gameObject.GetComponentsInChildren<T>();
+		}
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			return m_gameObject.GetComponentsInChildren<T>(includeInactive);
+		}
+
+		public Component[] GetComponentsInChildren(Type type)
+		{
+			return m_gameObject.GetComponentsInChildren(type);
+		}
+
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+		{
+			return m_gameObject.GetComponentsInChildren(type, includeInactive);
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			return m_gameObject.GetComponentInParent<T>();
+		}
+
+		public Component GetComponentInParent(Type type)
+		{
+			return m_gameObject.GetComponentInParent(type);
+		}
+
+		public void SendMessage(string methodName)
+		{
+			m_gameObject.SendMessage(methodName);
+		}
+
+		public void SendMessage(string methodName, object value)
+		{
+			m_gameObject.SendMessage(methodName, value);
+		}
+
+		public void SendMessage(string methodName, SendMessageOptions options)
+		{
+			m_gameObject.SendMessage(methodName, options);
+		}
+
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		{
+			m_gameObject.SendMessage(methodName, value, options);
+		}
+
+		public void BroadcastMessage(string methodName)
+		{
+			m_gameObject.BroadcastMessage(methodName);
+		}
+
+		public void BroadcastMessage(string methodName, object parameter)
+		{
+			m_gameObject.BroadcastMessage(methodName, parameter);
+		}
+
+		public void BroadcastMessage(string methodName, SendMessageOptions options)
+		{
+			m_gameObject.BroadcastMessage(methodName, options);
+		}
+
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		{
+			m_gameObject.BroadcastMessage(methodName, parameter, options);
+		}
+
+		public void SendMessageUpwards(string methodName)
+		{
+			m_gameObject.SendMessageUpwards(methodName);
+		}
+
+		public void SendMessageUpwards(string methodName, object value)
+		{
+			m_gameObject.SendMessageUpwards(methodName, value);
+		}
+
+		public void SendMessageUpwards(string methodName, SendMessageOptions options)
+		{
+			m_gameObject.SendMessageUpwards(methodName, options);
+		}
+
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+		{
+			m_gameObject.SendMessageUpwards(methodName, value, options);
+		}
+	}
+
+	public class Behaviour : Component
+	{
+		private bool m_enabled = true;
+
+		/// <summary>
+		/// Turning a behaviour off calls OnDisable (when OnEnable had run); turning it on calls
+		/// OnEnable when its object is active and awake. Coroutines keep running either way.
+		/// </summary>
+		public bool enabled
+		{
+			get { return m_enabled; }
+			set
+			{
+				if (m_enabled == value)
+				{
+					return;
+				}
+				m_enabled = value;
+				if (Internal_destroyed)
+				{
+					return;
+				}
+				if (value)
+				{
+					if (Internal_awoken && !Internal_deferred && gameObject != null && gameObject.activeInHierarchy)
+					{
+						EngineRuntime.Activate(this);
+					}
+				}
+				else
+				{
+					EngineRuntime.Deactivate(this);
+				}
+			}
+		}
+
+		internal void Internal_SetEnabledRaw(bool value)
+		{
+			m_enabled = value;
+		}
+
+		public bool isActiveAndEnabled
+		{
+			get { return m_enabled && gameObject != null && gameObject.activeInHierarchy; }
+		}
+	}
+}

@@ -1,0 +1,265 @@
+// Stand-in for the Unity engine (UnityEngine): the immediate-mode GUI (GUI, GUILayout, GUIStyle,
+// GUIStyleState, GUISkin, GUILayoutOption, FontStyle, TextAnchor). Nothing is drawn and nobody
+// clicks: buttons answer false, toggles and text fields hand back the value they were given, and
+// the GUI colours and skin keep what is set.
+namespace UnityEngine
+{
+	public enum FontStyle
+	{
+		Normal,
+		Bold,
+		Italic,
+		BoldAndItalic
+	}
+
+	public enum TextAnchor
+	{
+		UpperLeft,
+		UpperCenter,
+		UpperRight,
+		MiddleLeft,
+		MiddleCenter,
+		MiddleRight,
+		LowerLeft,
+		LowerCenter,
+		LowerRight
+	}
+
+	public class GUIStyleState
+	{
+		public Color textColor { get; set; }
+
+		public GUIStyleState()
+		{
+			textColor = Color.black;
+		}
+	}
+
+	public class GUIStyle
+	{
+		private GUIStyleState m_normal = new GUIStyleState();
+
+		public GUIStyle()
+		{
+			name = string.Empty;
+			alignment = TextAnchor.UpperLeft;
+		}
+
+		public GUIStyle(GUIStyle other)
+		{
+			name = other.name;
+			fontSize = other.fontSize;
+			fontStyle = other.fontStyle;
+			alignment = other.alignment;
+			wordWrap = other.wordWrap;
+			m_normal = new GUIStyleState();
+			m_normal.textColor = other.normal.textColor;
+		}
+
+		public string name { get; set; }
+		public int fontSize { get; set; }
+		public FontStyle fontStyle { get; set; }
+		public TextAnchor alignment { get; set; }
+		public bool wordWrap { get; set; }
+
+		public GUIStyleState normal
+		{
+			get { return m_normal; }
+			set { m_normal = value; }
+		}
+	}
+
+	public class GUISkin : ScriptableObject
+	{
+		private GUIStyle m_box = NamedStyle("box");
+		private GUIStyle m_button = NamedStyle("button");
+		private GUIStyle m_label = NamedStyle("label");
+		private GUIStyle m_toggle = NamedStyle("toggle");
+		private GUIStyle m_textField = NamedStyle("textfield");
+
+		public GUIStyle box { get { return m_box; } set { m_box = value; } }
+		public GUIStyle button { get { return m_button; } set { m_button = value; } }
+		public GUIStyle label { get { return m_label; } set { m_label = value; } }
+		public GUIStyle toggle { get { return m_toggle; } set { m_toggle = value; } }
+		public GUIStyle textField { get { return m_textField; } set { m_textField = value; } }
+
+		private static GUIStyle NamedStyle(string name)
+		{
+			GUIStyle style = new GUIStyle();
+			style.name = name;
+			return style;
+		}
+	}
+
+	/// <summary>A layout hint (a width, a height, ...); kept but not applied.</summary>
+	public sealed class GUILayoutOption
+	{
+		internal enum Type
+		{
+			FixedWidth,
+			FixedHeight,
+			MinWidth,
+			StretchWidth
+		}
+
+		internal readonly Type type;
+		internal readonly object value;
+
+		internal GUILayoutOption(Type type, object value)
+		{
+			this.type = type;
+			this.value = value;
+		}
+	}
+
+	public static class GUI
+	{
+		private static GUISkin s_skin;
+
+		public static Color color { get; set; } = Color.white;
+		public static Color contentColor { get; set; } = Color.white;
+		public static int depth { get; set; }
+
+		public static GUISkin skin
+		{
+			get
+			{
+				if (s_skin == null)
+				{
+					s_skin = ScriptableObject.CreateInstance<GUISkin>();
+				}
+				return s_skin;
+			}
+			set
+			{
+				s_skin = value;
+			}
+		}
+
+		public static void Label(Rect position, string text)
+		{
+		}
+
+		public static void Label(Rect position, string text, GUIStyle style)
+		{
+		}
+
+		public static void Box(Rect position, string text)
+		{
+		}
+
+		public static void Box(Rect position, string text, GUIStyle style)
+		{
+		}
+
+		/// <summary>Nobody clicks here: false.</summary>
+		public static bool Button(Rect position, string text)
+		{
+			return false;
+		}
+	}
+
+	public static class GUILayout
+	{
+		public static void BeginArea(Rect screenRect)
+		{
+		}
+
+		public static void EndArea()
+		{
+		}
+
+		public static void BeginHorizontal(params GUILayoutOption[] options)
+		{
+		}
+
+		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
+		{
+		}
+
+		public static void EndHorizontal()
+		{
+		}
+
+		public static void BeginVertical(params GUILayoutOption[] options)
+		{
+		}
+
+		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options)
+		{
+		}
+
+		public static void EndVertical()
+		{
+		}
+
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options)
+		{
+			return scrollPosition;
+		}
+
+		public static void EndScrollView()
+		{
+		}
+
+		public static void Label(string text, params GUILayoutOption[] options)
+		{
+		}
+
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+		}
+
+		/// <summary>Nobody clicks here: false.</summary>
+		public static bool Button(string text, params GUILayoutOption[] options)
+		{
+			return false;
+		}
+
+		/// <summary>Nobody clicks here: false.</summary>
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return false;
+		}
+
+		/// <summary>Nobody clicks here: the value is unchanged.</summary>
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
+		{
+			return value;
+		}
+
+		/// <summary>Nobody types here: the text is unchanged.</summary>
+		public static string TextField(string text, params GUILayoutOption[] options)
+		{
+			return text;
+		}
+
+		public static void Space(float pixels)
+		{
+		}
+
+		public static void FlexibleSpace()
+		{
+		}
+
+		public static GUILayoutOption Width(float width)
+		{
+			return new GUILayoutOption(GUILayoutOption.Type.FixedWidth, width);
+		}
+
+		public static GUILayoutOption Height(float height)
+		{
+			return new GUILayoutOption(GUILayoutOption.Type.FixedHeight, height);
+		}
+
+		public static GUILayoutOption MinWidth(float minWidth)
+		{
+			return new GUILayoutOption(GUILayoutOption.Type.MinWidth, minWidth);
+		}
+
+		public static GUILayoutOption ExpandWidth(bool expand)
+		{
+			return new GUILayoutOption(GUILayoutOption.Type.StretchWidth, expand ? 1 : 0);
+		}
+	}
+}
