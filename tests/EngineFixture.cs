@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests run one at a time, each on a fresh world whose
+// player prefs live in a folder of its own.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class World
+{
+	public static void Fresh()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "hsecrets-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", folder);
+		Engine.Reset();
+		PlayerPrefs.DeleteAll();
+	}
+
+	public static string RepoFile(string relative)
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "src", "Game.csproj")))
+		{
+			dir = Path.GetDirectoryName(dir);
+		}
+		return Path.Combine(dir, relative);
+	}
+}
