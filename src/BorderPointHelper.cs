@@ -1,6 +1,5 @@
 using HSecrets;
 using HSecrets.Notifications;
-using HSecrets.MapLayout;
 using Belviro;
 using Belviro.Core;
 using Belviro.Localisation;

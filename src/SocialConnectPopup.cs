@@ -6,7 +6,6 @@ using Belviro.Core;
 using Belviro.Social;
 using Belviro.Social.Data;
 using Belviro.Social.Common;
-using Rect = Belviro.Rect;
 
 // Base Class ==================================================================
 

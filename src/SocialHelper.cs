@@ -2,7 +2,6 @@ using UnityEngine;
 using Belviro;
 using Belviro.Core;
 using Belviro.Social;
-using Belviro.Social.Custom;
 using Belviro.Social.Data;
 using Belviro.Social.Common;
 using Belviro.Social.Facebook;

@@ -5,11 +5,8 @@ using HSecrets;
 using Belviro;
 using Belviro.Core;
 using Belviro.GameEvents;
-using Belviro.Prefs;
 using Belviro.Social;
 using Belviro.Social.Data;
-using Belviro.Social.Custom;
-using Rect = Belviro.Rect;
 
 // Base Class ==================================================================
 

@@ -25,4 +25,12 @@ public class HelperRulesTests
 		Assert.Equal("01:02:05", StringHelper.GetTimeStringFromSeconds(3725));
 		Assert.Equal("25:00:00", StringHelper.GetTimeStringFromSeconds(90000));
 	}
+
+	[Fact]
+	public void ProfileFormatPicksTheUnitByPowersOf1024()
+	{
+		Assert.Equal("Watermark(12) = 2KB", ProfileFormatHelper.Format("Watermark", 12, 2048));
+		Assert.Equal("Atlas = 3MB", ProfileFormatHelper.Format("Atlas", 3 * 1024 * 1024 + 5));
+		Assert.Equal("Empty(0) = 0B", ProfileFormatHelper.Format("Empty", 4, 0));
+	}
 }

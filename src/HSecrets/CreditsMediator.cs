@@ -3,7 +3,6 @@ using System.Collections;
 using Belviro;
 using Belviro.Core;
 using Belviro.GameEvents;
-using Belviro.Android;
 using Belviro.Localisation;
 
 namespace HSecrets

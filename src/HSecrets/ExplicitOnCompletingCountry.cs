@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Belviro;
-using Belviro.Html;
 using Belviro.Localisation;
 using Belviro.Social;
 using Belviro.Social.Common;

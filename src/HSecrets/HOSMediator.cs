@@ -925,7 +925,7 @@ namespace HSecrets
         /// </summary>
         private IEnumerator OnParticleTrailFinishedWithWait(HOSParticleTrail particleTrail)
         {
-            particleTrail.Stop();
+            particleTrail.Stop(false);
 
             if(particleTrail.ParticleTrailType == HOSParticleTrail.TrailType.Score)
             {

@@ -1,11 +1,6 @@
 using Belviro;
-using Belviro.Accessibility;
-using Belviro.BasicUI;
 using Belviro.Core;
-using Belviro.Fullscreen;
 using Belviro.Localisation;
-using Belviro.Localisation.LocalisedAudio;
-using Belviro.Localisation.LocalisedSubtitles;
 using UnityEngine;
 
 namespace HSecrets

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Belviro;
-using Belviro.Culture;
 using Belviro.Core;
 using Belviro.Network.Analytics;
 using HSecrets.Shop;

@@ -2,7 +2,6 @@ using UnityEngine;
 using Belviro;
 using Belviro.Network.Analytics;
 using Belviro.Core;
-using Belviro.Asset;
 
 
 namespace HSecrets

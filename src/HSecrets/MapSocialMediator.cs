@@ -9,7 +9,6 @@ using Belviro.Core;
 using Belviro.Data;
 using Belviro.GameEvents;
 using Belviro.Localisation;
-using Belviro.NGUIAlternative;
 using Belviro.Social;
 using Belviro.Social.Data;
 using Belviro.Social.Facebook;

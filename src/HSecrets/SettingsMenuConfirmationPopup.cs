@@ -1,4 +1,3 @@
-using Belviro.BasicUI;
 using Belviro.Core;
 using Belviro.Localisation;
 using Belviro;

@@ -7,7 +7,6 @@ using Belviro.Social.Facebook;
 using Belviro.Social.GameCenter;
 using Belviro.Social.GooglePlay;
 using Belviro.Social.GameCircle;
-using Belviro.UI.NGUIControllers;
 
 
 namespace HSecrets

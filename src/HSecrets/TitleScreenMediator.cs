@@ -7,7 +7,6 @@ using Belviro.Core;
 using Belviro.GameEvents;
 using Belviro.PushNotifications;
 using Belviro.Social.Facebook;
-using Belviro.Advertisment;
 
 
 namespace HSecrets {

@@ -6,6 +6,26 @@ using UnityEngine;
 public class UIAtlas : MonoBehaviour
 {
 	[SerializeField] private List<UISpriteData> mSprites = new List<UISpriteData>();
+	[SerializeField] private UIAtlas mReplacement;
+
+	/// <summary>
+	/// The atlas this one stands for (a reference atlas): sprites are then looked up there.
+	/// Setting the atlas itself is taken as null, and a replacement that pointed back here lets go.
+	/// </summary>
+	public UIAtlas replacement
+	{
+		get { return mReplacement; }
+		set
+		{
+			UIAtlas rep = value;
+			if (rep == this) rep = null;
+			if (mReplacement != rep)
+			{
+				if (rep != null && rep.replacement == this) rep.replacement = null;
+				mReplacement = rep;
+			}
+		}
+	}
 
 	public List<UISpriteData> spriteList
 	{
@@ -18,6 +38,8 @@ public class UIAtlas : MonoBehaviour
 	/// </summary>
 	public UISpriteData GetSprite(string name)
 	{
+		if (mReplacement != null) return mReplacement.GetSprite(name);
+
 		if (mSprites == null || string.IsNullOrEmpty(name))
 		{
 			return null;
@@ -42,6 +64,8 @@ public class UIAtlas : MonoBehaviour
 	/// </summary>
 	public BetterList<string> GetListOfSprites(string match)
 	{
+		if (mReplacement != null) return mReplacement.GetListOfSprites(match);
+
 		BetterList<string> list = new BetterList<string>();
 
 		if (mSprites == null)

@@ -91,7 +91,13 @@ namespace UnityEngine
 
 		public static string temporaryCachePath
 		{
-			get { return Path.Combine(Path.GetTempPath(), "hsecrets-cache"); }
+			get
+			{
+				// The engine's cache folder always exists, so files can be written straight into it.
+				string path = Path.Combine(Path.GetTempPath(), "hsecrets-cache");
+				Directory.CreateDirectory(path);
+				return path;
+			}
 		}
 
 		public static void LoadLevel(string name)

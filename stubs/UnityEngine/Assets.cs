@@ -68,6 +68,21 @@ namespace UnityEngine
 			return EncodeBlankPng(width, height);
 		}
 
+		/// <summary>
+		/// Reads the screen into the texture. Nothing is drawn here, so the texture's image stays
+		/// as it was (blank for a new texture).
+		/// </summary>
+		public void ReadPixels(Rect source, int destX, int destY)
+		{
+		}
+
+		/// <summary>
+		/// Uploads pixel changes; there is nothing to upload to.
+		/// </summary>
+		public void Apply()
+		{
+		}
+
 		private static bool TryReadImageSize(byte[] data, out int imageWidth, out int imageHeight, out bool isPng)
 		{
 			imageWidth = 0;

@@ -53,6 +53,18 @@ namespace UnityEngine
 			get { return s_mousePosition; }
 		}
 
+		/// <summary>No pointer button is held here.</summary>
+		public static bool GetMouseButton(int button)
+		{
+			return false;
+		}
+
+		/// <summary>No axis (mouse wheel, stick) moves here.</summary>
+		public static float GetAxis(string axisName)
+		{
+			return 0f;
+		}
+
 		/// <summary>No touch screen here.</summary>
 		public static int touchCount
 		{

@@ -23,7 +23,6 @@ using Belviro.Social.GameCenter;
 using Belviro.Social.GameCircle;
 using Belviro.Social.GooglePlay;
 using Belviro.Social.Twitter;
-using Belviro.Utils;
 
 namespace Belviro.PlayerPrefs.Providers
 {

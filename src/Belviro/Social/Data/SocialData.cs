@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using HSecrets;
 using Belviro.Social.Common;
-using Belviro.Tools;
 using JsonIgnore = JsonFx.Json.JsonIgnoreAttribute;
 
 namespace Belviro.Social.Data

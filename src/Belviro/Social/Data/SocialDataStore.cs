@@ -1,8 +1,6 @@
 using System;
 using Belviro.Data;
-using Shared.Encryption;
 using JsonFx.Json;
-using Belviro.Security;
 
 namespace Belviro.Social.Data
 {

@@ -1,9 +1,5 @@
-using Belviro.Security;
-using Belviro.Social.Description;
 using System.Collections.Generic;
 using UnityEngine;
-using Belviro.Space.Description;
-using Belviro.Space;
 using Belviro.Social.Requests;
 using Belviro.Social.Common;
 

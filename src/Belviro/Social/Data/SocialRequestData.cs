@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Belviro.Communications.Data;
-using Belviro.Security;
 using Belviro.Social.Requests;
 using Shared.JsonFx.Json;
 using HSecrets;

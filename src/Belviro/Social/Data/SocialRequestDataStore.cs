@@ -1,7 +1,5 @@
 using System;
 using Belviro.Data;
-using Belviro.Security;
-using Shared.Encryption;
 using JsonFx.Json;
 
 namespace Belviro.Social.Data

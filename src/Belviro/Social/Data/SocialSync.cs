@@ -2,15 +2,9 @@ using System;
 using System.Threading;
 using HSecrets;
 using JsonFx.Json;
-using Belviro.Communications.Data;
 using Belviro.Data;
-using Belviro.Security;
-using Shared.Encryption;
 using UnityEngine;
 using Shared;
-using Belviro.Description;
-using Belviro.Maths;
-using Belviro.RawData.Fabric;
 
 namespace Belviro.Social.Data
 {

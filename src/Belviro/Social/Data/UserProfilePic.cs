@@ -1,10 +1,5 @@
 using Belviro.Data;
-using Belviro.Security;
-using Belviro.Space.Description;
-using Belviro.Store.Description;
 using UnityEngine;
-using Belviro.RawData;
-using Belviro.RawData.Fabric;
 
 namespace Belviro.Social.Data
 {
