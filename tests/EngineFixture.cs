@@ -15,6 +15,7 @@ public static class World
 		Directory.CreateDirectory(folder);
 		Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", folder);
 		Engine.Reset();
+		Belviro.Core.SingletonManager.Clear();
 		PlayerPrefs.DeleteAll();
 	}
 
