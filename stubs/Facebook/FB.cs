@@ -32,7 +32,7 @@ public static class FB
 		HasInitBeenCalled = true;
 		if (onInitComplete != null)
 		{
-			FacebookCallbackQueue.Post(() => onInitComplete());
+			Engine.Later(() => onInitComplete());
 		}
 	}
 
@@ -110,6 +110,6 @@ public static class FB
 		}
 
 		FBResult result = new FBResult(string.Empty, NotLoggedIn + " (" + what + ")");
-		FacebookCallbackQueue.Post(() => callback(result));
+		Engine.Later(() => callback(result));
 	}
 }

@@ -21,7 +21,7 @@ public static class AGSPlayerClient
 	public static void RequestLocalPlayer(int userData)
 	{
 		AGSRequestPlayerResponse response = new AGSRequestPlayerResponse(NotSignedIn, null, userData);
-		GameCircleCallbackQueue.Post(() =>
+		UnityEngine.Engine.Later(() =>
 		{
 			Action<AGSRequestPlayerResponse> handler = RequestLocalPlayerCompleted;
 			if (handler != null)

@@ -69,7 +69,7 @@ public class GameCircleSocial : ISocialPlatform
 	{
 		if (callback != null)
 		{
-			GameCircleCallbackQueue.Post(() => callback(value));
+			Engine.Later(() => callback(value));
 		}
 	}
 }
@@ -125,7 +125,7 @@ public class AGSSocialLocalUser : ILocalUser
 	/// </summary>
 	public void Authenticate(Action<bool> callback)
 	{
-		GameCircleCallbackQueue.Post(() =>
+		Engine.Later(() =>
 		{
 			AGSClient.RaiseServiceNotReady(NotReady);
 			if (callback != null)

@@ -64,7 +64,7 @@ namespace GooglePlayGames
 		{
 			if (callback != null)
 			{
-				PlayGamesCallbackQueue.Post(() => callback(false));
+				Engine.Later(() => callback(false));
 			}
 		}
 	}

@@ -51,7 +51,7 @@ namespace GooglePlayGames
 		{
 			if (callback != null)
 			{
-				PlayGamesCallbackQueue.Post(() => callback(new IAchievementDescription[0]));
+				UnityEngine.Engine.Later(() => callback(new IAchievementDescription[0]));
 			}
 		}
 
@@ -87,7 +87,7 @@ namespace GooglePlayGames
 		{
 			if (callback != null)
 			{
-				PlayGamesCallbackQueue.Post(() => callback(false));
+				UnityEngine.Engine.Later(() => callback(false));
 			}
 		}
 	}

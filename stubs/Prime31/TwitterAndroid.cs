@@ -32,7 +32,7 @@ namespace Prime31
 		/// </summary>
 		public static void showLoginDialog(bool useExternalBrowserIfRequired)
 		{
-			Prime31CallbackQueue.Post(() => TwitterManager.RaiseLoginFailed(NotAvailable));
+			UnityEngine.Engine.Later(() => TwitterManager.RaiseLoginFailed(NotAvailable));
 		}
 
 		public static void logout()
@@ -41,17 +41,17 @@ namespace Prime31
 
 		public static void performRequest(string methodType, string path, Dictionary<string, string> parameters)
 		{
-			Prime31CallbackQueue.Post(() => TwitterManager.RaiseRequestDidFail(NotAvailable + " (" + methodType + " " + path + ")"));
+			UnityEngine.Engine.Later(() => TwitterManager.RaiseRequestDidFail(NotAvailable + " (" + methodType + " " + path + ")"));
 		}
 
 		public static void postStatusUpdate(string status)
 		{
-			Prime31CallbackQueue.Post(() => TwitterManager.RaiseRequestDidFail(NotAvailable + " (status update)"));
+			UnityEngine.Engine.Later(() => TwitterManager.RaiseRequestDidFail(NotAvailable + " (status update)"));
 		}
 
 		public static void postStatusUpdate(string status, byte[] image)
 		{
-			Prime31CallbackQueue.Post(() => TwitterManager.RaiseRequestDidFail(NotAvailable + " (status update with image)"));
+			UnityEngine.Engine.Later(() => TwitterManager.RaiseRequestDidFail(NotAvailable + " (status update with image)"));
 		}
 	}
 }

@@ -70,7 +70,7 @@ public static class Unibiller
 		}
 
 		Initialised = state == UnibillState.SUCCESS;
-		UnibillCallbackQueue.Post(() =>
+		UnityEngine.Engine.Later(() =>
 		{
 			Action<UnibillState> handler = onBillerReady;
 			if (handler != null)
@@ -114,7 +114,7 @@ public static class Unibiller
 		}
 
 		UnityEngine.Debug.LogWarning("Unibiller: purchase of " + item.Id + " failed: " + NoStore);
-		UnibillCallbackQueue.Post(() =>
+		UnityEngine.Engine.Later(() =>
 		{
 			Action<PurchasableItem> handler = onPurchaseFailed;
 			if (handler != null)
@@ -129,7 +129,7 @@ public static class Unibiller
 	/// </summary>
 	public static void restoreTransactions()
 	{
-		UnibillCallbackQueue.Post(() =>
+		UnityEngine.Engine.Later(() =>
 		{
 			Action<bool> handler = onTransactionsRestored;
 			if (handler != null)

@@ -3,10 +3,11 @@
 // Application.LoadLevel uses, builds a scene, and resets everything between tests.
 //
 // One frame: the clock advances one fixed step; level loads asked for with LoadLevelAsync happen;
-// Start runs for components that have not started; Update; Invoke timers; coroutines; LateUpdate;
+// outside libraries' answers queued with Engine.Later run; Start runs for components that have not started; Update; Invoke timers; coroutines; LateUpdate;
 // coroutines waiting for the end of the frame; Destroy calls take effect; level loads asked for
 // with LoadLevel during the frame happen; after Application.Quit, OnApplicationQuit is sent.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -17,6 +18,7 @@ namespace UnityEngine
 		private static float s_frameStep = DefaultFrameStep;
 		private static int s_frameCount;
 		private static bool s_quitRequested;
+		private static List<Action> s_later = new List<Action>();
 
 		/// <summary>Seconds of game time (before timeScale) that each frame lasts.</summary>
 		public static float FrameStep
@@ -50,6 +52,7 @@ namespace UnityEngine
 				s_frameCount++;
 				Time.Internal_Advance(s_frameStep, s_frameCount);
 				EngineRuntime.RunAsyncLoads();
+				RunLater();
 				EngineRuntime.StartPhase();
 				EngineRuntime.UpdatePhase("Update");
 				CoroutineScheduler.RunInvokes();
@@ -65,6 +68,33 @@ namespace UnityEngine
 			EngineRuntime.RunSyncLoads();
 			EngineRuntime.HandleQuit();
 			EngineRuntime.Compact();
+		}
+
+		/// <summary>
+		/// Stand-in-only: an outside library's answer (an SDK callback, a native plugin's message)
+		/// runs at the start of the next frame, never inside the call that asked for it, as the
+		/// device's plugins answer. Answers queued while these run wait for the frame after.
+		/// </summary>
+		public static void Later(Action answer)
+		{
+			s_later.Add(answer);
+		}
+
+		private static void RunLater()
+		{
+			List<Action> due = s_later;
+			s_later = new List<Action>();
+			foreach (Action answer in due)
+			{
+				try
+				{
+					answer();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
 		}
 
 		public static void RunFrames(int n)
@@ -150,6 +180,7 @@ namespace UnityEngine
 			s_frameCount = 0;
 			s_frameStep = DefaultFrameStep;
 			s_quitRequested = false;
+			s_later.Clear();
 			Time.Internal_Reset();
 			Application.Internal_Reset();
 			Resources.Internal_Reset();

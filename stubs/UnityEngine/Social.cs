@@ -267,50 +267,15 @@ namespace UnityEngine.SocialPlatforms.Impl
 	}
 
 	/// <summary>
-	/// Hands answers back on a later frame, in the queue object's Update, never inside the call
-	/// that asked.
+	/// Hands answers back on the next frame, never inside the call that asked.
 	/// </summary>
-	internal class SocialCallbackQueue : MonoBehaviour
+	internal static class SocialCallbackQueue
 	{
-		private static SocialCallbackQueue s_instance;
-
-		private readonly List<Action> m_pending = new List<Action>();
-
 		internal static void Answer<T>(Action<T> callback, T value)
 		{
-			if (callback == null)
+			if (callback != null)
 			{
-				return;
-			}
-			if (s_instance == null)
-			{
-				GameObject host = new GameObject("SocialCallbackQueue");
-				Object.DontDestroyOnLoad(host);
-				s_instance = host.AddComponent<SocialCallbackQueue>();
-			}
-			s_instance.m_pending.Add(() => callback(value));
-		}
-
-		private void Update()
-		{
-			if (m_pending.Count == 0)
-			{
-				return;
-			}
-
-			// Answers queued while these run wait for the next frame.
-			List<Action> due = new List<Action>(m_pending);
-			m_pending.Clear();
-			foreach (Action answer in due)
-			{
-				try
-				{
-					answer();
-				}
-				catch (Exception e)
-				{
-					Debug.LogException(e);
-				}
+				Engine.Later(() => callback(value));
 			}
 		}
 	}
