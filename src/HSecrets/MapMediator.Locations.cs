@@ -10,46 +10,10 @@ namespace HSecrets
     public partial class MapMediator
     {
         /// <summary>
-        /// Location names in map order. The index of a name is the index used by the save game's
-        /// location statuses and by the L field of challenge request data.
+        /// Location names in map order (the settings' list). The index of a name is the index used
+        /// by the save game's location statuses and by the L field of challenge request data.
         /// </summary>
-        private static readonly List<string> s_locations = new List<string>
-        {
-            "ENG_trainStation",
-            "ENG_bankVault",
-            "ENG_towerLondon",
-            "ENG_border",
-
-            "FRA_entrance",
-            "FRA_chateau",
-            "FRA_cookerySchool",
-            "FRA_vineyard",
-            "FRA_border",
-
-            "SPA_entrance",
-            "SPA_garden",
-            "SPA_butterflyHouse",
-            "SPA_beach",
-            "SPA_border",
-
-            "MOR_entrance",
-            "MOR_market",
-            "MOR_oasis",
-            "MOR_hotel",
-            "MOR_border",
-
-            "EGY_entrance",
-            "EGY_tent",
-            "EGY_nileBoat",
-            "EGY_museum",
-            "EGY_border",
-
-            "ITA_entrance",
-            "ITA_artistStudio",
-            "ITA_cityVenice",
-            "ITA_gelatoCafe",
-            "ITA_border"
-        };
+        private static readonly List<string> s_locations = new List<string>(SettingData.LocationNames);
 
         /// <summary>
         /// Country identifiers in the order the train visits them.

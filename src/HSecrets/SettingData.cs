@@ -151,7 +151,7 @@ namespace HSecrets
         private PlayerCategorisationData m_playerCategorisationData;
         private CharacterChallengeData m_characterChallengeData;
 
-        private static readonly string[] LocationNames = new string[]
+        internal static readonly string[] LocationNames = new string[]
         {
             "ENG_trainStation",
             "ENG_bankVault",
