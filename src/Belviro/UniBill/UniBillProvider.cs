@@ -698,7 +698,8 @@ namespace Belviro.UniBill
 					productsRoot.Add(product.Name, purchaseItemRoot);
 
 					purchaseItemRoot.Add("@id", product.Name);
-					purchaseItemRoot.Add("@purchaseType", product.PurchaseType);
+					// By name: Unibill's own PurchaseType numbers differ from the framework's.
+					purchaseItemRoot.Add("@purchaseType", product.PurchaseType.ToString());
 					purchaseItemRoot.Add("name", localisation.GetText(product.NamedText_Title));
 
 					// Stays 0 when no shop item matches, and the description is then formatted

@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using Belviro;
+using Belviro.Core;
+using Belviro.Social;
+using Belviro.Social.Common;
+using Belviro.Social.Data;
+using Belviro.Social.Facebook;
+using Belviro.Social.GooglePlay;
+using Belviro.Social.Twitter;
+using HSecrets;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Social sign-in, sync, requests and sharing as the booted game joins them. The SDK stand-ins
+// answer as a signed-out user; the studio's server is a local one that a test sets up, or none.
+public class SocialTests
+{
+	// Runs frames until the condition holds, giving a real HTTP answer some seconds to come.
+	private static bool RunUntilAnswered(Func<bool> condition, double seconds = 10)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!condition() && clock.Elapsed.TotalSeconds < seconds)
+		{
+			Engine.RunFrame();
+			Thread.Sleep(2);
+		}
+		return condition();
+	}
+
+	// Boots the game; with a server, the boot scene's networking names it as the studio's server.
+	private static SocialManager Boot(TestServer server, Action<SocialManager> beforeFrames = null)
+	{
+		World.Fresh();
+		Program.Boot();
+		if (server != null)
+		{
+			server.PointNetworkingHere();
+		}
+		SocialManager socialManager = SingletonManager.Get<SocialManager>();
+		if (beforeFrames != null)
+		{
+			beforeFrames(socialManager);
+		}
+		Assert.True(RunUntilAnswered(() => socialManager.IsReady));
+		Assert.Equal(server != null, SetupNetworking.IsNetworkReady);
+		return socialManager;
+	}
+
+	[Fact]
+	public void BootedNetworksCanConnectButNobodyIsSignedIn()
+	{
+		Boot(null);
+		Assert.True(SingletonManager.Get<FacebookManager>().IsInitialised);
+		Assert.True(SocialHelper.CanConnectToGooglePlus());
+		Assert.True(SingletonManager.Get<RSTwitterManager>().IsInitialised);
+		Assert.False(SocialHelper.IsLoggedIntoASocialNetwork());
+		Assert.False(SocialHelper.IsLoggedIntoAllSocialNetworks());
+		// A first run records that nobody logged in, so later runs try no silent login.
+		Assert.Equal((int)EnumLoginState.DidNotLogin, PlayerPrefs.GetInt("FacebookHasAuthenticated"));
+		Assert.Equal((int)EnumLoginState.DidNotLogin, PlayerPrefs.GetInt("GooglePlayHasAuthenticated"));
+		Assert.Equal((int)EnumLoginState.DidNotLogin, PlayerPrefs.GetInt("TwitterHasAuthenticated"));
+
+		// Offline, a login fails at once without reaching the network; nothing is invited.
+		bool? login = null;
+		SocialHelper.LoginToFacebook("Test", string.Empty, result => login = result);
+		Assert.False(login);
+		bool? invited = null;
+		SocialHelper.InviteFriendsThroughFacebook("Test", string.Empty, result => invited = result);
+		Assert.False(invited);
+		invited = null;
+		SocialHelper.InviteFriendsThroughTwitter("Test", string.Empty, result => invited = result);
+		Assert.True(Engine.RunUntil(() => invited != null, 30));
+		Assert.False(invited);
+	}
+
+	[Fact]
+	public void NetworksThatCannotConnectCountAsSatisfiedAndRefuseLogins()
+	{
+		World.Fresh();
+		GameObject system = new GameObject("System");
+		system.AddComponent<FacebookManager>();
+		system.AddComponent<GooglePlayManager>();
+		system.AddComponent<RSTwitterManager>();
+
+		Assert.True(SocialHelper.IsLoggedIntoAllSocialNetworks());
+		Assert.False(SocialHelper.IsLoggedIntoGooglePlus());
+		List<bool> results = new List<bool>();
+		SocialHelper.LoginToFacebook("Test", string.Empty, results.Add);
+		SocialHelper.LoginToGooglePlus("Test", string.Empty, results.Add);
+		SocialHelper.LoginToTwitter("Test", string.Empty, results.Add);
+		SocialHelper.LoginToTwitter("Test", string.Empty, null);
+		Assert.Equal(new[] { false, false, false }, results);
+		// Facebook that cannot connect sends no invite and does not answer.
+		SocialHelper.InviteFriendsThroughFacebook("Test", string.Empty, results.Add);
+		Assert.Equal(3, results.Count);
+	}
+
+	[Theory]
+	[InlineData(SocialProviderType.Facebook, "FacebookHasAuthenticated")]
+	[InlineData(SocialProviderType.GooglePlay, "GooglePlayHasAuthenticated")]
+	[InlineData(SocialProviderType.Twitter, "TwitterHasAuthenticated")]
+	public void OnlineLoginFailsThroughTheSdkAndLeavesThePlayerSignedOut(SocialProviderType providerType, string authenticationKey)
+	{
+		using (TestServer server = new TestServer(request => null))
+		{
+			SocialManager socialManager = Boot(server);
+			List<bool> authenticated = new List<bool>();
+			int profileUpdates = 0;
+			socialManager.OnUserProfileUpdated += profile => profileUpdates++;
+			PlayerPrefs.DeleteKey(authenticationKey);
+
+			bool? login = null;
+			ISocialProvider manager;
+			if (providerType == SocialProviderType.Facebook)
+			{
+				SingletonManager.Get<FacebookManager>().OnAuthenticateComplete += authenticated.Add;
+				manager = SingletonManager.Get<FacebookManager>();
+				SocialHelper.LoginToFacebook("Test", string.Empty, result => login = result);
+			}
+			else if (providerType == SocialProviderType.GooglePlay)
+			{
+				SingletonManager.Get<GooglePlayManager>().OnAuthenticateComplete += authenticated.Add;
+				manager = SingletonManager.Get<GooglePlayManager>();
+				SocialHelper.LoginToGooglePlus("Test", string.Empty, result => login = result);
+			}
+			else
+			{
+				SingletonManager.Get<RSTwitterManager>().OnAuthenticateComplete += authenticated.Add;
+				manager = SingletonManager.Get<RSTwitterManager>();
+				SocialHelper.LoginToTwitter("Test", string.Empty, result => login = result);
+			}
+			Assert.True(RunUntilAnswered(() => login != null));
+
+			Assert.False(login);
+			Assert.Equal(new[] { false }, authenticated);
+			Assert.Equal((int)EnumLoginState.DidNotLogin, PlayerPrefs.GetInt(authenticationKey, -1));
+			Assert.False(manager.IsLoggedIn);
+			Assert.False(SocialHelper.IsLoggedIntoASocialNetwork());
+			Assert.Equal(string.Empty, socialManager.PlayerName);
+			Assert.Equal(0, profileUpdates);
+		}
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void SyncReportsSyncedOnlyWhenTheServerAnswers(bool answers)
+	{
+		Guid userId = Guid.NewGuid();
+		string syncAnswer = answers ? "{\"RequestId\":\"r\",\"UserId\":\"" + userId + "\",\"SocialData\":{\"Friends\":[]}}" : null;
+		using (TestServer server = new TestServer(request => request.HttpMethod == "POST" ? syncAnswer : null))
+		{
+			int synced = 0;
+			SocialManager socialManager = Boot(server, manager => manager.OnSocialSynced += () => synced++);
+			// A 404 is back well within a second; an answer is waited for.
+			RunUntilAnswered(() => synced > 0, answers ? 10 : 1);
+
+			lock (server.Requests)
+			{
+				Assert.Contains("POST /api/v1/social/1.0.0", server.Requests);
+			}
+			Assert.Equal(answers, socialManager.FirstSyncComplete);
+			Assert.Equal(answers ? 1 : 0, synced);
+			Assert.Equal(answers ? userId : Guid.Empty, socialManager.UserId);
+		}
+	}
+
+	[Fact]
+	public void SocialDataStoreKeepsTheStoredFieldsAndSeedsNewLinkFlagsOnUpgrade()
+	{
+		World.Fresh();
+		SocialDataStore store = new SocialDataStore(null);
+		store.Load();
+		Assert.True(store.Data.PlayerProfile.IsPlayer && store.Data.PlayerProfile.IsPlayingOurGame);
+		store.Data.HasLinkedGooglePlay = true;
+		store.Data.HasLinkedTwitter = true;
+		store.Data.PlayerProfile.FacebookId = "fb1";
+		store.Data.PlayerProfile.FacebookName = "Runtime only";
+		UserProfile friend = new UserProfile("Ann", false) { IsNPC = true };
+		friend.LocationStates.Add(new LocationState { LocationName = "Paris", HighScore = 0 });
+		store.Data.Friends.Add(friend);
+		store.Data.UserInfos.Add(new UserInfo { Id = "x" });
+		store.Save();
+
+		SocialDataStore reloaded = new SocialDataStore(null);
+		reloaded.Load();
+		Assert.Equal("fb1", reloaded.Data.PlayerProfile.FacebookId);
+		Assert.Equal(string.Empty, reloaded.Data.PlayerProfile.FacebookName);
+		Assert.Empty(reloaded.Data.UserInfos);
+		UserProfile ann = Assert.Single(reloaded.Data.Friends);
+		Assert.False(ann.IsPlayer || ann.IsNPC);
+		Assert.Equal(0, Assert.Single(ann.LocationStates).HighScore);
+		Assert.False(reloaded.Data.CurrentlyLinkedGooglePlay);
+
+		// Data of version 16 had no current-link flags for Google Play and Twitter: 17 seeds them.
+		PlayerPrefs.SetInt("RSSocialData_Version", 16);
+		SocialDataStore upgraded = new SocialDataStore(null);
+		upgraded.Load();
+		Assert.True(upgraded.Data.CurrentlyLinkedGooglePlay && upgraded.Data.CurrentlyLinkedTwitter);
+		Assert.False(upgraded.Data.CurrentlyLinkedFacebook);
+		Assert.Equal(17, PlayerPrefs.GetInt("RSSocialData_Version"));
+	}
+
+	[Fact]
+	public void RequestDataParsesOnlyWhenThereIsData()
+	{
+		Assert.Null(SocialRequestFactory.ParseRequestData(null));
+		Assert.Null(SocialRequestFactory.ParseRequestData(string.Empty));
+		SocialRequestData data = new SocialRequestData { RT = (int)SocialRequestType.AskForEnergyRequest, C = "5" };
+		SocialRequestData parsed = SocialRequestFactory.ParseRequestData(JSONSerialiserAlternative.AsString(data));
+		Assert.Equal(4, parsed.RT);
+		Assert.Equal("5", parsed.C);
+	}
+
+	[Theory]
+	[InlineData(-1, "Your friend declined your challenge.")]
+	[InlineData(1200, "Your friend has answered your challenge.")]
+	public void ChallengeResponseEntryReadsMinusOneAsDeclined(int b, string message)
+	{
+		Boot(null);
+		SocialRequestEntry entry = null;
+		Engine.BuildScene(() => entry = new GameObject("Entry").AddComponent<SocialRequestEntry>());
+		SocialRequest request = new SocialRequest
+		{
+			From = new UserProfile("Ann", false),
+			SocialRequestType = SocialRequestType.FriendChallengeResponse,
+			ChallengeRequestData = new ChallengeRequestData { A = 900, B = b },
+		};
+		entry.Initialise(null, request);
+
+		Assert.True(entry.IsInitialised);
+		// The scene's placeholder label is named after the entry's field.
+		Assert.Contains(Object.FindObjectsOfType<UILabel>(), label => label.name == "m_messageLabel" && label.text == message);
+	}
+}
