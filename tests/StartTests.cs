@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Belviro.Core;
 using UnityEngine;
 using Xunit;
 
@@ -23,5 +25,38 @@ public class StartTests
 		Assert.Contains("ApplicationSettingsBehaviour (Ready", progress);
 		Assert.Contains("SettingData (", progress);
 		Assert.InRange(Object.FindObjectOfType<UISlider>().value, 0.01f, 1.5f);
+	}
+
+	[Fact]
+	public void PlayOnTheTitleGoesThroughTheLoadingScreenToTheMapsFirstTutorialArrow()
+	{
+		World.Fresh();
+		Program.Boot();
+		// The title screen counts this run once its services are ready.
+		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 1, 1000));
+		Assert.Equal("TitleScreenHD", Application.loadedLevelName);
+
+		// The button a scene would wire is not there; the test clicks as the button would.
+		Object.FindObjectOfType<HSecrets.TitleScreenMediator>().OnPlayClicked();
+		HSecrets.SceneManager sceneManager = Object.FindObjectOfType<HSecrets.SceneManager>();
+		List<string> levels = new List<string>();
+		Assert.True(Engine.RunUntil(() =>
+		{
+			if (levels.LastOrDefault() != Application.loadedLevelName)
+			{
+				levels.Add(Application.loadedLevelName);
+			}
+			return !sceneManager.IsSwitching();
+		}, 600));
+		Assert.Equal(new[] { "TitleScreenHD", "DeliberatelyEmptyScene", "LoadingScreen", "Map" }, levels);
+
+		// A new game's tutorial has not started: the map rests in navigation with the arrow
+		// popup up (on the train station).
+		HSecrets.MapMediator map = Object.FindObjectOfType<HSecrets.MapMediator>();
+		Assert.True(map.IsReady);
+		Assert.True(map.IsInNavigationState());
+		Assert.NotNull(GameObject.Find("m_tutorialArrowPopupPrefab(Clone)"));
+		Assert.Equal(HSecrets.SaveGame.TutorialState.NotStarted, SingletonManager.Get<HSecrets.SaveGameBehaviour>().Data.CurrentTutorialState);
+		Assert.Equal(HSecrets.GameState.GameArea.Map, SingletonManager.Get<HSecrets.GameState>().CurrentGameArea);
 	}
 }
