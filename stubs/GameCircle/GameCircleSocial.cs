@@ -74,56 +74,14 @@ public class GameCircleSocial : ISocialPlatform
 	}
 }
 
-public class AGSSocialLocalUser : ILocalUser
+public class AGSSocialLocalUser : UnityEngine.SocialPlatforms.Impl.LocalUser
 {
 	private const string NotReady = "GameCircle is not available on this device";
-
-	private static readonly IUserProfile[] NoFriends = new IUserProfile[0];
-
-	public string userName
-	{
-		get { return string.Empty; }
-	}
-
-	public string id
-	{
-		get { return string.Empty; }
-	}
-
-	public bool isFriend
-	{
-		get { return false; }
-	}
-
-	public UserState state
-	{
-		get { return UserState.Offline; }
-	}
-
-	public Texture2D image
-	{
-		get { return null; }
-	}
-
-	public IUserProfile[] friends
-	{
-		get { return NoFriends; }
-	}
-
-	public bool authenticated
-	{
-		get { return false; }
-	}
-
-	public bool underage
-	{
-		get { return false; }
-	}
 
 	/// <summary>
 	/// The plugin starts the service here; on this device it reports not ready, and sign-in fails.
 	/// </summary>
-	public void Authenticate(Action<bool> callback)
+	public override void Authenticate(Action<bool> callback)
 	{
 		Engine.Later(() =>
 		{
@@ -133,10 +91,5 @@ public class AGSSocialLocalUser : ILocalUser
 				callback(false);
 			}
 		});
-	}
-
-	public void LoadFriends(Action<bool> callback)
-	{
-		GameCircleSocial.Answer(callback, false);
 	}
 }

@@ -254,7 +254,7 @@ namespace UnityEngine.SocialPlatforms.Impl
 		}
 
 		/// <summary>Sign-in is not available: answers false.</summary>
-		public void Authenticate(Action<bool> callback)
+		public virtual void Authenticate(Action<bool> callback)
 		{
 			SocialCallbackQueue.Answer(callback, false);
 		}
