@@ -369,16 +369,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null, false, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			SendMessage(methodName, value, true, SendMessageOptions.RequireReceiver);
-		}
-
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
 			SendMessage(methodName, null, false, options);
@@ -389,44 +379,9 @@ namespace UnityEngine
 			SendMessage(methodName, value, true, options);
 		}
 
-		public void BroadcastMessage(string methodName)
-		{
-			BroadcastMessage(methodName, null, false, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			BroadcastMessage(methodName, parameter, true, SendMessageOptions.RequireReceiver);
-		}
-
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
 		{
 			BroadcastMessage(methodName, null, false, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			BroadcastMessage(methodName, parameter, true, options);
-		}
-
-		public void SendMessageUpwards(string methodName)
-		{
-			SendMessageUpwards(methodName, null, false, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, object value)
-		{
-			SendMessageUpwards(methodName, value, true, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options)
-		{
-			SendMessageUpwards(methodName, null, false, options);
-		}
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			SendMessageUpwards(methodName, value, true, options);
 		}
 
 		private void SendMessage(string methodName, object value, bool hasValue, SendMessageOptions options)
@@ -443,16 +398,6 @@ namespace UnityEngine
 			foreach (GameObject target in targets)
 			{
 				received |= target.DeliverHere(methodName, value, hasValue);
-			}
-			ReportUnreceived(methodName, received, options);
-		}
-
-		private void SendMessageUpwards(string methodName, object value, bool hasValue, SendMessageOptions options)
-		{
-			bool received = false;
-			for (Transform t = m_transform; t != null; t = t.Internal_parent)
-			{
-				received |= t.gameObject.DeliverHere(methodName, value, hasValue);
 			}
 			ReportUnreceived(methodName, received, options);
 		}
