@@ -36,8 +36,7 @@ public class StartTests
 		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 1, 1000));
 		Assert.Equal("TitleScreenHD", Application.loadedLevelName);
 
-		// The button a scene would wire is not there; the test clicks as the button would.
-		Object.FindObjectOfType<HSecrets.TitleScreenMediator>().OnPlayClicked();
+		Program.Input("click OnPlayClicked");
 		HSecrets.SceneManager sceneManager = Object.FindObjectOfType<HSecrets.SceneManager>();
 		List<string> levels = new List<string>();
 		Assert.True(Engine.RunUntil(() =>
@@ -58,5 +57,21 @@ public class StartTests
 		Assert.NotNull(GameObject.Find("m_tutorialArrowPopupPrefab(Clone)"));
 		Assert.Equal(HSecrets.SaveGame.TutorialState.NotStarted, SingletonManager.Get<HSecrets.SaveGameBehaviour>().Data.CurrentTutorialState);
 		Assert.Equal(HSecrets.GameState.GameArea.Map, SingletonManager.Get<HSecrets.GameState>().CurrentGameArea);
+	}
+
+	[Fact]
+	public void EscapeOnTheTitleAsksToQuitAndItsFirstButtonQuits()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 1, 1000));
+
+		Program.Input("key Escape");
+		Program.Input("frames 1");
+		Assert.NotNull(Object.FindObjectOfType<HSecrets.SettingsMenuConfirmationPopup>());
+		Assert.False(Engine.QuitRequested);
+
+		Program.Input("click OnButton01Clicked");
+		Assert.True(Engine.QuitRequested);
 	}
 }

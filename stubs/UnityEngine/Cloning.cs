@@ -78,7 +78,7 @@ namespace UnityEngine
 		private static GameObject CloneHierarchy(GameObject source, GameObject parent, Dictionary<object, object> map, List<KeyValuePair<Component, Component>> pairs)
 		{
 			GameObject clone = new GameObject(source.name);
-			clone.Internal_SetActiveRaw(source.activeSelf);
+			clone.Internal_SetActiveRaw(source.activeSelf || (parent == null && source.Internal_isPrefab));
 			clone.layer = source.layer;
 			clone.tag = source.tag;
 			map[source] = clone;

@@ -8,6 +8,7 @@
 // with LoadLevel during the frame happen; after Application.Quit, OnApplicationQuit is sent.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -160,6 +161,23 @@ namespace UnityEngine
 		}
 
 		/// <summary>
+		/// Stand-in-only: the scene data's value for a serialized field of an object that a scene
+		/// build creates (the field's owner, the field), or null when the scene gives it none.
+		/// Objects it creates are part of the scene being built.
+		/// </summary>
+		public static Func<Object, FieldInfo, object> SceneValue { get; set; }
+
+		/// <summary>
+		/// Stand-in-only: marks a new object as a prefab asset: it stays out of the running scene
+		/// (its components never wake), and Instantiate's copy of it is active.
+		/// </summary>
+		public static void MarkPrefab(GameObject prefab)
+		{
+			prefab.Internal_SetActiveRaw(false);
+			prefab.Internal_isPrefab = true;
+		}
+
+		/// <summary>
 		/// Sends OnApplicationPause(paused) to every component, as the engine does when the
 		/// application goes to the background and comes back.
 		/// </summary>
@@ -181,6 +199,7 @@ namespace UnityEngine
 			s_frameStep = DefaultFrameStep;
 			s_quitRequested = false;
 			s_later.Clear();
+			SceneValue = null;
 			Time.Internal_Reset();
 			Application.Internal_Reset();
 			Resources.Internal_Reset();

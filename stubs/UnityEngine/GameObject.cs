@@ -21,6 +21,7 @@ namespace UnityEngine
 		private string m_tag = "Untagged";
 
 		internal bool Internal_dontDestroyOnLoad;
+		internal bool Internal_isPrefab;
 
 		public GameObject() : this("New Game Object")
 		{

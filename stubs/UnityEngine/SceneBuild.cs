@@ -5,8 +5,10 @@
 // holding a new component of the field's type for component fields; a blank asset for asset
 // types; abstract and interface types stay null), a null array becomes empty, a null list new, a
 // null string "" and a null [Serializable] class a new instance, as the engine's deserialization
-// leaves them. Placeholders get placeholders one level deep only. Then Awake and OnEnable run in
-// creation order.
+// leaves them. Placeholders get placeholders one level deep only. Before that, the scene data's
+// value for each serialized field (Engine.SceneValue) takes the field; objects that the scene
+// data creates for it are filled like the builder's own. Then Awake and OnEnable run in creation
+// order.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -97,14 +99,20 @@ namespace UnityEngine
 			{
 				Object owner = context.Created[i];
 				int depth = context.Depth[owner];
-				if (depth > MaxFilledDepth || owner.Internal_destroyed)
+				if (owner.Internal_destroyed)
 				{
 					continue;
 				}
-				context.CurrentDepth = depth + 1;
 				foreach (FieldInfo field in Cloning.SerializedFields(owner.GetType()))
 				{
-					if (field.GetValue(owner) != null)
+					context.CurrentDepth = 0;
+					object given = Engine.SceneValue != null ? Engine.SceneValue(owner, field) : null;
+					context.CurrentDepth = depth + 1;
+					if (given != null)
+					{
+						field.SetValue(owner, given);
+					}
+					if (depth > MaxFilledDepth || field.GetValue(owner) != null)
 					{
 						continue;
 					}
