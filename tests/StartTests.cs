@@ -74,4 +74,41 @@ public class StartTests
 		Program.Input("click OnButton01Clicked");
 		Assert.True(Engine.QuitRequested);
 	}
+
+	[Fact]
+	public void RestartBringsTheServicesBackAndReturnsToTheTitle()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 1, 1000));
+
+		HSecrets.RestartGame.Restart();
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "SplashHD", 100));
+		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 2, 1000));
+		Assert.Equal("TitleScreenHD", Application.loadedLevelName);
+		Assert.Single(Object.FindObjectsOfType<HSecrets.SceneManager>());
+	}
+
+	[Fact]
+	public void EveryPrefabInTheSceneDataHoldsItsComponentsOnceInstantiated()
+	{
+		World.Fresh();
+		Program.Boot();
+		foreach (KeyValuePair<string, string[]> prefab in SceneData.PrefabTable)
+		{
+			GameObject asset = null;
+			Engine.BuildScene(() => asset = SceneData.BuildPrefab(prefab.Key, prefab.Value));
+			GameObject clone = (GameObject)Object.Instantiate(asset);
+			foreach (string entry in prefab.Value)
+			{
+				string[] parts = entry.Split('=');
+				Transform holder = parts.Length > 1 ? clone.transform.Find(parts[0]) : clone.transform;
+				Assert.True(holder != null, prefab.Key + ": " + entry);
+				foreach (string type in parts.Length > 1 ? parts[1].Split('+') : new[] { entry })
+				{
+					Assert.True(parts.Length == 1 && holder.Find(type) != null || holder.GetComponent(SceneData.TypeOf(type)) != null, prefab.Key + ": " + entry);
+				}
+			}
+		}
+	}
 }
