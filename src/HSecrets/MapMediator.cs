@@ -549,7 +549,8 @@ namespace HSecrets
 
         /// <summary>
         /// After a tutorial dialogue the tutorial moves on to its next step, and that step picks
-        /// the next state. Outside the tutorial the map goes back to navigation.
+        /// the next state. Outside the tutorial the story scene counts as played and the map goes
+        /// back to navigation.
         /// </summary>
         public void OnDialogueSceneFinished()
         {
@@ -559,6 +560,7 @@ namespace HSecrets
 
             if(TutorialHelper.IsTutorialFinished())
             {
+                GetSaveGame().OnDialogueSceneFinished();
                 StartNavigation();
                 return;
             }
