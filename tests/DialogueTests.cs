@@ -120,6 +120,21 @@ public class DialogueTests
 	}
 
 	[Fact]
+	public void ADialogueSceneOfItsOwnEndsBackOnTheMapWhereTheTutorialMovesOn()
+	{
+		BootToMap(save => save.SetTutorialState(SaveGame.TutorialState.TrainStationCongratulationsArrow));
+		Program.Input("click ENG_trainStation");
+		Assert.True(Engine.RunUntil(() => IsIn("Tutorial_TrainStation_SC01") && Dialogue() != null, 600));
+
+		PlayThrough("A");
+
+		Assert.True(Engine.RunUntil(() => IsIn("Map"), 600));
+		Assert.Equal(SaveGame.TutorialState.LetsUnlockTheBankArrow, Save().CurrentTutorialState);
+		Assert.False(SingletonManager.Get<GameState>().HasReturnedFromDialogueScene);
+		Assert.True(Object.FindObjectOfType<MapMediator>().IsInNavigationState());
+	}
+
+	[Fact]
 	public void TheMenuTabReplaysAReachedSceneFromItsCountryAndSceneChoiceThenReturnsToTheMap()
 	{
 		BootToMap(save =>
