@@ -111,8 +111,13 @@ namespace UnityEngine
 				pairs.Add(new KeyValuePair<Component, Component>(component, copy));
 			}
 
+			// A prefab asset kept under its user (the scene data's nesting) is an asset, not a part.
 			foreach (Transform child in source.transform.Internal_children.ToArray())
 			{
+				if (child.gameObject.Internal_isPrefab)
+				{
+					continue;
+				}
 				CloneHierarchy(child.gameObject, clone, map, pairs);
 			}
 			return clone;
