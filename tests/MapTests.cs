@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
+using Belviro;
 using Belviro.Core;
 using HSecrets;
 using UnityEngine;
@@ -11,18 +14,29 @@ using Xunit;
 public class MapTests
 {
 	// Boots to the title screen and hands over the new game's save to change before the map.
-	private static SaveGame BootToTitle()
+	private static SaveGame BootToTitle(TestServer server = null)
 	{
 		World.Fresh();
 		Program.Boot();
-		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 1, 1000));
+		if (server != null)
+		{
+			server.PointNetworkingHere();
+		}
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!(PlayerPrefs.GetInt("GameRunCount") == 1 && (server == null || SetupNetworking.IsNetworkReady)) && clock.Elapsed.TotalSeconds < 10)
+		{
+			Engine.RunFrame();
+			Thread.Sleep(server == null ? 0 : 2);
+		}
+		Assert.Equal(server != null, SetupNetworking.IsNetworkReady);
 		return SingletonManager.Get<SaveGameBehaviour>().Data;
 	}
 
-	// The tutorial done: the train station and the bank are open, the player at the bank.
-	private static SaveGame BootPastTutorial()
+	// The tutorial done: the train station and the bank are open, the player at the bank. With a
+	// server, the game is online (the studio's server answers on this machine).
+	private static SaveGame BootPastTutorial(TestServer server = null)
 	{
-		SaveGame save = BootToTitle();
+		SaveGame save = BootToTitle(server);
 		save.SetTutorialState(SaveGame.TutorialState.Finished);
 		save.FindLocationStatus("ENG_trainStation").State = SaveGame.LocationState.FullyUnlocked;
 		save.FindLocationStatus("ENG_bankVault").State = SaveGame.LocationState.FullyUnlocked;
@@ -126,12 +140,110 @@ public class MapTests
 		Assert.Equal("Map", Application.loadedLevelName);
 	}
 
+	private static float TrackCutOff(string locationName)
+	{
+		return GameObject.Find("Track_" + locationName).GetComponent<Renderer>().material.GetFloat("_TrackCutOff");
+	}
+
+	[Fact]
+	public void CluesUnlockALocationWhoseTrackCoinsFinishAndTheTrainGoesThere()
+	{
+		SaveGame save = BootPastTutorial();
+		save.Clues = 20;
+		MapMediator map = PlayToMap();
+		// With enough clues the map opens on the next locked location, after the welcome back.
+		Program.Input("click OnCloseButtonClicked");
+		Program.Input("frames 30");
+		MapLockedLocationPopup popup = Find<MapLockedLocationPopup>();
+		Assert.Equal(Text("MAP_HasEnoughCluesMessage"), Label(popup, "m_messageLabel"));
+		Assert.Equal("6/6", Label(popup, "m_clueNumberLabel"));
+
+		// The clues fly to the lock and are paid; the track starts building.
+		Program.Input("click OnMainButtonClicked");
+		Assert.True(Engine.RunUntil(() => State(map) == "MapNavigationState", 300));
+		Assert.Equal(14, save.Clues);
+		Assert.Equal(SaveGame.LocationState.BuildingTracks, StateOf("ENG_towerLondon"));
+		Assert.Equal(0f, TrackCutOff("ENG_towerLondon"));
+
+		// The track building popup offers to finish it for coins.
+		Program.Input("click ENG_towerLondon");
+		Program.Input("frames 5");
+		popup = Find<MapLockedLocationPopup>();
+		Assert.Equal(Text("MAP_TrackBuildingTitle"), Label(popup, "m_titleLabel"));
+		Assert.Equal("5", Label(popup, "m_pgcLabel"));
+		Program.Input("click OnMainButtonClicked");
+		Assert.Equal(95, save.PremiumCurrency);
+		Assert.Equal(SaveGame.LocationState.TracksAreBuilt, StateOf("ENG_towerLondon"));
+		Assert.Equal(1f, TrackCutOff("ENG_towerLondon"));
+
+		// Let's go: the train runs there and the location opens.
+		Program.Input("click OnMainButtonClicked");
+		Assert.Equal("MapLocationFullyUnlockedState", State(map));
+		Assert.True(Engine.RunUntil(() => State(map) == "MapNavigationState", 600));
+		Assert.Equal(SaveGame.LocationState.FullyUnlocked, StateOf("ENG_towerLondon"));
+		Assert.Equal("Tower of London", Label(GameObject.Find("ENG_towerLondon").GetComponent<MapLocationButton>(), "m_activeLabel"));
+	}
+
+	[Fact]
+	public void BorderChallengesSkippedWithCoinsOpenTheNextCountryAndAskForARating()
+	{
+		SaveGame save = BootPastTutorial();
+		save.FindLocationStatus("ENG_towerLondon").State = SaveGame.LocationState.FullyUnlocked;
+		save.FindLocationStatus("ENG_border").State = SaveGame.LocationState.FullyUnlocked;
+		MapMediator map = PlayToNavigation();
+
+		Program.Input("click ENG_border");
+		Assert.NotNull(Find<MapUnlockedBorderPointPopup>());
+		Program.Input("click OnPopupButton01Clicked");
+		MapBorderPointChallengePopup challenge = Find<MapBorderPointChallengePopup>();
+		Assert.Equal("20", Label(challenge, "m_skipAmountLabel"));
+		Program.Input("click OnCompleteNowButtonClicked");
+		Assert.NotNull(Find<MapBorderPointUnlockNowPopup>());
+		Program.Input("click OnMainButtonClicked");
+		Assert.Equal(80, save.PremiumCurrency);
+
+		// The train crosses into France, the country and its clouds open, then the rating popup.
+		Assert.Equal("MapLocationFullyUnlockedState", State(map));
+		Assert.True(Engine.RunUntil(() => State(map) == "RateUsState", 600));
+		Assert.Equal(SaveGame.LocationState.FullyUnlocked, StateOf("FRA_entrance"));
+		Assert.Equal("FRA_entrance", save.CurrentLocationName);
+		Assert.True(GameObject.Find("Train").activeSelf);
+		Assert.True(Engine.RunUntil(() => GameObject.Find("Wall").transform.localPosition.x == 10f, 300));
+		Assert.NotNull(Find<RateUsPopup>());
+	}
+
+	[Fact]
+	public void CountdownRewardIsCollectedIntoTheCountersAndTheCountersOpenTheShop()
+	{
+		using (TestServer server = new TestServer(request => null))
+		{
+			SaveGame save = BootPastTutorial(server);
+			int energy = save.Energy, clues = save.Clues, coins = save.PremiumCurrency;
+			MapMediator map = PlayToNavigation();
+			Assert.True(Engine.RunUntil(() => GameObject.Find("m_collectButton") != null, 120));
+
+			Program.Input("click OnCollectButtonClicked");
+			Assert.True(Engine.RunUntil(() => save.Energy + save.Clues + save.PremiumCurrency > energy + clues + coins && UnityEngine.Object.FindObjectsOfType<MapEnergyPiece>().Length + UnityEngine.Object.FindObjectsOfType<MapCluePiece>().Length + UnityEngine.Object.FindObjectsOfType<MapCoinPiece>().Length == 0, 600));
+			Assert.Equal(save.Energy.ToString(), GameObject.Find("m_energyLabel").GetComponent<UILabel>().text);
+			Assert.Null(GameObject.Find("m_collectButton"));
+
+			Program.Input("click MapEnergyDisplay");
+			Assert.Equal("MapShopPopupState", State(map));
+			Assert.NotNull(Find<HSecrets.Shop.ShopPopup>());
+			Program.Input("click OnCloseButtonClicked");
+			Assert.Equal("MapNavigationState", State(map));
+			Program.Input("click MapPremiumCurrencyDisplay");
+			Assert.Equal("MapShopPopupState", State(map));
+		}
+	}
+
 	[Fact]
 	public void Explore()
 	{
 		string script = Environment.GetEnvironmentVariable("MAP_EXPLORE");
 		if (script == null) return;
-		SaveGame save = BootPastTutorial();
+		TestServer server = Environment.GetEnvironmentVariable("MAP_SERVER") != null ? new TestServer(request => null) : null;
+		SaveGame save = BootPastTutorial(server);
 		save.Clues = 20;
 		foreach (string l in (Environment.GetEnvironmentVariable("MAP_OPEN") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
 		{
