@@ -238,6 +238,147 @@ public class MapTests
 	}
 
 	[Fact]
+	public void ScheduledCharacterChallengeArrivesOnTheMapOnceItsTimeHasPassed()
+	{
+		SaveGame save = BootPastTutorial();
+		save.FindLocationStatus("ENG_trainStation").CluesEarnt = 5;
+		save.IsCharacterChallengeScheduled = true;
+		save.CharacterChallengeParsedTimeUTC = SetupNetworking.ServerTimeUtcNow.AddDays(-2);
+		MapMediator map = PlayToMap();
+		Program.Input("click OnCloseButtonClicked");
+
+		// The train station is the only completed location, so the character challenges it.
+		Assert.Equal("FriendChallengeState", State(map));
+		FriendChallengeReceivedPopup popup = Find<FriendChallengeReceivedPopup>();
+		Assert.Equal("Blue Toad", Label(popup, "m_profileNameLabel"));
+		Assert.Equal("Train Station", Label(popup, "m_locationLabel"));
+		// The next one is scheduled from now.
+		Assert.True(save.CharacterChallengeParsedTimeUTC > SetupNetworking.ServerTimeUtcNow.AddMinutes(-1));
+	}
+
+	[Fact]
+	public void ShortOfCluesTheLockStaysAndTheMapShowsWhereToEarnMore()
+	{
+		SaveGame save = BootPastTutorial();
+		save.Clues = 5;
+		MapMediator map = PlayToNavigation();
+
+		Program.Input("click ENG_towerLondon");
+		Program.Input("frames 30");
+		MapLockedLocationPopup popup = Find<MapLockedLocationPopup>();
+		Assert.Equal("5/6", Label(popup, "m_clueNumberLabel"));
+		Program.Input("click OnMainButtonClicked");
+		Assert.Equal(5, save.Clues);
+		Assert.Equal(SaveGame.LocationState.Locked, StateOf("ENG_towerLondon"));
+		Assert.Equal("MapUnlockedLocationPopupState", State(map));
+		Assert.NotNull(Find<MapUnlockedLocationPopup>());
+
+		// A location after a locked one only says so.
+		Program.Input("click OnCloseButtonClicked");
+		Program.Input("click ENG_border");
+		Program.Input("frames 30");
+		Assert.Equal(Text("MAP_PreviousLocationLockedMessage"), Label(Find<MapLockedLocationPopup>(), "m_messageLabel"));
+		Program.Input("click OnMainButtonClicked");
+		Assert.Equal("MapNavigationState", State(map));
+	}
+
+	[Fact]
+	public void ShortOfCoinsTheTrackKeepsBuildingAndTheShopOpens()
+	{
+		SaveGame save = BootPastTutorial();
+		save.PremiumCurrency = 4;
+		SaveGame.LocationStatus tower = save.FindLocationStatus("ENG_towerLondon");
+		tower.State = SaveGame.LocationState.BuildingTracks;
+		tower.TrackBuildingStartParsedTime = SetupNetworking.ServerTimeUtcNow;
+		MapMediator map = PlayToNavigation();
+
+		Program.Input("click ENG_towerLondon");
+		Program.Input("click OnMainButtonClicked");
+		Assert.Equal("MapShopPopupState", State(map));
+		Assert.Equal(4, save.PremiumCurrency);
+		Assert.Equal(SaveGame.LocationState.BuildingTracks, StateOf("ENG_towerLondon"));
+	}
+
+	[Fact]
+	public void ATrackWhoseBuildTimeHasPassedIsBuiltAndTheMapOffersTheTrip()
+	{
+		SaveGame save = BootPastTutorial();
+		SaveGame.LocationStatus tower = save.FindLocationStatus("ENG_towerLondon");
+		tower.State = SaveGame.LocationState.BuildingTracks;
+		tower.TrackBuildingStartParsedTime = SetupNetworking.ServerTimeUtcNow.AddMinutes(-6);
+		MapMediator map = PlayToMap();
+
+		Assert.Equal(SaveGame.LocationState.TracksAreBuilt, StateOf("ENG_towerLondon"));
+		Assert.Equal(1f, TrackCutOff("ENG_towerLondon"));
+		Program.Input("click OnCloseButtonClicked");
+		Program.Input("frames 5");
+		Assert.Equal(Text("MAP_LetsGoButton"), Label(Find<MapLockedLocationPopup>(), "m_buttonLabel"));
+		Assert.Equal(100, save.PremiumCurrency);
+	}
+
+	[Fact]
+	public void ABorderChallengeWaitsForItsTimerAndTheLastOneOpensTheBorder()
+	{
+		SaveGame save = BootPastTutorial();
+		save.FindLocationStatus("ENG_towerLondon").State = SaveGame.LocationState.FullyUnlocked;
+		save.FindLocationStatus("ENG_border").State = SaveGame.LocationState.FullyUnlocked;
+		save.InitialiseBorderPointChallengesTask(3);
+		save.MarkBorderPointChallengeAsComplete();
+		MapMediator map = PlayToNavigation();
+
+		Program.Input("click ENG_border");
+		Program.Input("click OnPopupButton01Clicked");
+		MapBorderPointChallengeTimerPopup timer = Find<MapBorderPointChallengeTimerPopup>();
+		Assert.NotNull(timer);
+		Assert.NotEqual(string.Empty, Label(timer, "m_challengeTimerLabel"));
+
+		// Once the wait has passed, the next challenge is offered.
+		save.BorderPointChallengeParsedTimeUTC = SetupNetworking.ServerTimeUtcNow.AddDays(-1);
+		Program.Input("frames 2");
+		Assert.Null(Find<MapBorderPointChallengeTimerPopup>());
+		Assert.NotNull(Find<MapBorderPointChallengePopup>());
+		Program.Input("click OnCloseButtonClicked");
+
+		// With every challenge done the border opens.
+		save.MarkBorderPointChallengeAsComplete();
+		save.MarkBorderPointChallengeAsComplete();
+		Program.Input("click OnCloseButtonClicked");
+		Program.Input("click ENG_border");
+		Assert.Equal("MapBorderPointChallengesPopupState", State(map));
+		Assert.NotNull(Find<MapBorderPointChallengeCompletePopup>());
+		Program.Input("click OnPopupButton01Clicked");
+		Assert.Equal("MapLocationFullyUnlockedState", State(map));
+		Assert.Equal("FRA_entrance", save.CurrentLocationName);
+		Assert.Equal(100, save.PremiumCurrency);
+	}
+
+	[Fact]
+	public void AskingFriendsAtABorderNeedsTheNetworkAndTheLastBorderIsComingSoon()
+	{
+		using (TestServer server = new TestServer(request => null))
+		{
+			SaveGame save = BootPastTutorial(server);
+			foreach (string name in MapMediator.Locations)
+			{
+				save.FindLocationStatus(name).State = SaveGame.LocationState.FullyUnlocked;
+			}
+			save.FindLocationStatus("FRA_entrance").State = SaveGame.LocationState.Locked;
+			MapMediator map = PlayToNavigation();
+
+			Program.Input("click ENG_border");
+			Program.Input("click OnPopupButton02Clicked");
+			Assert.Equal("MapBorderPointAskFriendsPopupState", State(map));
+			Assert.NotNull(Find<MapBorderPointAskFriendsPopup>());
+			Program.Input("click OnCloseButtonClicked");
+			Assert.NotNull(Find<MapUnlockedBorderPointPopup>());
+			Program.Input("click OnCloseButtonClicked");
+
+			Program.Input("click ITA_border");
+			Assert.NotNull(Find<MapComingSoonBorderPointPopup>());
+		}
+	}
+
+	[Fact]
 	public void Explore()
 	{
 		string script = Environment.GetEnvironmentVariable("MAP_EXPLORE");
