@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -51,22 +50,6 @@ public class MapTests
 		Assert.True(Engine.RunUntil(() => (map = UnityEngine.Object.FindObjectOfType<MapMediator>()) != null && map.IsReady && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching(), 600));
 		Program.Input("frames 30");
 		return map;
-	}
-
-	private static string Screen()
-	{
-		TextWriter console = Console.Out;
-		StringWriter screen = new StringWriter();
-		Console.SetOut(screen);
-		try
-		{
-			Program.Input("screen");
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return screen.ToString();
 	}
 
 	private static T Find<T>() where T : Component
@@ -375,41 +358,6 @@ public class MapTests
 
 			Program.Input("click ITA_border");
 			Assert.NotNull(Find<MapComingSoonBorderPointPopup>());
-		}
-	}
-
-	[Fact]
-	public void Explore()
-	{
-		string script = Environment.GetEnvironmentVariable("MAP_EXPLORE");
-		if (script == null) return;
-		TestServer server = Environment.GetEnvironmentVariable("MAP_SERVER") != null ? new TestServer(request => null) : null;
-		SaveGame save = BootPastTutorial(server);
-		save.Clues = 20;
-		foreach (string l in (Environment.GetEnvironmentVariable("MAP_OPEN") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
-		{
-			save.FindLocationStatus(l).State = SaveGame.LocationState.FullyUnlocked;
-			save.SetCurrentLocationName(l);
-		}
-		PlayToMap();
-		StringWriter log = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(log);
-		try
-		{
-			foreach (string line in script.Split(';'))
-			{
-				Console.WriteLine("> " + line);
-				Program.Input(line);
-				MapMediator m = UnityEngine.Object.FindObjectOfType<MapMediator>();
-				SaveGame sg = SingletonManager.Get<SaveGameBehaviour>().Data;
-				Console.WriteLine("# level " + Application.loadedLevelName + " state " + (m == null ? "-" : typeof(MapMediator).GetField("m_currentState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(m)?.GetType().Name) + " tut " + sg.CurrentTutorialState + " cur " + sg.CurrentLocationName + " clues " + sg.Clues + " pgc " + sg.PremiumCurrency + " energy " + sg.Energy + " " + string.Join(",", sg.GetLocationStatuses().Where(x => x.State != SaveGame.LocationState.Locked).Select(x => x.Name + ":" + x.State)));
-			}
-		}
-		finally
-		{
-			Console.SetOut(console);
-			File.WriteAllText("/tmp/mapgen/out.txt", log.ToString());
 		}
 	}
 }
