@@ -221,6 +221,27 @@ public class MapTests
 	}
 
 	[Fact]
+	public void TheNextCountdownRewardComesOnceItsDurationHasPassedAndFliesItsClueToTheCounter()
+	{
+		using (TestServer server = new TestServer(request => null))
+		{
+			SaveGame save = BootPastTutorial(server);
+			save.IsCountDownRewardEnabled = true;
+			save.CurrentCountDownRewardIndex = -1;
+			save.NextCountDownRewardIndex = 1;
+			// The last reward was collected more than a day (its duration) ago.
+			save.LastCountDownRewardParsedTimeUTC = SetupNetworking.ServerTimeUtcNow.AddDays(-1).AddMinutes(-1);
+			PlayToNavigation();
+			Assert.True(Engine.RunUntil(() => GameObject.Find("m_collectButton") != null, 300));
+			int clues = save.Clues;
+			Program.Input("click OnCollectButtonClicked");
+			Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<MapCluePiece>() != null, 30));
+			Assert.True(Engine.RunUntil(() => save.Clues == clues + 1, 300));
+			Assert.Equal((clues + 1).ToString(), Label(Find<MapClueDisplay>(), "m_label"));
+		}
+	}
+
+	[Fact]
 	public void ScheduledCharacterChallengeArrivesOnTheMapOnceItsTimeHasPassed()
 	{
 		SaveGame save = BootPastTutorial();
