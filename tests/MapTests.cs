@@ -201,13 +201,15 @@ public class MapTests
 		using (TestServer server = new TestServer(request => null))
 		{
 			SaveGame save = BootPastTutorial(server);
-			int energy = save.Energy, clues = save.Clues, coins = save.PremiumCurrency;
+			int energy = save.Energy;
 			MapMediator map = PlayToNavigation();
 			Assert.True(Engine.RunUntil(() => GameObject.Find("m_collectButton") != null, 120));
 
+			// The first reward: 20 energy, flown piece by piece into the energy counter.
 			Program.Input("click OnCollectButtonClicked");
-			Assert.True(Engine.RunUntil(() => save.Energy + save.Clues + save.PremiumCurrency > energy + clues + coins && UnityEngine.Object.FindObjectsOfType<MapEnergyPiece>().Length + UnityEngine.Object.FindObjectsOfType<MapCluePiece>().Length + UnityEngine.Object.FindObjectsOfType<MapCoinPiece>().Length == 0, 600));
-			Assert.Equal(save.Energy.ToString(), GameObject.Find("m_energyLabel").GetComponent<UILabel>().text);
+			Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<MapEnergyPiece>() != null, 30));
+			Assert.True(Engine.RunUntil(() => save.Energy == energy + 20, 600));
+			Assert.Equal((energy + 20).ToString(), GameObject.Find("m_energyLabel").GetComponent<UILabel>().text);
 			Assert.Null(GameObject.Find("m_collectButton"));
 
 			Program.Input("click MapEnergyDisplay");
@@ -357,7 +359,7 @@ public class MapTests
 	}
 
 	[Fact]
-	public void AskingFriendsAtABorderNeedsTheNetworkAndTheLastBorderIsComingSoon()
+	public void OnlineABorderAsksFriendsAndTheLastBorderIsComingSoon()
 	{
 		using (TestServer server = new TestServer(request => null))
 		{
