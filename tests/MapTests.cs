@@ -123,6 +123,43 @@ public class MapTests
 		Assert.Equal("Map", Application.loadedLevelName);
 	}
 
+	[Fact]
+	public void InTheTutorialTheArrowedBankIsUnlockedWithCluesAndReachedOnceItsTrackIsBuilt()
+	{
+		SaveGame save = BootToTitle();
+		save.SetTutorialState(SaveGame.TutorialState.UnlockTheBankArrowOnMapAuto);
+		save.Clues = 3;
+		MapMediator map = PlayToMap();
+		Assert.NotNull(Find<HOSTutorialArrowPopup>());
+
+		// Only the arrowed location answers; its popup has no way out but unlocking.
+		Program.Input("click ENG_towerLondon");
+		Assert.Equal("MapNavigationState", State(map));
+		Program.Input("click ENG_bankVault");
+		Program.Input("frames 30");
+		Assert.Equal("3/3", Label(Find<MapLockedLocationPopup>(), "m_clueNumberLabel"));
+		Program.Input("click OnCloseButtonClicked");
+		Assert.NotNull(Find<MapLockedLocationPopup>());
+		Program.Input("click OnMainButtonClicked");
+		Assert.True(Engine.RunUntil(() => State(map) == "MapNavigationState", 300));
+		Assert.Equal(0, save.Clues);
+		Assert.Equal(SaveGame.LocationState.UnlockedWithClues, StateOf("ENG_bankVault"));
+		Assert.Equal(SaveGame.TutorialState.BankUnlockedWithCluesArrow, save.CurrentTutorialState);
+		Assert.NotNull(Find<HOSTutorialArrowPopup>());
+
+		// Later, the track to the bank built: the arrow takes the player there by train.
+		save.SetTutorialState(SaveGame.TutorialState.BuildingTracksToBank);
+		save.StartBuildingTrackToLocation("ENG_bankVault");
+		save.FindLocationStatus("ENG_bankVault").TrackBuildingStartParsedTime = SetupNetworking.ServerTimeUtcNow.AddMinutes(-6);
+		Program.Input("frames 2");
+		Assert.Equal(SaveGame.TutorialState.TracksToBankFinished, save.CurrentTutorialState);
+		Program.Input("click ENG_bankVault");
+		Assert.Equal(Text("MAP_LetsGoButton"), Label(Find<MapLockedLocationPopup>(), "m_buttonLabel"));
+		Program.Input("click OnMainButtonClicked");
+		Assert.True(Engine.RunUntil(() => save.CurrentTutorialState == SaveGame.TutorialState.BankVaultIntroDialogue, 600));
+		Assert.Equal(SaveGame.LocationState.FullyUnlocked, StateOf("ENG_bankVault"));
+	}
+
 	private static float TrackCutOff(string locationName)
 	{
 		return GameObject.Find("Track_" + locationName).GetComponent<Renderer>().material.GetFloat("_TrackCutOff");
@@ -196,7 +233,7 @@ public class MapTests
 	}
 
 	[Fact]
-	public void CountdownRewardIsCollectedIntoTheCountersAndTheCountersOpenTheShop()
+	public void CountdownRewardIsCollectedIntoTheCountersAndTheCountersAndMenuTabOpenTheShop()
 	{
 		using (TestServer server = new TestServer(request => null))
 		{
@@ -218,6 +255,10 @@ public class MapTests
 			Program.Input("click OnCloseButtonClicked");
 			Assert.Equal("MapNavigationState", State(map));
 			Program.Input("click MapPremiumCurrencyDisplay");
+			Assert.Equal("MapShopPopupState", State(map));
+			Program.Input("click OnCloseButtonClicked");
+			// And so does the menu tab's shop button.
+			Program.Input("click OnShopButtonClicked");
 			Assert.Equal("MapShopPopupState", State(map));
 		}
 	}
