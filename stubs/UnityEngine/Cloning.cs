@@ -113,7 +113,12 @@ namespace UnityEngine
 
 			foreach (Transform child in source.transform.Internal_children.ToArray())
 			{
-				CloneHierarchy(child.gameObject, clone, map, pairs);
+				// A prefab asset that the scene data keeps under its user is no part of the copy:
+				// the copy refers to the asset, as a reference to a prefab does.
+				if (!child.gameObject.Internal_isPrefab)
+				{
+					CloneHierarchy(child.gameObject, clone, map, pairs);
+				}
 			}
 			return clone;
 		}
