@@ -1,6 +1,7 @@
 using System.Linq;
 using Belviro.Core;
 using HSecrets;
+using HSecrets.PowerUps;
 using UnityEngine;
 using Xunit;
 
@@ -16,7 +17,27 @@ public class HiddenObjectTests
 		return Object.FindObjectOfType<HOSMediator>();
 	}
 
-	// A new game booted to the title screen, its save game loaded, for the test to set up.
+	private static bool IsSwitching()
+	{
+		return SingletonManager.Get<SceneManager>().IsSwitching();
+	}
+
+	private static string Label(string name)
+	{
+		UILabel label = Object.FindObjectsOfType<UILabel>().LastOrDefault(candidate => candidate.name == name && candidate.gameObject.activeInHierarchy);
+		return label != null ? label.text : null;
+	}
+
+	private static void Input(params string[] lines)
+	{
+		foreach (string line in lines)
+		{
+			Program.Input(line);
+		}
+	}
+
+	// A new game booted to the title screen, its save game loaded for the test to set up; Play
+	// then takes it to the map, which goes on as the save game's progress says.
 	private static void BootToTitle()
 	{
 		World.Fresh();
@@ -24,27 +45,123 @@ public class HiddenObjectTests
 		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 1, 1000));
 	}
 
-	// Play on the title: the map, which goes on as the save game's progress says.
-	private static void Play()
+	private static void PlayToTheMap()
 	{
 		Program.Input("click OnPlayClicked");
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Map" && !SingletonManager.Get<SceneManager>().IsSwitching(), 600));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Map" && !IsSwitching(), 600));
 	}
 
 	private static void WaitForRound(string level)
 	{
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == level && Round() != null && Round().IsReady, 600));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == level && Round() != null && Round().IsReady && !IsSwitching(), 600));
+	}
+
+	// A round past the tutorial at the train station in the given mode, started as the map's
+	// unlocked location popup starts it.
+	private static void StartRoundPastTheTutorial(HOSMediator.GameMode mode)
+	{
+		BootToTitle();
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
+		PlayToTheMap();
+		LocationHelper.SetCurrentLocation("ENG_trainStation");
+		SingletonManager.Get<GameState>().GameMode = mode;
+		Object.FindObjectOfType<MapMediator>().StartHiddenObjectSceneTransition();
+		WaitForRound("ENG_trainStation");
+	}
+
+	private static void PlayFromTheStartPopup()
+	{
+		Program.Input("click OnMainButtonClicked");
+		Assert.True(Engine.RunUntil(() => Round().IsInPlayingGameState() && Object.FindObjectOfType<HOSRoundAnticipationPopup>() == null, 300));
+	}
+
+	// The name of an item to find, once the list shows one.
+	private static string ActiveItem()
+	{
+		Assert.True(Engine.RunUntil(() => Round().GetActiveItemForAutoPlayer() != null, 200));
+		return Round().GetActiveItemForAutoPlayer().name;
 	}
 
 	[Fact]
-	public void TheTrainStationTutorialRoundStartsFromTheMap()
+	public void TheTrainStationTutorialRoundTakesThePlayerFromTheUmbrellaThroughTheHintToTheRest()
 	{
 		BootToTitle();
-		Play();
-		// The train station's click on the map starts the intro dialogue; its end starts the round.
+		PlayToTheMap();
+		// The train station's click on the new game's map starts the intro dialogue; its end
+		// starts the round.
 		TutorialHelper.SetTutorialState(SaveGame.TutorialState.IntroDialogue);
 		Program.Input("click OnDialogueSceneFinished");
 		WaitForRound("ENG_trainStation");
-		Program.Input("screen");
+		Assert.Equal("Ready?", Label("m_messageLabel"));
+
+		PlayFromTheStartPopup();
+		Assert.Equal(SaveGame.TutorialState.TrainStationHOSFindFirstItem, TutorialHelper.GetTutorialState());
+		Assert.NotNull(Object.FindObjectOfType<HOSTutorialBoxPopup>());
+		// Only the umbrella counts, and a miss costs nothing yet.
+		Input("click jamjar_1", "click umbrella_1", "frames 60");
+		Assert.Equal("150", Label("m_scoreLabel"));
+		Assert.Equal(SaveGame.TutorialState.TrainStationHOSHintSystem, TutorialHelper.GetTutorialState());
+
+		// The arrow points at the hint meter; the hinted item is the next to find.
+		Assert.NotNull(Object.FindObjectOfType<HOSTutorialArrowPopup>());
+		string hinted = ActiveItem();
+		Input("click OnHintSystemClicked", "click " + hinted, "frames 60");
+		Assert.Equal(SaveGame.TutorialState.TrainStationHOSFindRemainingItemsInfoBox, TutorialHelper.GetTutorialState());
+
+		Input("click OnButtonClicked", "frames 5");
+		Assert.Equal(SaveGame.TutorialState.TrainStationHOSFindRemainingItems, TutorialHelper.GetTutorialState());
+		Assert.Null(Object.FindObjectOfType<HOSTutorialBoxPopup>());
+
+		// The round ends when its time is up; the tutorial round wins its clue.
+		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState(), 3000));
+		Assert.True(Engine.RunUntil(() => Label("m_cluePercentLabel") != null, 600));
+		Assert.Equal(SaveGame.TutorialState.TrainStationCongratulations, TutorialHelper.GetTutorialState());
+		Assert.Equal(1, Save().Clues);
+	}
+
+	[Fact]
+	public void ARoundFromTheMapSpendsEnergyScoresItsItemsAndGoesBackToTheMap()
+	{
+		BootToTitle();
+		int energy = Save().Energy;
+		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo);
+		Assert.Equal(energy - 10, Save().Energy);
+		Assert.Equal("Train Station", Label("m_titleLabel"));
+
+		PlayFromTheStartPopup();
+		Assert.Equal("2:00", Label("m_timeLabel"));
+		// Each find scores the base score and the combo score times the multiplier so far.
+		Input("click " + ActiveItem(), "frames 40");
+		Assert.Equal("150", Label("m_scoreLabel"));
+		Input("click " + ActiveItem(), "frames 40");
+		Assert.Equal("350", Label("m_scoreLabel"));
+
+		// Every item found ends the round with a clean sweep, then the results.
+		while (Engine.RunUntil(() => Round().GetActiveItemForAutoPlayer() != null, 100))
+		{
+			Input("click " + ActiveItem());
+		}
+		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState() && Label("m_cluePercentLabel") != null, 1200));
+		Assert.True(Save().FindLocationStatus("ENG_trainStation").HasAchievedCleanSweep);
+		Assert.True(Save().FindLocationStatus("ENG_trainStation").HighScore > 350);
+		Assert.NotNull(Object.FindObjectOfType<HOSScorePanel>());
+
+		Input("click OnSkipButtonPressed");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Map" && !IsSwitching(), 600));
+	}
+
+	[Fact]
+	public void AWrongClickCostsTheModesPenaltyAndTheRoundEndsWhenItsTimeRunsOut()
+	{
+		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo);
+		PlayFromTheStartPopup();
+		float before = Round().GetRoundTimer().GetRoundTimeFloat(Round());
+		Input("click Background");
+		Assert.InRange(Round().GetRoundTimer().GetRoundTimeFloat(Round()), before - 2.1f, before - 1.9f);
+
+		Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<HOSRoundOverPopup>() != null, 4000));
+		Assert.Equal("0:00", Label("m_timeLabel"));
+		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState(), 600));
+		Assert.False(Save().FindLocationStatus("ENG_trainStation").HasAchievedCleanSweep);
 	}
 }
