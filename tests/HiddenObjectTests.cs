@@ -56,11 +56,10 @@ public class HiddenObjectTests
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == level && Round() != null && Round().IsReady && !IsSwitching(), 600));
 	}
 
-	// A round past the tutorial at the train station in the given mode, started as the map's
-	// unlocked location popup starts it.
+	// From the title: a round past the tutorial at the train station in the given mode, started as
+	// the map's unlocked location popup starts it.
 	private static void StartRoundPastTheTutorial(HOSMediator.GameMode mode)
 	{
-		BootToTitle();
 		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
 		PlayToTheMap();
 		LocationHelper.SetCurrentLocation("ENG_trainStation");
@@ -153,6 +152,7 @@ public class HiddenObjectTests
 	[Fact]
 	public void AWrongClickCostsTheModesPenaltyAndTheRoundEndsWhenItsTimeRunsOut()
 	{
+		BootToTitle();
 		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo);
 		PlayFromTheStartPopup();
 		float before = Round().GetRoundTimer().GetRoundTimeFloat(Round());
@@ -163,5 +163,89 @@ public class HiddenObjectTests
 		Assert.Equal("0:00", Label("m_timeLabel"));
 		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState(), 600));
 		Assert.False(Save().FindLocationStatus("ENG_trainStation").HasAchievedCleanSweep);
+	}
+
+	[Fact]
+	public void PowerUpsChosenBeforeTheRoundComeFromTheSaveGamesStockAndWorkInTheRound()
+	{
+		BootToTitle();
+		// Power-ups come once the tower of London is open and their intro has been seen.
+		Save().FindLocationStatus("ENG_towerLondon").State = SaveGame.LocationState.FullyUnlocked;
+		Save().ShouldShowPowerUpIntro = false;
+		int stock = Save().GetNumberOfPowerUpsAvaliable(PowerUpType.TimeFreeze);
+		Assert.True(stock > 0);
+		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo);
+		Assert.NotNull(Object.FindObjectOfType<PowerUpSelectionPopup>());
+
+		// The list's first slot is the time freeze; chosen, it takes a marble, and play starts
+		// the round without the ready popup.
+		Input("click OnClicked PowerUpSlot1", "click OnMainButtonClicked");
+		Assert.Equal(stock - 1, Save().GetNumberOfPowerUpsAvaliable(PowerUpType.TimeFreeze));
+		Assert.True(Engine.RunUntil(() => Round().IsInPlayingGameState(), 300));
+
+		// Its button at the first locator starts it with the round (and hides): the round timer
+		// stands still while it lasts, then runs.
+		Assert.NotNull(GameObject.Find("PowerUp1").GetComponentsInChildren<HOSPowerUpButton>(true).SingleOrDefault());
+		Assert.True(Round().IsTimeFreezeActive());
+		Input("frames 60");
+		Assert.Equal("2:00", Label("m_timeLabel"));
+		Assert.True(Engine.RunUntil(() => !Round().IsTimeFreezeActive(), 400));
+		Input("frames 60");
+		Assert.NotEqual("2:00", Label("m_timeLabel"));
+	}
+
+	[Fact]
+	public void ReplayFromTheScorePanelAtAFullyCluedLocationOffersTheGameModesAndPlaysTheChosenOne()
+	{
+		BootToTitle();
+		Save().FindLocationStatus("ENG_trainStation").CluesEarnt = 5f;
+		int energy = Save().Energy;
+		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo);
+		PlayFromTheStartPopup();
+		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState(), 5000));
+
+		Input("frames 300", "click OnReplayButtonPressed");
+		Assert.NotNull(Object.FindObjectOfType<GameModePopup>());
+		// The second button is the chain reaction mode, with its item timer and wheel.
+		Input("click OnPopupButton02Clicked");
+		Assert.Equal(HOSMediator.GameMode.ChainReaction, SingletonManager.Get<GameState>().GameMode);
+		Assert.True(Engine.RunUntil(() => Round() != null && Round().IsReady && !IsSwitching() && Application.loadedLevelName == "HOS_BaseScene", 600));
+		Assert.Equal(energy - 20, Save().Energy);
+		Assert.NotNull(Object.FindObjectOfType<HOSItemTimer>());
+		Assert.NotNull(Object.FindObjectOfType<HOSChainReactionWheel>());
+	}
+
+	[Fact]
+	public void AClueThatNeedsAChallengeShowsTheChallengeBeforeTheRound()
+	{
+		BootToTitle();
+		// The train station's first clue is nearly won: its last piece takes the items challenge.
+		Save().FindLocationStatus("ENG_trainStation").CluesEarnt = 0.995f;
+		Save().FindLocationStatus("ENG_trainStation").IsAttemptingCluePieceChallenge = false;
+		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo);
+		if (Object.FindObjectOfType<HOSTutorialBoxPopup>() != null)
+		{
+			Input("click OnButtonClicked");
+		}
+		Assert.NotNull(Object.FindObjectOfType<CluePieceChallengePopup>());
+		Assert.True(ChallengeHelper.IsAttemptingCluePieceChallenge());
+
+		Input("click OnButtonClicked");
+		Assert.Null(Object.FindObjectOfType<CluePieceChallengePopup>());
+		Assert.NotNull(Object.FindObjectOfType<HOSRoundStartPopup>());
+	}
+
+	[Fact]
+	public void TheBackKeyInARoundAsksFirstAndItsFirstButtonLeavesForTheMap()
+	{
+		BootToTitle();
+		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo);
+		PlayFromTheStartPopup();
+		Input("key Escape", "frames 1");
+		Assert.NotNull(Object.FindObjectOfType<SettingsMenuConfirmationPopup>());
+		Assert.Equal(0f, Time.timeScale);
+
+		Input("click OnButton01Clicked");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Map" && !IsSwitching(), 600));
 	}
 }

@@ -40,7 +40,9 @@ namespace HSecrets
 
         public void UpdateRoundTimer(HOSMediator mediator)
         {
-            if(m_hasRunOut || m_isTimeFreezeActive)
+            // The freeze ends with the power-up's own time: a button that started it with the
+            // round is hidden, so it never tells the timer that the freeze is over.
+            if(m_hasRunOut || (m_isTimeFreezeActive && mediator.IsTimeFreezeActive()))
             {
                 return;
             }
