@@ -56,16 +56,25 @@ public class HiddenObjectTests
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == level && Round() != null && Round().IsReady && !IsSwitching(), 600));
 	}
 
-	// From the title: a round past the tutorial at the train station in the given mode, started as
-	// the map's unlocked location popup starts it.
-	private static void StartRoundPastTheTutorial(HOSMediator.GameMode mode)
+	// From the title: a round past the tutorial at the location in the given mode, started as the
+	// map's unlocked location popup starts it.
+	private static void StartRoundPastTheTutorial(HOSMediator.GameMode mode, string location = "ENG_trainStation")
 	{
 		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
 		PlayToTheMap();
-		LocationHelper.SetCurrentLocation("ENG_trainStation");
+		LocationHelper.SetCurrentLocation(location);
 		SingletonManager.Get<GameState>().GameMode = mode;
 		Object.FindObjectOfType<MapMediator>().StartHiddenObjectSceneTransition();
-		WaitForRound("ENG_trainStation");
+		WaitForRound(location);
+	}
+
+	// Finds every item the list shows until the round is over.
+	private static void FindAllItems()
+	{
+		while (Engine.RunUntil(() => Round().GetActiveItemForAutoPlayer() != null, 100))
+		{
+			Input("click " + ActiveItem());
+		}
 	}
 
 	private static void PlayFromTheStartPopup()
@@ -135,11 +144,15 @@ public class HiddenObjectTests
 		Input("click " + ActiveItem(), "frames 40");
 		Assert.Equal("350", Label("m_scoreLabel"));
 
-		// Every item found ends the round with a clean sweep, then the results.
-		while (Engine.RunUntil(() => Round().GetActiveItemForAutoPlayer() != null, 100))
+		// The fifth find brings the narrator's first line.
+		for (int find = 3; find <= 5; find++)
 		{
 			Input("click " + ActiveItem());
 		}
+		Assert.True(Engine.RunUntil(() => Label("m_narratorLabel") == "Good start!", 60));
+
+		// Every item found ends the round with a clean sweep, then the results.
+		FindAllItems();
 		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState() && Label("m_cluePercentLabel") != null, 1200));
 		Assert.True(Save().FindLocationStatus("ENG_trainStation").HasAchievedCleanSweep);
 		Assert.True(Save().FindLocationStatus("ENG_trainStation").HighScore > 350);
@@ -216,13 +229,15 @@ public class HiddenObjectTests
 	}
 
 	[Fact]
-	public void AClueThatNeedsAChallengeShowsTheChallengeBeforeTheRound()
+	public void AClueThatNeedsAChallengeShowsItBeforeTheRoundAndIsWonByReachingItsTarget()
 	{
 		BootToTitle();
-		// The train station's first clue is nearly won: its last piece takes the items challenge.
-		Save().FindLocationStatus("ENG_trainStation").CluesEarnt = 0.995f;
-		Save().FindLocationStatus("ENG_trainStation").IsAttemptingCluePieceChallenge = false;
-		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo);
+		// The bank vault's first clue is nearly won: its last piece takes the challenge of finding
+		// 20 items.
+		SaveGame.LocationStatus bank = Save().FindLocationStatus("ENG_bankVault");
+		bank.State = SaveGame.LocationState.FullyUnlocked;
+		bank.CluesEarnt = 0.995f;
+		StartRoundPastTheTutorial(HOSMediator.GameMode.Combo, "ENG_bankVault");
 		if (Object.FindObjectOfType<HOSTutorialBoxPopup>() != null)
 		{
 			Input("click OnButtonClicked");
@@ -233,6 +248,30 @@ public class HiddenObjectTests
 		Input("click OnButtonClicked");
 		Assert.Null(Object.FindObjectOfType<CluePieceChallengePopup>());
 		Assert.NotNull(Object.FindObjectOfType<HOSRoundStartPopup>());
+
+		PlayFromTheStartPopup();
+		FindAllItems();
+		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState(), 1200));
+		Assert.Equal(1f, bank.CluesEarnt, 3);
+		Assert.Equal(1, Save().Clues);
+		Assert.False(ChallengeHelper.IsAttemptingCluePieceChallenge());
+	}
+
+	[Fact]
+	public void InChainReactionFoundItemsScoreOnlyWhenTheItemTimerEndsTheChain()
+	{
+		BootToTitle();
+		StartRoundPastTheTutorial(HOSMediator.GameMode.ChainReaction);
+		PlayFromTheStartPopup();
+		Input("click " + ActiveItem());
+		Input("click " + ActiveItem());
+		Assert.Equal("0", Label("m_scoreLabel"));
+
+		// The item timer runs from the first find; its end sets the chain off, and each item in
+		// it scores with the chain's multiplier: 2 x (100 + 50 x 2).
+		Assert.True(Engine.RunUntil(() => Label("m_scoreLabel") != "0", 600));
+		Input("frames 120");
+		Assert.Equal("400", Label("m_scoreLabel"));
 	}
 
 	[Fact]
