@@ -128,6 +128,35 @@ public class HiddenObjectTests
 	}
 
 	[Fact]
+	public void TheBankVaultTutorialRoundForcesItsFirstItemsAndHoldsTheTimeUntilItsBoxIsClosed()
+	{
+		BootToTitle();
+		// The tracks to the bank are built, and its intro dialogue ends with the arrow on its
+		// unlocked location popup's play button.
+		Save().FindLocationStatus("ENG_bankVault").State = SaveGame.LocationState.FullyUnlocked;
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.BuildingTracksToBank);
+		PlayToTheMap();
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.BankVaultIntroDialogue);
+		Program.Input("click OnDialogueSceneFinished");
+		Assert.NotNull(Object.FindObjectOfType<MapUnlockedLocationPopup>());
+		Assert.NotNull(Object.FindObjectOfType<HOSTutorialArrowPopup>());
+		Input("click OnPopupMainButtonClicked");
+		Assert.Equal(SaveGame.TutorialState.BankVaultHOS1_Started, TutorialHelper.GetTutorialState());
+		WaitForRound("ENG_bankVault");
+
+		PlayFromTheStartPopup();
+		Assert.Equal("magnifyingglass_1", ActiveItem());
+		Assert.NotNull(Object.FindObjectOfType<HOSTutorialBoxPopup>());
+		string time = Label("m_timeLabel");
+		Input("frames 60");
+		Assert.Equal(time, Label("m_timeLabel"));
+
+		Input("click OnButtonClicked", "frames 60");
+		Assert.Equal(SaveGame.TutorialState.NeedMoreCluesDialogueArrow, TutorialHelper.GetTutorialState());
+		Assert.NotEqual(time, Label("m_timeLabel"));
+	}
+
+	[Fact]
 	public void ARoundFromTheMapSpendsEnergyScoresItsItemsAndGoesBackToTheMap()
 	{
 		BootToTitle();
