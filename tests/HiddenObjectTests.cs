@@ -287,6 +287,29 @@ public class HiddenObjectTests
 	}
 
 	[Fact]
+	public void TheCluePiecesPromptAtTheBankSendsThePlayerToARoundAtTheTrainStation()
+	{
+		BootToTitle();
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
+		Save().FindLocationStatus("ENG_bankVault").State = SaveGame.LocationState.FullyUnlocked;
+		Save().FindLocationStatus("ENG_bankVault").CluesEarnt = 2.5f;
+		Save().FindLocationStatus("ENG_trainStation").CluesEarnt = 1.5f;
+		PlayToTheMap();
+		Input("click OnCloseButtonClicked");
+
+		Object.FindObjectOfType<MapMediator>().OnLocationClicked("ENG_bankVault");
+		Assert.NotNull(Object.FindObjectOfType<CluePiecesPromptPopup>());
+		Input("click OnPopupButton01Clicked");
+		Assert.Null(Object.FindObjectOfType<CluePiecesPromptPopup>());
+		Assert.Equal("ENG_trainStation", LocationHelper.GetCurrentLocationName());
+		Assert.NotNull(Object.FindObjectOfType<MapUnlockedLocationPopup>());
+
+		Input("click OnMainButtonClicked");
+		WaitForRound("ENG_trainStation");
+		Assert.Equal(HOSMediator.GameMode.ChainReaction, SingletonManager.Get<GameState>().GameMode);
+	}
+
+	[Fact]
 	public void InChainReactionFoundItemsScoreOnlyWhenTheItemTimerEndsTheChain()
 	{
 		BootToTitle();
