@@ -173,8 +173,13 @@ public class HiddenObjectTests
 		Input("click " + ActiveItem(), "frames 40");
 		Assert.Equal("350", Label("m_scoreLabel"));
 
-		// The fifth find brings the narrator's first line.
-		for (int find = 3; find <= 5; find++)
+		// The Blue Toad hides in each location until found: he scores nothing but a combo step.
+		Input("click toadlogo", "frames 10");
+		Assert.True(Save().FindLocationStatus("ENG_trainStation").HasCompletedBlueToadChallenge);
+		Assert.Equal("350", Label("m_scoreLabel"));
+
+		// The fifth find (the toad counts) brings the narrator's first line.
+		for (int find = 4; find <= 5; find++)
 		{
 			Input("click " + ActiveItem());
 		}
