@@ -128,6 +128,24 @@ public class HiddenObjectTests
 	}
 
 	[Fact]
+	public void AGameLeftInTheTutorialRoundGoesBackToItFromTheMap()
+	{
+		BootToTitle();
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.TrainStationHOSHintSystem);
+		Program.Input("click OnPlayClicked");
+		WaitForRound("ENG_trainStation");
+		Assert.Equal(SaveGame.TutorialState.TrainStationHOSStarted, TutorialHelper.GetTutorialState());
+		Assert.Equal("Ready?", Label("m_messageLabel"));
+
+		// The round starts from its first step again, and the back key leaves it the same way.
+		PlayFromTheStartPopup();
+		Assert.Equal("umbrella_1", ActiveItem());
+		Input("key Escape", "frames 1", "click OnButton01Clicked");
+		WaitForRound("ENG_trainStation");
+		Assert.Equal(SaveGame.TutorialState.TrainStationHOSStarted, TutorialHelper.GetTutorialState());
+	}
+
+	[Fact]
 	public void TheBankVaultTutorialRoundForcesItsFirstItemsAndHoldsTheTimeUntilItsBoxIsClosed()
 	{
 		BootToTitle();

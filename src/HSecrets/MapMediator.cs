@@ -523,6 +523,8 @@ namespace HSecrets
                 case SaveGame.TutorialState.TrainStationHOSFindRemainingItemsInfoBox:
                 case SaveGame.TutorialState.TrainStationHOSFindRemainingItems:
                 {
+                    // A round left part way (restart or back key) starts again from its first step.
+                    TutorialHelper.SetTutorialState(SaveGame.TutorialState.TrainStationHOSStarted);
                     LocationHelper.SetCurrentLocation("ENG_trainStation");
                     GameState gameState = SingletonManager.Get<GameState>();
                     gameState.GameMode = LocationHelper.GetCurrentLocationGameMode();
@@ -1505,10 +1507,22 @@ namespace HSecrets
         #region Scenes
 
         /// <summary>
-        /// The level and energy have been settled by the transition state; this leaves the map.
+        /// The level and energy have been settled by the transition state; this leaves the map,
+        /// once the map's own scene switch is over (a tutorial round resumed after a restart is
+        /// asked for while the map is still coming in).
         /// </summary>
         public void StartHiddenObjectSceneFromMap()
         {
+            StartCoroutine(StartHiddenObjectSceneFromMapCoroutine());
+        }
+
+        private IEnumerator StartHiddenObjectSceneFromMapCoroutine()
+        {
+            while(IsSceneSwitching())
+            {
+                yield return null;
+            }
+
             string levelName = GetHOSTransitionLevelToLoadName();
 
             GameState gameState = SingletonManager.Get<GameState>();
