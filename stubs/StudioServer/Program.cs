@@ -75,6 +75,9 @@ namespace StudioServer
 		private readonly List<Player> m_players = new List<Player>();
 		public readonly string Address;
 
+		/// <summary>Each request's method and path, in the order they came.</summary>
+		public readonly List<string> Requests = new List<string>();
+
 		private Server(int port, string gameDataFile)
 		{
 			m_gameDataFile = gameDataFile;
@@ -303,8 +306,12 @@ namespace StudioServer
 			}
 		}
 
-		private static void Reply(HttpListenerContext context, int status, string body)
+		private void Reply(HttpListenerContext context, int status, string body)
 		{
+			lock (Requests)
+			{
+				Requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
+			}
 			context.Response.StatusCode = status;
 			if (body != null)
 			{

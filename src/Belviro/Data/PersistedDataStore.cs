@@ -7,7 +7,8 @@ using System.Text;
 namespace Belviro.Data
 {
 	/// <summary>
-	/// Data of type T kept in the player prefs under three keys (PersistedDataStoreKeys) named
+	/// Data of type T kept in the player prefs (through the PlayerPrefsManager, whose provider keeps
+	/// the cloud copy in step) under three keys (PersistedDataStoreKeys) named
 	/// after the store: the version of the data, when it was last saved (UTC), and the data as
 	/// encrypted JSON. The data value starts with a hash of the stored text salted with
 	/// DataHashCode, so text changed outside the game is refused on Load.
@@ -105,7 +106,7 @@ namespace Belviro.Data
 			}
 
 			string dataKey = GetPlayerPrefsKey(PersistedDataStoreKeys.Data);
-			string storedData = UnityEngine.PlayerPrefs.HasKey(dataKey) ? UnityEngine.PlayerPrefs.GetString(dataKey) : string.Empty;
+			string storedData = PlayerPrefs.PlayerPrefsManager.HasKey(dataKey) ? PlayerPrefs.PlayerPrefsManager.GetString(dataKey) : string.Empty;
 			if (string.IsNullOrEmpty(storedData))
 			{
 				Logging.Log(Name + ": Nothing saved, starting with new data");
@@ -117,7 +118,7 @@ namespace Belviro.Data
 			string data = RemoveHash(storedData);
 
 			string versionKey = GetPlayerPrefsKey(PersistedDataStoreKeys.Version);
-			int storedVersion = UnityEngine.PlayerPrefs.HasKey(versionKey) ? UnityEngine.PlayerPrefs.GetInt(versionKey) : 0;
+			int storedVersion = PlayerPrefs.PlayerPrefsManager.HasKey(versionKey) ? PlayerPrefs.PlayerPrefsManager.GetInt(versionKey) : 0;
 			if (storedVersion > Version)
 			{
 				throw new Exception(Name + ": The saved data has version " + storedVersion + ", which is newer than " + Version);
@@ -173,10 +174,10 @@ namespace Belviro.Data
 
 			m_lastModified = DateTime.UtcNow;
 
-			UnityEngine.PlayerPrefs.SetString(GetPlayerPrefsKey(PersistedDataStoreKeys.Data), ComputeHash(data) + HashSeparator + data);
-			UnityEngine.PlayerPrefs.SetInt(GetPlayerPrefsKey(PersistedDataStoreKeys.Version), Version);
-			UnityEngine.PlayerPrefs.SetString(GetPlayerPrefsKey(PersistedDataStoreKeys.LastModified), m_lastModified.ToString("o", CultureInfo.InvariantCulture));
-			UnityEngine.PlayerPrefs.Save();
+			PlayerPrefs.PlayerPrefsManager.SetString(GetPlayerPrefsKey(PersistedDataStoreKeys.Data), ComputeHash(data) + HashSeparator + data);
+			PlayerPrefs.PlayerPrefsManager.SetInt(GetPlayerPrefsKey(PersistedDataStoreKeys.Version), Version);
+			PlayerPrefs.PlayerPrefsManager.SetString(GetPlayerPrefsKey(PersistedDataStoreKeys.LastModified), m_lastModified.ToString("o", CultureInfo.InvariantCulture));
+			PlayerPrefs.PlayerPrefsManager.Save();
 		}
 
 		/// <summary>
@@ -304,12 +305,12 @@ namespace Belviro.Data
 		private DateTime ReadLastModified()
 		{
 			string lastModifiedKey = GetPlayerPrefsKey(PersistedDataStoreKeys.LastModified);
-			if (!UnityEngine.PlayerPrefs.HasKey(lastModifiedKey))
+			if (!PlayerPrefs.PlayerPrefsManager.HasKey(lastModifiedKey))
 			{
 				return DateTime.MinValue;
 			}
 
-			string lastModifiedText = UnityEngine.PlayerPrefs.GetString(lastModifiedKey);
+			string lastModifiedText = PlayerPrefs.PlayerPrefsManager.GetString(lastModifiedKey);
 			DateTime lastModified;
 			if (DateTime.TryParse(lastModifiedText, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out lastModified))
 			{

@@ -366,9 +366,9 @@ namespace Belviro.PlayerPrefs.Providers
             lock (m_lock)
             {
                 // do we yet have the download done?
-                if (m_data != null)
+                if (m_data != null && m_data.DataStore.ContainsKey(key))
                 {
-                    return m_data.DataStore.ContainsKey(key);
+                    return true;
                 }
             }
 

@@ -93,9 +93,18 @@ namespace Belviro.PlayerPrefs.Providers
             return UnityEngine.PlayerPrefs.HasKey(key);
         }
 
+        /// <summary>
+        /// A value set with SetInt reads as its digits, so that a copy of every key (the cloud's)
+        /// keeps it.
+        /// </summary>
         public virtual string GetString(string key)
         {
-            return UnityEngine.PlayerPrefs.GetString(key);
+            string stringValue = UnityEngine.PlayerPrefs.GetString(key, null);
+            if (stringValue == null && UnityEngine.PlayerPrefs.HasKey(key))
+            {
+                return UnityEngine.PlayerPrefs.GetInt(key).ToString(CultureInfo.InvariantCulture);
+            }
+            return stringValue ?? string.Empty;
         }
 
         public virtual void SetString(string key, string stringValue)
