@@ -176,4 +176,113 @@ public class ServerTests
 			Assert.False(SingletonManager.IsReady<SaveGameBehaviour>());
 		}
 	}
+
+	// A game past the tutorial (whose welcome back popup has been seen) on the map; the shop is
+	// then a click away.
+	private static SaveGame OnTheMap(int premiumCurrency)
+	{
+		SaveGame save = BootDevice();
+		save.SetTutorialState(SaveGame.TutorialState.Finished);
+		save.PremiumCurrency = premiumCurrency;
+		PlayerPrefs.SetString("MapWelcomeScreenDisplayedForVersion", "1.0.0");
+		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "TitleScreenHD" && SingletonManager.Get<StoreManager>().IsAvailable));
+		Program.Input("click OnPlayClicked");
+		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "Map" && UnityEngine.Object.FindObjectOfType<MapMediator>().IsInNavigationState() && !SingletonManager.Get<SceneManager>().IsSwitching()));
+		return save;
+	}
+
+	private static string Label(string name)
+	{
+		UILabel label = UnityEngine.Object.FindObjectsOfType<UILabel>().LastOrDefault(candidate => candidate.name == name && candidate.gameObject.activeInHierarchy);
+		return label != null ? label.text : null;
+	}
+
+	private static string[] ShopItems()
+	{
+		return UnityEngine.Object.FindObjectsOfType<HSecrets.Shop.ShopItems.ShopItem>().Where(item => item.gameObject.activeInHierarchy).Select(item => item.name).OrderBy(name => name, StringComparer.Ordinal).ToArray();
+	}
+
+	private static string Text(string key)
+	{
+		return SingletonManager.Get<Belviro.Localisation.LocalisationBehaviour>().GetText(key);
+	}
+
+	[Fact]
+	public void TheEnergyDisplaysShopSellsEnergyForPremiumCurrencyFromTheSave()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = OnTheMap(100);
+			Program.Input("click m_energyDisplay");
+			Program.Input("frames 2");
+			Assert.Equal(new[] { "01_icon_energy", "02_icon_energy" }, ShopItems());
+
+			Program.Input("click OnBuyItem 01_icon_energy");
+			Program.Input("click OnOkButtonClicked");
+			Assert.Equal(90, save.PremiumCurrency);
+			Assert.Equal(160, save.Energy);
+			Program.Input("click OnOkButtonClicked");
+			Assert.Equal("90", Label("m_hudPremiumCurrencyLabel"));
+			Assert.Null(UnityEngine.Object.FindObjectOfType<HSecrets.Shop.ShopPurchaseConfirmationPopup>());
+		}
+	}
+
+	[Fact]
+	public void APurchaseShortOfPremiumCurrencyIsRefusedAndLeadsToTheCurrencySection()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = OnTheMap(5);
+			Program.Input("click m_energyDisplay");
+			Program.Input("frames 2");
+			Program.Input("click OnBuyItem 01_icon_energy");
+			Program.Input("click OnOkButtonClicked");
+			Assert.Equal(5, save.PremiumCurrency);
+			Assert.Equal(110, save.Energy);
+
+			Program.Input("click OnOkButtonClicked");
+			Program.Input("frames 2");
+			Assert.Equal(new[] { "05_icon_premiumCurrency" }, ShopItems());
+		}
+	}
+
+	[Fact]
+	public void TheCurrencyDisplaysShopSellsTheCataloguesItemButBillingFailsIt()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = OnTheMap(100);
+			Program.Input("click m_premiumCurrencyDisplay");
+			Program.Input("frames 2");
+			Assert.Equal(new[] { "05_icon_premiumCurrency" }, ShopItems());
+			Assert.Equal("0.99", Label("m_realMoneyLabel"));
+
+			Program.Input("click OnBuyItem");
+			Program.Input("click OnOkButtonClicked");
+			Program.Input("frames 2");
+			Assert.Equal(Text("IAP_PurchaseFailed_Body"), Label("m_messageLabel"));
+			Assert.Equal(100, save.PremiumCurrency);
+		}
+	}
+
+	[Fact]
+	public void TheMenuTabsShopRestoresNothing()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = OnTheMap(100);
+			Program.Input("click OnShopButtonClicked");
+			Program.Input("click OnSectionButtonClicked Special");
+			Program.Input("frames 2");
+			Assert.Equal(new[] { "06_icon_removeAds", "0_GUI_restorePurchase" }, ShopItems());
+
+			Program.Input("click OnBuyItem 0_GUI_restorePurchase");
+			Program.Input("click OnYesButtonClicked");
+			Program.Input("frames 3");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<HSecrets.Shop.ShopRestorePurchasesPopup>());
+			Assert.Equal(0, SingletonManager.Get<StoreManager>().GetPurchaseCountForItem("remove_ads"));
+			Assert.False(save.AdvertDisableIAP);
+			Assert.True(GameObject.Find("m_closeButton") != null);
+		}
+	}
 }

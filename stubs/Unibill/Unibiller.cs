@@ -43,6 +43,14 @@ public static class Unibiller
 		get { return s_items.ToArray(); }
 	}
 
+	/// <summary>Stand-in only: a new run of the program (Engine.Reset) starts with Unibill not initialised.</summary>
+	internal static void Internal_Reset()
+	{
+		s_items.Clear();
+		s_purchaseCounts.Clear();
+		Initialised = false;
+	}
+
 	/// <summary>
 	/// Reads the inventory and reports SUCCESS when it lists at least one item, otherwise
 	/// INITIALISE_ERROR. Items given here are listed after the inventory's own.

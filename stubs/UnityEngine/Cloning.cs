@@ -111,9 +111,13 @@ namespace UnityEngine
 				pairs.Add(new KeyValuePair<Component, Component>(component, copy));
 			}
 
+			// A prefab kept under its user is an asset, not part of the copy: references to it stay.
 			foreach (Transform child in source.transform.Internal_children.ToArray())
 			{
-				CloneHierarchy(child.gameObject, clone, map, pairs);
+				if (!child.gameObject.Internal_isPrefab)
+				{
+					CloneHierarchy(child.gameObject, clone, map, pairs);
+				}
 			}
 			return clone;
 		}

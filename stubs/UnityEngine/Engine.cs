@@ -190,7 +190,7 @@ namespace UnityEngine
 		/// Destroys every object (with OnDisable/OnDestroy) and forgets all engine state: scene
 		/// table, loaded level, clock, frame count, coroutines, pending loads and destroys, quit
 		/// request, Application settings, registered resources and the player prefs cache (which
-		/// reloads from its file on next use).
+		/// reloads from its file on next use); billing (Unibill) is not initialised again.
 		/// </summary>
 		public static void Reset()
 		{
@@ -204,6 +204,7 @@ namespace UnityEngine
 			Application.Internal_Reset();
 			Resources.Internal_Reset();
 			PlayerPrefs.Internal_ClearCache();
+			Unibiller.Internal_Reset();
 		}
 
 		internal static void Internal_RequestQuit()
