@@ -8,6 +8,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Belviro;
 using Belviro.Core;
+using Belviro.Network.Advertising.AdvertProvider;
+using Belviro.Social;
 using HSecrets;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -283,6 +285,126 @@ public class ServerTests
 			Assert.Equal(0, SingletonManager.Get<StoreManager>().GetPurchaseCountForItem("remove_ads"));
 			Assert.False(save.AdvertDisableIAP);
 			Assert.True(GameObject.Find("m_closeButton") != null);
+		}
+	}
+
+	[Fact]
+	public void AnOlderServedTableKeepsTheBundledOneAndCachesNothing()
+	{
+		using (new StudioServerRun(StudioServerRun.GameData(new[] { "Version", "Version", "0" }, new[] { "Energy", "EnergyStartAmount", "130" })))
+		{
+			World.Fresh();
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SettingData>()));
+			Assert.True(SetupNetworking.IsNetworkReady);
+			Assert.Equal(110, SingletonManager.Get<SettingData>().EnergyStartAmount);
+			Assert.False(PlayerPrefs.HasKey("CloudProvider_Data"));
+		}
+	}
+
+	// The other device played offline and spent energy; its save was last changed the minutes
+	// given before the cloud's.
+	[Theory]
+	[InlineData(10, 100)]   // the cloud's is newer: it replaces the local one
+	[InlineData(0, 80)]     // the cloud's is older: the local one stays
+	public void ACloudSaveReplacesTheLocalOneOnlyWhenNewer(int localMinutesOlder, int energy)
+	{
+		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
+		{
+			string server = run.Server.Address;
+			Environment.SetEnvironmentVariable("GAME_SERVER", null);
+			BootDevice().DecreaseEnergy(30);
+
+			Environment.SetEnvironmentVariable("GAME_SERVER", server);
+			string otherDevice = Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH");
+			SaveGame save = BootDevice();
+			Assert.True(Uploaded(run, 1));
+			save.DecreaseEnergy(10);
+			Assert.True(Uploaded(run, 2));
+
+			PlayerPrefs.Save();
+			Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", otherDevice);
+			Engine.Reset();
+			SingletonManager.Clear();
+			PlayerPrefs.SetString("PlayerPrefsProvider_LastModified", DateTime.UtcNow.AddMinutes(-localMinutesOlder).ToString("o"));
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SaveGameBehaviour>()));
+			Assert.Equal(energy, SingletonManager.Get<SaveGameBehaviour>().Data.Energy);
+		}
+	}
+
+	[Fact]
+	public void SocialSyncGivesThePlayerTheServersIdFoundAgainFromAnotherDataFolder()
+	{
+		using (new StudioServerRun())
+		{
+			BootDevice();
+			SocialManager social = SingletonManager.Get<SocialManager>();
+			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
+			Guid userId = social.UserId;
+			Assert.NotEqual(Guid.Empty, userId);
+
+			BootDevice();
+			social = SingletonManager.Get<SocialManager>();
+			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
+			Assert.Equal(userId, social.UserId);
+		}
+	}
+
+	[Fact]
+	public void ClearedProgressLeavesNoCloudSaveForTheNextDevice()
+	{
+		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
+		{
+			SaveGame save = BootDevice();
+			Assert.True(Uploaded(run, 1));
+			save.DecreaseEnergy(10);
+			Assert.True(Uploaded(run, 2));
+
+			SocialManager social = SingletonManager.Get<SocialManager>();
+			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
+			social.StartCoroutine(social.ClearProgressCoroutine(true, true, false, true));
+			Assert.True(StudioServerRun.Until(() => Count(run, "POST /api/v1/clearprogress/VERSION/savegame") == 1));
+
+			Assert.Equal(110, BootDevice().Energy);
+		}
+	}
+
+	[Fact]
+	public void TheServerJudgesEveryReceiptInvalid()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = BootDevice();
+			StoreManager store = SingletonManager.Get<StoreManager>();
+			Assert.True(StudioServerRun.Until(() => store.IsAvailable));
+			string invalid = null;
+			store.OnPurchaseCompleteWithReceiptValidationFailed += id => invalid = id;
+
+			Assert.True(Unibiller.TestOnlyMarkPurchased("premium_currency_100", "receipt"));
+			Assert.True(StudioServerRun.Until(() => invalid != null));
+			Assert.Equal("premium_currency_100", invalid);
+			Assert.Equal(100, save.PremiumCurrency);
+		}
+	}
+
+	[Fact]
+	public void AfterARoundNoAdvertProviderIsFoundAndTheGameGoesOn()
+	{
+		using (new StudioServerRun(StudioServerRun.GameData(new[] { "Advertising", "Enabled", "true" })))
+		{
+			World.Fresh();
+			Application.platform = RuntimePlatform.Android;
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SaveGameBehaviour>() && SingletonManager.IsReady<AdvertProviderManager>() && !SingletonManager.Get<SceneManager>().IsSwitching()));
+			SaveGame save = SingletonManager.Get<SaveGameBehaviour>().Data;
+			save.ReachedTrigger = true;
+			save.RoundsPlayedForAdverts = 5;
+
+			AdvertHelper.ShowAdvertIfEligible();
+			Assert.Equal(6, save.RoundsPlayedForAdverts);
+			Assert.Equal(0, save.AdvertWatches);
+			Assert.Equal(AdvertsAvailableEnum.Unavailable, SingletonManager.Get<AdvertProviderManager>().AreAdvertsAvailable(true));
 		}
 	}
 }
