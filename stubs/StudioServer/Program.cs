@@ -116,8 +116,15 @@ namespace StudioServer
 				}
 				catch (Exception exception)
 				{
+					// A request that fails, or one cut off as the server stops, gets no answer.
 					Console.WriteLine("StudioServer: " + context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + ": " + exception.Message);
-					Reply(context, 500, null);
+					try
+					{
+						context.Response.Abort();
+					}
+					catch (Exception)
+					{
+					}
 				}
 			}
 		}
