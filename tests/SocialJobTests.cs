@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Belviro;
+using Belviro.Core;
+using Belviro.LocalNotifications;
+using Belviro.Social;
+using Belviro.Social.Facebook;
+using Belviro.Social.GooglePlay;
+using Belviro.Social.Twitter;
+using HSecrets;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The social jobs through the host's input from the boot, signed out everywhere: offline, or online
+// with the studio's server stand-in.
+public class SocialJobTests
+{
+	// Runs frames until the condition holds, giving a server's answer real time to come.
+	private static bool RunUntilAnswered(Func<bool> condition, double seconds = 10)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!condition() && clock.Elapsed.TotalSeconds < seconds)
+		{
+			Engine.RunFrame();
+			Thread.Sleep(1);
+		}
+		return condition();
+	}
+
+	// Boots to the title screen with its services ready (online when GAME_SERVER names a server).
+	private static void BootToTitle()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		Assert.Equal(Environment.GetEnvironmentVariable("GAME_SERVER") != null, SetupNetworking.IsNetworkReady);
+	}
+
+	// From the title's Play to the map resting in navigation.
+	private static MapMediator PlayToMap()
+	{
+		Program.Input("click OnPlayClicked");
+		Assert.True(RunUntilAnswered(() => Object.FindObjectOfType<MapMediator>() != null && Object.FindObjectOfType<MapMediator>().IsInNavigationState() && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		return Object.FindObjectOfType<MapMediator>();
+	}
+
+	// A map after the tutorial: the welcome back popup is closed first.
+	private static MapMediator PlayToMapAfterTheTutorial()
+	{
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
+		Program.Input("click OnPlayClicked");
+		Assert.True(RunUntilAnswered(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		Program.Input("click OnCloseButtonClicked");
+		MapMediator map = Object.FindObjectOfType<MapMediator>();
+		Assert.True(Engine.RunUntil(() => map.IsInNavigationState(), 60));
+		return map;
+	}
+
+	private static T Shown<T>() where T : Component
+	{
+		return Object.FindObjectsOfType<T>().FirstOrDefault(component => component.gameObject.activeInHierarchy);
+	}
+
+	private static List<string> Labels(string name)
+	{
+		return Object.FindObjectsOfType<UILabel>().Where(label => label.name == name && label.gameObject.activeInHierarchy).Select(label => label.text).ToList();
+	}
+
+	private static GameObject Field(object owner, string name)
+	{
+		return (GameObject)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+	}
+
+	// Another device's game syncing with the server stand-in: its player, with a location score.
+	private static void SyncAnotherPlayer(string name, string locationName, int highScore)
+	{
+		string body = "{\"RequestId\":\"other\",\"DeviceId\":\"another-device\",\"SocialData\":{\"PlayerProfile\":{\"Name\":\"" + name + "\",\"IsPlayer\":true,\"UserId\":\"" + Guid.Empty + "\",\"LocationStates\":[{\"LocationName\":\"" + locationName + "\",\"HighScore\":" + highScore + ",\"LastUpdated\":\"2026-01-01T00:00:00Z\"}]}}}";
+		using (HttpClient client = new HttpClient())
+		{
+			HttpResponseMessage answer = client.PostAsync("http://" + Environment.GetEnvironmentVariable("GAME_SERVER") + "/api/v1/social/1.0.0", new StringContent(body, Encoding.UTF8, "application/json")).Result;
+			Assert.True(answer.IsSuccessStatusCode);
+		}
+	}
+
+	// 1. Sign-in and connections.
+
+	[Fact]
+	public void TitleConnectButtonOpensTheConnectPopupWhoseFacebookSignInFailsAndLeavesItOpen()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			Program.Input("click OnSocialConnectButtonClicked");
+			Assert.NotNull(Shown<SocialConnectPopup>());
+
+			Program.Input("click OnFacebookButtonPressed");
+			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Program.Input("frames 5");
+			Assert.False(SingletonManager.Get<FacebookManager>().IsLoggedIn);
+			Assert.NotNull(Shown<SocialConnectPopup>());
+
+			Program.Input("click OnCloseButtonPressed");
+			Program.Input("frames 1");
+			Assert.Null(Shown<SocialConnectPopup>());
+			Assert.NotNull(GameObject.Find("m_socialConnectButton"));
+		}
+	}
+
+	[Fact]
+	public void SettingsSocialLoginFailsAndLogoutAsksFirstThenShowsTheLoginButton()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			PlayToMap();
+			Program.Input("click OnSettingsButtonClicked");
+			Assert.True(RunUntilAnswered(() => Application.loadedLevelName == "SettingsMenu" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+
+			Program.Input("click LoginButtonPressed Facebook");
+			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Assert.False(SingletonManager.Get<FacebookManager>().IsLoggedIn);
+
+			Program.Input("click LogoutButtonPressed Twitter");
+			Assert.Equal(new[] { "Are you sure you want to log out of Twitter?" }, Labels("m_messageLabel"));
+			Program.Input("click OnButton01Clicked");
+			Assert.Null(Shown<SettingsMenuConfirmationPopup>());
+			Program.Input("frames 70");
+			Assert.NotNull(GameObject.Find("TwitterLogin"));
+			Assert.Null(GameObject.Find("TwitterLogout"));
+			Assert.False(SingletonManager.Get<RSTwitterManager>().IsLoggedIn);
+		}
+	}
+
+	// 2. Social requests.
+
+	[Fact]
+	public void MailboxShowsTheEmptyRequestsScreenAndClosesIt()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			PlayToMap();
+			Program.Input("click ShowSocialRequestScreen");
+			SocialRequestsScreen screen = Shown<SocialRequestsScreen>();
+			Assert.NotNull(screen);
+			Assert.True(Field(screen, "m_noMessagesROOT").activeSelf);
+			Assert.False(Field(screen, "m_gotMessagesROOT").activeSelf);
+
+			Program.Input("click CloseButtonClicked");
+			Program.Input("frames 1");
+			Assert.Null(Shown<SocialRequestsScreen>());
+		}
+	}
+
+	[Fact]
+	public void MenuTabFriendsButtonInvitesThroughTheRequestManagerAndFacebookRefuses()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			PlayToMapAfterTheTutorial();
+			Program.Input("click OnFriendsButtonClicked");
+			Assert.NotNull(Shown<SocialInviteFriendsPopup>());
+
+			string log = ServicesLog(() => Program.Input("click OnFacebookButtonPressed"));
+			Assert.Contains("SocialRequestManager: Facebook is not logged in", log);
+
+			Program.Input("click OnCloseButtonPressed");
+			Program.Input("frames 1");
+			Assert.Null(Shown<SocialInviteFriendsPopup>());
+		}
+	}
+
+	// What the game writes to the console while it runs.
+	private static string ServicesLog(Action run)
+	{
+		System.IO.TextWriter console = Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			run();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return log.ToString();
+	}
+}
