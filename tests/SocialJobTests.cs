@@ -35,9 +35,13 @@ public class SocialJobTests
 	}
 
 	// Boots to the title screen with its services ready (online when GAME_SERVER names a server).
-	private static void BootToTitle()
+	private static void BootToTitle(Action beforeBoot = null)
 	{
 		World.Fresh();
+		if (beforeBoot != null)
+		{
+			beforeBoot();
+		}
 		Program.Boot();
 		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
 		Assert.Equal(Environment.GetEnvironmentVariable("GAME_SERVER") != null, SetupNetworking.IsNetworkReady);
@@ -176,6 +180,142 @@ public class SocialJobTests
 			Program.Input("frames 1");
 			Assert.Null(Shown<SocialInviteFriendsPopup>());
 		}
+	}
+
+	// 3. Friend challenges.
+
+	[Fact]
+	public void ChallengeButtonShowsTheLockedPopupThenOnceAllCluesAreEarntTheConnectPopup()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			PlayToMapAfterTheTutorial();
+			Program.Input("click ENG_trainStation");
+			Program.Input("click OnChallengeButtonClicked");
+			Assert.NotNull(Shown<FriendChallengeLockedPopup>());
+			Program.Input("click OnCloseButtonClicked");
+			Assert.Null(Shown<FriendChallengeLockedPopup>());
+			Assert.NotNull(Shown<MapUnlockedLocationPopup>());
+
+			LocationHelper.GetLocationStatus("ENG_trainStation").CluesEarnt = SingletonManager.Get<SettingData>().MaximumUpgradeLevel;
+			Program.Input("click OnChallengeButtonClicked");
+			Assert.NotNull(Shown<FriendChallengeConnectPopup>());
+			Program.Input("click OnConnectButtonClicked");
+			Program.Input("click OnTwitterButtonPressed");
+			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("TwitterHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Program.Input("frames 5");
+			Assert.NotNull(Shown<SocialConnectPopup>());
+			Assert.NotNull(Shown<FriendChallengeConnectPopup>());
+		}
+	}
+
+	// 4. Leaderboards.
+
+	[Fact]
+	public void LocationLeaderboardShowsThePlayersScoreAndTheServersPlayerAfterASync()
+	{
+		using (new StudioServerRun())
+		{
+			SyncAnotherPlayer("Ann", "ENG_trainStation", 7000);
+			BootToTitle();
+			SocialManager socialManager = SingletonManager.Get<SocialManager>();
+			Assert.True(RunUntilAnswered(() => socialManager.FirstSyncComplete));
+			PlayToMapAfterTheTutorial();
+			int oldHighScore;
+			Assert.True(socialManager.UpdateHighScore("ENG_trainStation", 5000, out oldHighScore));
+
+			Program.Input("click ENG_trainStation");
+			Assert.Equal(new[] { "1", "2" }, Labels("m_positionLabel"));
+			Assert.Equal(new[] { "ANN", string.Empty }, Labels("m_nameLabel"));
+			Assert.Equal(new[] { "7,000", "5,000" }, Labels("m_scoreLabel"));
+		}
+	}
+
+	[Fact]
+	public void MenuTabPlatformLeaderboardsAndAchievementsAskForASignInThatFails()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		PlayToMap();
+		string log = ServicesLog(() =>
+		{
+			Program.Input("click OnLeaderboardsButtonClicked");
+			Program.Input("click OnAchievementButtonClicked");
+			Program.Input("frames 2");
+		});
+		Assert.Contains("SettingsMediator: ShowLeaderboardsCoroutine: User cancelled login", log);
+		Assert.Contains("SettingsMediator: ShowAchievementsCoroutine: User cancelled login", log);
+		Assert.False(SingletonManager.Get<GooglePlayManager>().IsLoggedIn);
+	}
+
+	// 5. Sharing.
+
+	[Fact]
+	public void InviteSharesAskToConfirmForFacebookAndEveryShareIsRefusedSignedOut()
+	{
+		using (new StudioServerRun())
+		{
+			// The English table ships no share texts (without one, a share stops there): the
+			// test's own stand in.
+			string english = System.IO.File.ReadAllText(World.RepoFile("src/Resources/en.namedtext.json")).TrimEnd().TrimEnd('}');
+			BootToTitle(() => Resources.Register("en.namedtext", new TextAsset(english + ", \"Facebook_ComeAndPlay_Body\": \"fb text\", \"Twitter_ComeAndPlay_Body\": \"tw text\" }")));
+			PlayToMapAfterTheTutorial();
+			Program.Input("click OnFriendsButtonClicked");
+			Program.Input("click ShareToFacebook");
+			Program.Input("frames 1");
+			Assert.NotNull(Shown<SocialShareConfirmDialog>());
+			Assert.Equal(new[] { "fb text" }, Labels("m_shareTextLabel"));
+
+			string log = ServicesLog(() =>
+			{
+				Program.Input("click OnOkButton");
+				Program.Input("frames 5");
+				Program.Input("click ShareToTwitter");
+				Program.Input("frames 5");
+			});
+			Assert.Null(Shown<SocialShareConfirmDialog>());
+			Assert.Contains("Social (Provider=Facebook, Action=Share, Context=PassiveInviteFriends, Result=False)", log);
+			Assert.Contains("Social (Provider=Twitter, Action=Share, Context=PassiveInviteFriends, Result=False)", log);
+		}
+	}
+
+	// 6. Achievements.
+
+	[Fact]
+	public void CluePieceAchievementOnTheProviderProgressesWithTheSaveGamesLifetimeClues()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(RunUntilAnswered(() => SingletonManager.IsReady<AchievementManager>()));
+		Achievement achievement = Assert.Single(Object.FindObjectOfType<GooglePlayAchievementsProvider>().AchievementList);
+		Assert.IsType<HSecrets.Achievements.CluePieceAchievement>(achievement);
+		Assert.Equal(0f, achievement.Progress);
+
+		SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
+		saveGame.IncrementLifetimeCluePiecesEarned(9);
+		Assert.Equal(0f, achievement.Progress);
+		saveGame.IncrementLifetimeCluePiecesEarned(1);
+		Assert.Equal(1f, achievement.Progress);
+	}
+
+	// 7. Notifications.
+
+	[Fact]
+	public void PlayRegistersForPushAndTheMapSchedulesTheCharacterChallengeReminder()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		string log = ServicesLog(() => PlayToMapAfterTheTutorial());
+
+		Assert.Contains("PushManager: No push notification service; this device is not registered", log);
+		LocalNotificationManager local = SingletonManager.Get<LocalNotificationManager>();
+		List<LocalNotification> scheduled = (List<LocalNotification>)typeof(LocalNotificationManager).GetField("m_scheduledNotifications", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(local);
+		LocalNotification reminder = Assert.Single(scheduled);
+		Assert.Equal("You have received a new challenge!", reminder.Message);
+		Assert.True(reminder.FireTimeUtc > DateTime.UtcNow);
 	}
 
 	// What the game writes to the console while it runs.
