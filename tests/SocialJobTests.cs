@@ -83,13 +83,15 @@ public class SocialJobTests
 	}
 
 	// Another device's game syncing with the server stand-in: its player, with a location score.
-	private static void SyncAnotherPlayer(string name, string locationName, int highScore)
+	// The answer's friends are the other players that the server holds.
+	private static Newtonsoft.Json.Linq.JArray SyncAnotherPlayer(string name, string locationName, int highScore)
 	{
 		string body = "{\"RequestId\":\"other\",\"DeviceId\":\"another-device\",\"SocialData\":{\"PlayerProfile\":{\"Name\":\"" + name + "\",\"IsPlayer\":true,\"UserId\":\"" + Guid.Empty + "\",\"LocationStates\":[{\"LocationName\":\"" + locationName + "\",\"HighScore\":" + highScore + ",\"LastUpdated\":\"2026-01-01T00:00:00Z\"}]}}}";
 		using (HttpClient client = new HttpClient())
 		{
 			HttpResponseMessage answer = client.PostAsync("http://" + Environment.GetEnvironmentVariable("GAME_SERVER") + "/api/v1/social/1.0.0", new StringContent(body, Encoding.UTF8, "application/json")).Result;
 			Assert.True(answer.IsSuccessStatusCode);
+			return (Newtonsoft.Json.Linq.JArray)Newtonsoft.Json.Linq.JObject.Parse(answer.Content.ReadAsStringAsync().Result)["SocialData"]["Friends"];
 		}
 	}
 
@@ -316,6 +318,82 @@ public class SocialJobTests
 		LocalNotification reminder = Assert.Single(scheduled);
 		Assert.Equal("You have received a new challenge!", reminder.Message);
 		Assert.True(reminder.FireTimeUtc > DateTime.UtcNow);
+	}
+
+	// The branches the jobs rest on.
+
+	[Fact]
+	public void OfflineTheSocialDoorsShowTheConnectionErrorWhichBackClosesAndOpenNothing()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		Program.Input("click OnSocialConnectButtonClicked");
+		Assert.Null(Shown<SocialConnectPopup>());
+		// Back closes the connection error before anything else: the quit question comes second.
+		Program.Input("key Escape");
+		Program.Input("frames 1");
+		Assert.Null(Shown<SettingsMenuConfirmationPopup>());
+		Program.Input("key Escape");
+		Program.Input("frames 1");
+		Assert.NotNull(Shown<SettingsMenuConfirmationPopup>());
+		Program.Input("click OnButton02Clicked");
+
+		PlayToMap();
+		Program.Input("click ShowSocialRequestScreen");
+		Assert.Null(Shown<SocialRequestsScreen>());
+		Program.Input("click OnSettingsButtonClicked");
+		Assert.True(RunUntilAnswered(() => Application.loadedLevelName == "SettingsMenu" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		string log = ServicesLog(() => Program.Input("click LoginButtonPressed Facebook"));
+		Assert.Contains("SetupNetworking: No connection", log);
+		Assert.DoesNotContain("Login", log);
+	}
+
+	[Fact]
+	public void AFailedSignInFreesTheConnectPopupForTheNextNetworkAndLinksNothing()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			Program.Input("click OnSocialConnectButtonClicked");
+			Program.Input("click OnGooglePlusButtonPressed");
+			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GooglePlayHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Program.Input("click OnFacebookButtonPressed");
+			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+
+			Assert.False(SocialHelper.IsLoggedIntoASocialNetwork());
+			Program.Input("click OnCloseButtonPressed");
+			Program.Input("frames 1");
+			Assert.True(GameObject.Find("m_socialConnectButton").activeInHierarchy);
+		}
+	}
+
+	[Fact]
+	public void AHighScoreGoesToTheServerWithTheSyncAndIsShownAgainAfterTheNextSync()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			SocialManager socialManager = SingletonManager.Get<SocialManager>();
+			Assert.True(RunUntilAnswered(() => socialManager.FirstSyncComplete));
+			int synced = 0;
+			socialManager.OnSocialSynced += () => synced++;
+			int oldHighScore;
+			Assert.True(socialManager.UpdateHighScore("ENG_trainStation", 5000, out oldHighScore));
+			socialManager.Save();
+			Assert.True(RunUntilAnswered(() => synced == 1));
+
+			Newtonsoft.Json.Linq.JToken player = Assert.Single(SyncAnotherPlayer("Ann", "ENG_trainStation", 7000));
+			Assert.Equal(5000, (int)player["LocationStates"][0]["HighScore"]);
+			Assert.False(socialManager.UpdateHighScore("ENG_trainStation", 4000, out oldHighScore));
+			Assert.Equal(5000, oldHighScore);
+			socialManager.Save();
+			Assert.True(RunUntilAnswered(() => synced == 2));
+
+			PlayToMapAfterTheTutorial();
+			Program.Input("click ENG_trainStation");
+			Assert.Equal(new[] { "7,000", "5,000" }, Labels("m_scoreLabel"));
+		}
 	}
 
 	// What the game writes to the console while it runs.
