@@ -112,10 +112,11 @@ public class SocialJobTests
 			Assert.False(SingletonManager.Get<FacebookManager>().IsLoggedIn);
 			Assert.NotNull(Shown<SocialConnectPopup>());
 
-			Program.Input("click OnCloseButtonPressed");
+			// Back closes it as its close button does.
+			Program.Input("key Escape");
 			Program.Input("frames 1");
 			Assert.Null(Shown<SocialConnectPopup>());
-			Assert.NotNull(GameObject.Find("m_socialConnectButton"));
+			Assert.Null(Shown<SettingsMenuConfirmationPopup>());
 		}
 	}
 
@@ -184,6 +185,28 @@ public class SocialJobTests
 		}
 	}
 
+	[Fact]
+	public void BorderPointAskFriendsSignedOutOffersTheConnectPopupInsteadOfSending()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			foreach (string location in new[] { "ENG_trainStation", "ENG_bankVault", "ENG_towerLondon", "ENG_border" })
+			{
+				LocationHelper.GetLocationStatus(location).State = SaveGame.LocationState.FullyUnlocked;
+			}
+			PlayToMapAfterTheTutorial();
+			Program.Input("click ENG_border");
+			Assert.Equal(new[] { "0/3" }, Labels("m_friendNumLabel"));
+			Program.Input("click OnPopupButton02Clicked");
+			Assert.NotNull(Shown<MapBorderPointAskFriendsPopup>());
+
+			string log = ServicesLog(() => Program.Input("click OnAskFriendsButtonClicked"));
+			Assert.NotNull(Shown<SocialConnectPopup>());
+			Assert.DoesNotContain("SocialRequestManager", log);
+		}
+	}
+
 	// 3. Friend challenges.
 
 	[Fact]
@@ -210,6 +233,30 @@ public class SocialJobTests
 			Assert.NotNull(Shown<SocialConnectPopup>());
 			Assert.NotNull(Shown<FriendChallengeConnectPopup>());
 		}
+	}
+
+	[Fact]
+	public void ADueCharacterChallengeShowsItsReceivedPopupWhichCanBeDeclined()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		// A save game whose challenge time has come, with a location of all clues earnt.
+		SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
+		saveGame.IsCharacterChallengeScheduled = true;
+		saveGame.CharacterChallengeParsedTimeUTC = DateTime.UtcNow.AddDays(-2);
+		LocationHelper.GetLocationStatus("ENG_trainStation").CluesEarnt = SingletonManager.Get<SettingData>().MaximumUpgradeLevel;
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
+		Program.Input("click OnPlayClicked");
+		Assert.True(RunUntilAnswered(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		Program.Input("click OnCloseButtonClicked");
+
+		Assert.True(Engine.RunUntil(() => Shown<FriendChallengeReceivedPopup>() != null, 60));
+		Assert.Contains("Challenge Received", Labels("m_titleLabel"));
+		Assert.Contains("Train Station", Labels("m_locationLabel"));
+		Program.Input("click OnDeclineButtonClicked");
+		Assert.Null(Shown<FriendChallengeReceivedPopup>());
+		Assert.True(Object.FindObjectOfType<MapMediator>().IsInNavigationState());
 	}
 
 	// 4. Leaderboards.
@@ -381,7 +428,9 @@ public class SocialJobTests
 			int oldHighScore;
 			Assert.True(socialManager.UpdateHighScore("ENG_trainStation", 5000, out oldHighScore));
 			socialManager.Save();
+			Stopwatch t = Stopwatch.StartNew();
 			Assert.True(RunUntilAnswered(() => synced == 1));
+			Console.WriteLine("T1 " + t.Elapsed);
 
 			Newtonsoft.Json.Linq.JToken player = Assert.Single(SyncAnotherPlayer("Ann", "ENG_trainStation", 7000));
 			Assert.Equal(5000, (int)player["LocationStates"][0]["HighScore"]);
@@ -389,6 +438,7 @@ public class SocialJobTests
 			Assert.Equal(5000, oldHighScore);
 			socialManager.Save();
 			Assert.True(RunUntilAnswered(() => synced == 2));
+			Console.WriteLine("T2 " + t.Elapsed);
 
 			PlayToMapAfterTheTutorial();
 			Program.Input("click ENG_trainStation");
