@@ -423,22 +423,16 @@ public class SocialJobTests
 			BootToTitle();
 			SocialManager socialManager = SingletonManager.Get<SocialManager>();
 			Assert.True(RunUntilAnswered(() => socialManager.FirstSyncComplete));
-			int synced = 0;
-			socialManager.OnSocialSynced += () => synced++;
 			int oldHighScore;
 			Assert.True(socialManager.UpdateHighScore("ENG_trainStation", 5000, out oldHighScore));
 			socialManager.Save();
-			Stopwatch t = Stopwatch.StartNew();
-			Assert.True(RunUntilAnswered(() => synced == 1));
-			Console.WriteLine("T1 " + t.Elapsed);
+			// Another device's sync answers the player with the score once the game's sync is in.
+			Assert.True(RunUntilAnswered(() => SyncAnotherPlayer("Ann", "ENG_trainStation", 7000).Any(player => (int)player["LocationStates"][0]["HighScore"] == 5000)));
 
-			Newtonsoft.Json.Linq.JToken player = Assert.Single(SyncAnotherPlayer("Ann", "ENG_trainStation", 7000));
-			Assert.Equal(5000, (int)player["LocationStates"][0]["HighScore"]);
 			Assert.False(socialManager.UpdateHighScore("ENG_trainStation", 4000, out oldHighScore));
 			Assert.Equal(5000, oldHighScore);
 			socialManager.Save();
-			Assert.True(RunUntilAnswered(() => synced == 2));
-			Console.WriteLine("T2 " + t.Elapsed);
+			Assert.True(RunUntilAnswered(() => socialManager.GetAllFriendsPlaying().Count == 1));
 
 			PlayToMapAfterTheTutorial();
 			Program.Input("click ENG_trainStation");

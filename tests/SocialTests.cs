@@ -73,6 +73,9 @@ public class SocialTests
 		Assert.False(invited);
 		invited = null;
 		SocialHelper.InviteFriendsThroughTwitter("Test", string.Empty, result => invited = result);
+		// The invite's share asks to be confirmed first.
+		Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<SocialShareConfirmDialog>() != null, 30));
+		Object.FindObjectOfType<SocialShareConfirmDialog>().OnOkButton();
 		Assert.True(Engine.RunUntil(() => invited != null, 30));
 		Assert.False(invited);
 	}
