@@ -28,7 +28,21 @@ public static class Unibiller
 
 	public static event Action<bool> onTransactionsRestored;
 
-	public static bool Initialised { get; private set; }
+	private static bool s_initialised;
+	private static int s_initialisedInRun = -1;
+
+	/// <summary>
+	/// Set by a successful Initialise in this run of the program (an engine reset begins another).
+	/// </summary>
+	public static bool Initialised
+	{
+		get { return s_initialised && s_initialisedInRun == UnityEngine.Engine.Internal_Resets; }
+		private set
+		{
+			s_initialised = value;
+			s_initialisedInRun = UnityEngine.Engine.Internal_Resets;
+		}
+	}
 
 	/// <summary>
 	/// Empty: no store account is signed in.

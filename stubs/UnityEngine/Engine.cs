@@ -194,6 +194,7 @@ namespace UnityEngine
 		/// </summary>
 		public static void Reset()
 		{
+			Internal_Resets++;
 			EngineRuntime.Reset();
 			s_frameCount = 0;
 			s_frameStep = DefaultFrameStep;
@@ -205,6 +206,12 @@ namespace UnityEngine
 			Resources.Internal_Reset();
 			PlayerPrefs.Internal_ClearCache();
 		}
+
+		/// <summary>
+		/// How many times Reset ran: library stand-ins whose state belongs to one run of the
+		/// program compare it to know that a new run began.
+		/// </summary>
+		internal static int Internal_Resets { get; private set; }
 
 		internal static void Internal_RequestQuit()
 		{
