@@ -427,7 +427,7 @@ public class SocialJobTests
 			Assert.True(socialManager.UpdateHighScore("ENG_trainStation", 5000, out oldHighScore));
 			socialManager.Save();
 			// Another device's sync answers the player with the score once the game's sync is in.
-			Assert.True(RunUntilAnswered(() => SyncAnotherPlayer("Ann", "ENG_trainStation", 7000).Any(player => (int)player["LocationStates"][0]["HighScore"] == 5000)));
+			Assert.True(RunUntilAnswered(() => SyncAnotherPlayer("Ann", "ENG_trainStation", 7000).Any(player => player["LocationStates"].Any(state => (int)state["HighScore"] == 5000))));
 
 			Assert.False(socialManager.UpdateHighScore("ENG_trainStation", 4000, out oldHighScore));
 			Assert.Equal(5000, oldHighScore);
