@@ -28,21 +28,7 @@ public static class Unibiller
 
 	public static event Action<bool> onTransactionsRestored;
 
-	private static bool s_initialised;
-	private static int s_initialisedInRun = -1;
-
-	/// <summary>
-	/// Set by a successful Initialise in this run of the program (an engine reset begins another).
-	/// </summary>
-	public static bool Initialised
-	{
-		get { return s_initialised && s_initialisedInRun == UnityEngine.Engine.Internal_Resets; }
-		private set
-		{
-			s_initialised = value;
-			s_initialisedInRun = UnityEngine.Engine.Internal_Resets;
-		}
-	}
+	public static bool Initialised { get; private set; }
 
 	/// <summary>
 	/// Empty: no store account is signed in.
@@ -55,6 +41,14 @@ public static class Unibiller
 	public static PurchasableItem[] AllPurchasableItems
 	{
 		get { return s_items.ToArray(); }
+	}
+
+	/// <summary>Stand-in only: a new run of the program (Engine.Reset) starts with Unibill not initialised.</summary>
+	internal static void Internal_Reset()
+	{
+		s_items.Clear();
+		s_purchaseCounts.Clear();
+		Initialised = false;
 	}
 
 	/// <summary>

@@ -190,11 +190,10 @@ namespace UnityEngine
 		/// Destroys every object (with OnDisable/OnDestroy) and forgets all engine state: scene
 		/// table, loaded level, clock, frame count, coroutines, pending loads and destroys, quit
 		/// request, Application settings, registered resources and the player prefs cache (which
-		/// reloads from its file on next use).
+		/// reloads from its file on next use); billing (Unibill) is not initialised again.
 		/// </summary>
 		public static void Reset()
 		{
-			Internal_Resets++;
 			EngineRuntime.Reset();
 			s_frameCount = 0;
 			s_frameStep = DefaultFrameStep;
@@ -205,13 +204,8 @@ namespace UnityEngine
 			Application.Internal_Reset();
 			Resources.Internal_Reset();
 			PlayerPrefs.Internal_ClearCache();
+			Unibiller.Internal_Reset();
 		}
-
-		/// <summary>
-		/// How many times Reset ran: library stand-ins whose state belongs to one run of the
-		/// program compare it to know that a new run began.
-		/// </summary>
-		internal static int Internal_Resets { get; private set; }
 
 		internal static void Internal_RequestQuit()
 		{
