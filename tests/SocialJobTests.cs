@@ -186,6 +186,33 @@ public class SocialJobTests
 	}
 
 	[Fact]
+	public void ShopAskForEnergySignedOutOffersTheConnectPopupInsteadOfAsking()
+	{
+		// The served game data's shop has an energy item paid by asking friends (the bundled data
+		// has none).
+		string[][] askItem =
+		{
+			new[] { "Shop", "NumberOfShopItems", "7" }, new[] { "Shop", "ShopItemTitle7", "GUI_AskFriendsEnergy_Title" },
+			new[] { "Shop", "ShopItemMixedTitle7", "GUI_AskFriendsEnergy_Title" }, new[] { "Shop", "ShopItemDescription7", "GUI_AskFriendsEnergy_Body" },
+			new[] { "Shop", "ShopItemNumberOfItems7", "10" }, new[] { "Shop", "ShopItemPrice7", "0" }, new[] { "Shop", "ShopItemProductId7", "energy_friends" },
+			new[] { "Shop", "ShopItemIconSpriteName7", "icon_energy" }, new[] { "Shop", "ShopItemOrder7", "07" }, new[] { "Shop", "ShopItemShopSection7", "Energy" },
+			new[] { "Shop", "ShopItemPaymentType7", "Social" }, new[] { "Shop", "ShopItemBanner7", "None" }, new[] { "Shop", "ShopItemPlatform7", "All" },
+			new[] { "Shop", "ShopItemRewardType7", "Energy" }, new[] { "Shop", "ShopItemEnabled7", "true" },
+		};
+		using (new StudioServerRun(StudioServerRun.GameData(askItem)))
+		{
+			BootToTitle();
+			PlayToMapAfterTheTutorial();
+			Program.Input("click m_energyDisplay");
+			Assert.Contains("Ask for Energy", Labels("m_titleLabel"));
+			string log = ServicesLog(() => Program.Input("click OnBuyItem 07_icon_energy"));
+			Assert.NotNull(Shown<SocialConnectPopup>());
+			Assert.DoesNotContain("SocialRequestManager", log);
+			Assert.Null(Shown<SocialSelectFriendsPopup>());
+		}
+	}
+
+	[Fact]
 	public void BorderPointAskFriendsSignedOutOffersTheConnectPopupInsteadOfSending()
 	{
 		using (new StudioServerRun())
