@@ -1645,7 +1645,7 @@ namespace HSecrets
             HOSMediator.GameMode gameMode = LocationHelper.GetLocationGameMode(s_locations[locationIndex]);
 
             ChallengeRequestData challengeRequestData = new ChallengeRequestData();
-            challengeRequestData.A = settingData.GetCharacterChallengeTarget(challengeLevel, SettingData.CharacterChallengeType.Score, gameMode);
+            challengeRequestData.B = settingData.GetCharacterChallengeTarget(challengeLevel, SettingData.CharacterChallengeType.Score, gameMode);
             challengeRequestData.M = (int)gameMode;
             challengeRequestData.L = locationIndex;
 
