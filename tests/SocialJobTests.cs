@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using Belviro;
 using Belviro.Core;
 using Belviro.LocalNotifications;
 using Belviro.Social;
+using Belviro.Social.Common;
 using Belviro.Social.Facebook;
 using Belviro.Social.GooglePlay;
 using Belviro.Social.Twitter;
@@ -22,18 +21,6 @@ using Object = UnityEngine.Object;
 // with the studio's server stand-in.
 public class SocialJobTests
 {
-	// Runs frames until the condition holds, giving a server's answer real time to come.
-	private static bool RunUntilAnswered(Func<bool> condition, double seconds = 10)
-	{
-		Stopwatch clock = Stopwatch.StartNew();
-		while (!condition() && clock.Elapsed.TotalSeconds < seconds)
-		{
-			Engine.RunFrame();
-			Thread.Sleep(1);
-		}
-		return condition();
-	}
-
 	// Boots to the title screen with its services ready (online when GAME_SERVER names a server).
 	private static void BootToTitle(Action beforeBoot = null)
 	{
@@ -43,28 +30,25 @@ public class SocialJobTests
 			beforeBoot();
 		}
 		Program.Boot();
-		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
 		Assert.Equal(Environment.GetEnvironmentVariable("GAME_SERVER") != null, SetupNetworking.IsNetworkReady);
 	}
 
 	// From the title's Play to the map resting in navigation.
-	private static MapMediator PlayToMap()
+	private static void PlayToMap()
 	{
 		Program.Input("click OnPlayClicked");
-		Assert.True(RunUntilAnswered(() => Object.FindObjectOfType<MapMediator>() != null && Object.FindObjectOfType<MapMediator>().IsInNavigationState() && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
-		return Object.FindObjectOfType<MapMediator>();
+		Assert.True(StudioServerRun.Until(() => Object.FindObjectOfType<MapMediator>() != null && Object.FindObjectOfType<MapMediator>().IsInNavigationState() && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
 	}
 
 	// A map after the tutorial: the welcome back popup is closed first.
-	private static MapMediator PlayToMapAfterTheTutorial()
+	private static void PlayToMapAfterTheTutorial()
 	{
 		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
 		Program.Input("click OnPlayClicked");
-		Assert.True(RunUntilAnswered(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		Assert.True(StudioServerRun.Until(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
 		Program.Input("click OnCloseButtonClicked");
-		MapMediator map = Object.FindObjectOfType<MapMediator>();
-		Assert.True(Engine.RunUntil(() => map.IsInNavigationState(), 60));
-		return map;
+		Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapMediator>().IsInNavigationState(), 60));
 	}
 
 	private static T Shown<T>() where T : Component
@@ -107,7 +91,7 @@ public class SocialJobTests
 			Assert.NotNull(Shown<SocialConnectPopup>());
 
 			Program.Input("click OnFacebookButtonPressed");
-			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)EnumLoginState.DidNotLogin));
 			Program.Input("frames 5");
 			Assert.False(SingletonManager.Get<FacebookManager>().IsLoggedIn);
 			Assert.NotNull(Shown<SocialConnectPopup>());
@@ -128,10 +112,10 @@ public class SocialJobTests
 			BootToTitle();
 			PlayToMap();
 			Program.Input("click OnSettingsButtonClicked");
-			Assert.True(RunUntilAnswered(() => Application.loadedLevelName == "SettingsMenu" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SettingsMenu" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
 
 			Program.Input("click LoginButtonPressed Facebook");
-			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)EnumLoginState.DidNotLogin));
 			Assert.False(SingletonManager.Get<FacebookManager>().IsLoggedIn);
 
 			Program.Input("click LogoutButtonPressed Twitter");
@@ -255,7 +239,7 @@ public class SocialJobTests
 			Assert.NotNull(Shown<FriendChallengeConnectPopup>());
 			Program.Input("click OnConnectButtonClicked");
 			Program.Input("click OnTwitterButtonPressed");
-			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("TwitterHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("TwitterHasAuthenticated", -1) == (int)EnumLoginState.DidNotLogin));
 			Program.Input("frames 5");
 			Assert.NotNull(Shown<SocialConnectPopup>());
 			Assert.NotNull(Shown<FriendChallengeConnectPopup>());
@@ -267,7 +251,7 @@ public class SocialJobTests
 	{
 		World.Fresh();
 		Program.Boot();
-		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
 		// A save game whose challenge time has come, with a location of all clues earnt.
 		SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
 		saveGame.IsCharacterChallengeScheduled = true;
@@ -275,7 +259,7 @@ public class SocialJobTests
 		LocationHelper.GetLocationStatus("ENG_trainStation").CluesEarnt = SingletonManager.Get<SettingData>().MaximumUpgradeLevel;
 		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
 		Program.Input("click OnPlayClicked");
-		Assert.True(RunUntilAnswered(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		Assert.True(StudioServerRun.Until(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
 		Program.Input("click OnCloseButtonClicked");
 
 		Assert.True(Engine.RunUntil(() => Shown<FriendChallengeReceivedPopup>() != null, 60));
@@ -298,7 +282,7 @@ public class SocialJobTests
 			SyncAnotherPlayer("Ann", "ENG_trainStation", 7000);
 			BootToTitle();
 			SocialManager socialManager = SingletonManager.Get<SocialManager>();
-			Assert.True(RunUntilAnswered(() => socialManager.FirstSyncComplete));
+			Assert.True(StudioServerRun.Until(() => socialManager.FirstSyncComplete));
 			PlayToMapAfterTheTutorial();
 			int oldHighScore;
 			Assert.True(socialManager.UpdateHighScore("ENG_trainStation", 5000, out oldHighScore));
@@ -315,7 +299,7 @@ public class SocialJobTests
 	{
 		World.Fresh();
 		Program.Boot();
-		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
 		PlayToMap();
 		string log = ServicesLog(() =>
 		{
@@ -366,7 +350,7 @@ public class SocialJobTests
 	{
 		World.Fresh();
 		Program.Boot();
-		Assert.True(RunUntilAnswered(() => SingletonManager.IsReady<AchievementManager>()));
+		Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<AchievementManager>()));
 		Achievement achievement = Assert.Single(Object.FindObjectOfType<GooglePlayAchievementsProvider>().AchievementList);
 		Assert.IsType<HSecrets.Achievements.CluePieceAchievement>(achievement);
 		Assert.Equal(0f, achievement.Progress);
@@ -385,7 +369,7 @@ public class SocialJobTests
 	{
 		World.Fresh();
 		Program.Boot();
-		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
 		string log = ServicesLog(() => PlayToMapAfterTheTutorial());
 
 		Assert.Contains("PushManager: No push notification service; this device is not registered", log);
@@ -403,7 +387,7 @@ public class SocialJobTests
 	{
 		World.Fresh();
 		Program.Boot();
-		Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
 		Program.Input("click OnSocialConnectButtonClicked");
 		Assert.Null(Shown<SocialConnectPopup>());
 		// Back closes the connection error before anything else: the quit question comes second.
@@ -419,7 +403,7 @@ public class SocialJobTests
 		Program.Input("click ShowSocialRequestScreen");
 		Assert.Null(Shown<SocialRequestsScreen>());
 		Program.Input("click OnSettingsButtonClicked");
-		Assert.True(RunUntilAnswered(() => Application.loadedLevelName == "SettingsMenu" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SettingsMenu" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
 		string log = ServicesLog(() => Program.Input("click LoginButtonPressed Facebook"));
 		Assert.Contains("SetupNetworking: No connection", log);
 		Assert.DoesNotContain("Login", log);
@@ -433,9 +417,9 @@ public class SocialJobTests
 			BootToTitle();
 			Program.Input("click OnSocialConnectButtonClicked");
 			Program.Input("click OnGooglePlusButtonPressed");
-			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("GooglePlayHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GooglePlayHasAuthenticated", -1) == (int)EnumLoginState.DidNotLogin));
 			Program.Input("click OnFacebookButtonPressed");
-			Assert.True(RunUntilAnswered(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)Belviro.Social.Common.EnumLoginState.DidNotLogin));
+			Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)EnumLoginState.DidNotLogin));
 
 			Assert.False(SocialHelper.IsLoggedIntoASocialNetwork());
 			Program.Input("click OnCloseButtonPressed");
@@ -451,17 +435,17 @@ public class SocialJobTests
 		{
 			BootToTitle();
 			SocialManager socialManager = SingletonManager.Get<SocialManager>();
-			Assert.True(RunUntilAnswered(() => socialManager.FirstSyncComplete));
+			Assert.True(StudioServerRun.Until(() => socialManager.FirstSyncComplete));
 			int oldHighScore;
 			Assert.True(socialManager.UpdateHighScore("ENG_trainStation", 5000, out oldHighScore));
 			socialManager.Save();
 			// Another device's sync answers the player with the score once the game's sync is in.
-			Assert.True(RunUntilAnswered(() => SyncAnotherPlayer("Ann", "ENG_trainStation", 7000).Any(player => player["LocationStates"].Any(state => (int)state["HighScore"] == 5000))));
+			Assert.True(StudioServerRun.Until(() => SyncAnotherPlayer("Ann", "ENG_trainStation", 7000).Any(player => player["LocationStates"].Any(state => (int)state["HighScore"] == 5000))));
 
 			Assert.False(socialManager.UpdateHighScore("ENG_trainStation", 4000, out oldHighScore));
 			Assert.Equal(5000, oldHighScore);
 			socialManager.Save();
-			Assert.True(RunUntilAnswered(() => socialManager.GetAllFriendsPlaying().Count == 1));
+			Assert.True(StudioServerRun.Until(() => socialManager.GetAllFriendsPlaying().Count == 1));
 
 			PlayToMapAfterTheTutorial();
 			Program.Input("click ENG_trainStation");
