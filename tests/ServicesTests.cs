@@ -17,7 +17,20 @@ using Object = UnityEngine.Object;
 // profiler) through the game's own users of them.
 public class ServicesTests
 {
-	private const string French = "{ \"SET_ChangeLanguageTitle\": \"Changer de langue\", \"LOADING_Hint_001\": \"Touchez vite les objets.\", \"SET_LanguageLocalisedFrench\": \"Français\" }";
+	private static readonly string[] French = { "SET_ChangeLanguageTitle", "Changer de langue", "LOADING_Hint_001", "Touchez vite les objets.", "SET_LanguageLocalisedFrench", "Français" };
+
+	// A language's table of these texts (key, text, key, text ...), for every platform.
+	private static NamedTextTable Table(params string[] texts)
+	{
+		NamedTextTable table = ScriptableObject.CreateInstance<NamedTextTable>();
+		for (int i = 0; i < texts.Length; i += 2)
+		{
+			NamedTextEntry entry = new NamedTextEntry { Name = texts[i] };
+			entry.AddTranslation(texts[i + 1], LocalisationPlatform.Neutral);
+			table.NamedTexts.Add(texts[i], entry);
+		}
+		return table;
+	}
 
 	// Boots the game, the settings and default data files edited as a build or server would give them.
 	private static void Boot(Func<string, string> settings = null, Func<string, string> gameData = null)
@@ -106,7 +119,7 @@ public class ServicesTests
 		Assert.Equal("Tap the items on your list as quickly as you can to build up a combo.", tip.text);
 		Assert.False(english.isEnabled);
 
-		Resources.Register("fr.namedtext", new TextAsset(French));
+		Resources.Register("fr.namedtext", Table(French));
 		menu.OnFrenchButtonPressed();
 		Assert.Equal("Change the language of the game to Français?", message.text);   // its own name, formatted in
 		menu.OnPopupButton01Clicked();
@@ -116,7 +129,8 @@ public class ServicesTests
 		Assert.False(french.isEnabled);
 		Assert.Equal("fr", PlayerPrefs.GetString("Localisation_LanguageCode"));
 
-		// German does not ship: the locale and the texts stay French.
+		// German without a table (a text asset in its place): the locale and the texts stay French.
+		Resources.Register("de.namedtext", new TextAsset(string.Empty));
 		menu.OnGermanButtonPressed();
 		menu.OnPopupButton01Clicked();
 		Assert.Equal("fr", SingletonManager.Get<LocalisationBehaviour>().CurrentLocaleString);
@@ -143,7 +157,7 @@ public class ServicesTests
 		Assert.Same(latin, label.bitmapFont);
 		Assert.Same(latin, reference.replacement);
 
-		Resources.Register("zh.namedtext", new TextAsset("{ \"SET_ChangeLanguageTitle\": \"更改语言\" }"));
+		Resources.Register("zh.namedtext", Table("SET_ChangeLanguageTitle", "更改语言"));
 		ChangeLanguageMenuMediator menu = LanguageMenu(out _, out _, out _);
 		menu.OnChineseButtonPressed();
 		menu.OnPopupButton01Clicked();

@@ -1,15 +1,16 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Belviro.Localisation
 {
 	/// <summary>
 	/// The game's text, by named-text key, in the current locale. Each locale's table ships as the
-	/// text resource "&lt;locale&gt;.namedtext" (e.g. "en.namedtext", "pt-BR.namedtext"): a JSON
-	/// object from key to text. The locale the player chose is kept in the player prefs; the game
-	/// starts in English otherwise. A key the table lacks reads as an empty string.
+	/// NamedTextTable asset "&lt;locale&gt;.namedtext" (e.g. "en.namedtext", "pt-BR.namedtext"):
+	/// its entries by key, each with its translation per platform; this device's platform
+	/// (Mobile or Desktop) is read first, then the Neutral one. The locale the player chose is
+	/// kept in the player prefs; the game starts in English otherwise. A key the table lacks reads
+	/// as the key itself.
 	/// </summary>
 	public class LocalisationBehaviour : SingletonBehaviour
 	{
@@ -18,7 +19,7 @@ namespace Belviro.Localisation
 		private const string PlayerPrefsKey_LanguageCode = "Localisation_LanguageCode";
 		private const string PlayerPrefsKey_CultureCode = "Localisation_CultureCode";
 
-		private Dictionary<string, string> m_namedTexts = new Dictionary<string, string>();
+		private NamedTextTable m_namedTextTable;
 		private string m_currentLanguageCode = string.Empty;
 		private string m_currentCultureCode = string.Empty;
 		private bool m_isTestingLocalisation;
@@ -97,31 +98,14 @@ namespace Belviro.Localisation
 		{
 			string localeString = MakeLocaleString(languageCode, cultureCode);
 
-			TextAsset namedTextTable = Resources.Load(localeString + NamedTextResourceSuffix, typeof(TextAsset)) as TextAsset;
-			if (namedTextTable == null || string.IsNullOrEmpty(namedTextTable.text))
+			NamedTextTable namedTextTable = Resources.Load(localeString + NamedTextResourceSuffix, typeof(NamedTextTable)) as NamedTextTable;
+			if (namedTextTable == null || namedTextTable.NamedTexts == null)
 			{
 				Logging.LogError("LocalisationBehaviour: No named text for locale " + localeString);
 				return false;
 			}
 
-			Dictionary<string, string> namedTexts;
-			try
-			{
-				namedTexts = JSONSerialiserAlternative.Parse<Dictionary<string, string>>(namedTextTable.text);
-			}
-			catch (Exception ex)
-			{
-				Logging.LogError("LocalisationBehaviour: The named text for locale " + localeString + " does not read: " + ex.Message);
-				return false;
-			}
-
-			if (namedTexts == null)
-			{
-				Logging.LogError("LocalisationBehaviour: The named text for locale " + localeString + " is empty");
-				return false;
-			}
-
-			m_namedTexts = namedTexts;
+			m_namedTextTable = namedTextTable;
 			m_currentLanguageCode = languageCode;
 			m_currentCultureCode = cultureCode ?? string.Empty;
 
@@ -129,7 +113,7 @@ namespace Belviro.Localisation
 			UnityEngine.PlayerPrefs.SetString(PlayerPrefsKey_CultureCode, m_currentCultureCode);
 			UnityEngine.PlayerPrefs.Save();
 
-			Logging.Log("LocalisationBehaviour: Locale is " + localeString + " (" + m_namedTexts.Count + " texts)");
+			Logging.Log("LocalisationBehaviour: Locale is " + localeString);
 			FireLocaleChanged();
 			return true;
 		}
@@ -147,13 +131,18 @@ namespace Belviro.Localisation
 			}
 
 			string text;
-			if (m_namedTexts.TryGetValue(key, out text))
+			if (m_namedTextTable != null && m_namedTextTable.NamedTexts.ContainsKey(key))
 			{
-				return text;
+				NamedTextEntry entry = m_namedTextTable.NamedTexts[key];
+				LocalisationPlatform platform = Application.isMobilePlatform ? LocalisationPlatform.Mobile : LocalisationPlatform.Desktop;
+				if (entry.TryGetTranslation(platform, out text) || entry.TryGetTranslation(LocalisationPlatform.Neutral, out text))
+				{
+					return text;
+				}
 			}
 
 			Logging.LogWarning("LocalisationBehaviour: No text for " + key + " in " + CurrentLocaleString);
-			return string.Empty;
+			return key;
 		}
 
 		/// <summary>
