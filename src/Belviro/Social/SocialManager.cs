@@ -953,7 +953,8 @@ namespace Belviro.Social
 		#region Server
 
 		/// <summary>
-		/// Clears the player's progress and scores here and asks the server to do what the flags
+		/// Clears the player's progress and scores here (deleting the local player prefs, the save
+		/// game among them) and asks the server to do what the flags
 		/// say (delete the device/user id records, clear the stored progress and high scores). A
 		/// new user id from the server replaces the player's. Ends when the server has answered or
 		/// the request failed.
@@ -982,6 +983,9 @@ namespace Belviro.Social
 			content.ClearDbProgress = parameter.ClearDbProgress;
 			content.ClearDbHighScores = parameter.ClearDbHighScores;
 
+			// The local data goes (the save game and the other player prefs), so the game starts
+			// anew; the player's profile is kept without its progress.
+			UnityEngine.PlayerPrefs.DeleteAll();
 			UserProfile playerProfile = m_dataStore.Data.PlayerProfile;
 			playerProfile.ClearProgress();
 			m_dataStore.Save();
