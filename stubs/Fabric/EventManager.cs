@@ -1,6 +1,7 @@
 // Stand-in for the Fabric audio middleware (Fabric.EventManager, Fabric.OnEventNotify,
-// Fabric.EventNotificationType): takes the audio events the game posts and remembers them; nothing
-// plays, so no event ever reports that it finished on its own.
+// Fabric.EventNotificationType, Fabric.EventAction): takes the audio events the game posts (with
+// their action and its value, such as a volume to set) and remembers them; nothing plays, so no
+// event ever reports that it finished on its own.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,6 +10,12 @@ namespace Fabric
 	public enum EventNotificationType
 	{
 		OnFinished
+	}
+
+	public enum EventAction
+	{
+		PlaySound,
+		SetVolume
 	}
 
 	public delegate void OnEventNotify(EventNotificationType type, string eventName, object info, GameObject gameObject);
@@ -21,6 +28,8 @@ namespace Fabric
 		public class PostedEvent
 		{
 			public string EventName;
+			public EventAction Action;
+			public object Parameter;
 			public GameObject ParentGameObject;
 			public OnEventNotify NotifyCallback;
 		}
@@ -73,6 +82,20 @@ namespace Fabric
 		public bool PostEvent(string eventName, GameObject parentGameObject)
 		{
 			return PostEventNotify(eventName, parentGameObject, null);
+		}
+
+		/// <summary>
+		/// Posts the event with an action other than playing, and the action's value.
+		/// </summary>
+		public bool PostEvent(string eventName, EventAction eventAction, object parameter, GameObject parentGameObject)
+		{
+			if (string.IsNullOrEmpty(eventName))
+			{
+				return false;
+			}
+
+			m_postedEvents.Add(new PostedEvent() { EventName = eventName, Action = eventAction, Parameter = parameter, ParentGameObject = parentGameObject });
+			return true;
 		}
 
 		/// <summary>

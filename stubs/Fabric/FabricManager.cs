@@ -1,6 +1,6 @@
 // Stand-in for the Fabric audio middleware (Fabric.FabricManager): loads audio prefabs into the Fabric
 // hierarchy by parenting them under the component at the target path, and remembers what is loaded;
-// nothing plays.
+// nothing plays. Its hierarchy (its root object) is kept across level loads.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -43,6 +43,7 @@ namespace Fabric
 		private void Awake()
 		{
 			s_instance = this;
+			DontDestroyOnLoad(transform.root.gameObject);
 		}
 
 		private void OnDestroy()

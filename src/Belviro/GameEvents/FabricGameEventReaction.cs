@@ -15,6 +15,12 @@ namespace Belviro.GameEvents
 		public string eventName;
 
 		/// <summary>
+		/// What the Fabric event does; an action other than playing a sound takes the game event's
+		/// first value (the level for SetVolume).
+		/// </summary>
+		public Fabric.EventAction eventAction;
+
+		/// <summary>
 		/// Which object the Fabric event is posted on.
 		/// </summary>
 		public GameObjectBehaviour gameObjectBehaviour;
@@ -39,7 +45,11 @@ namespace Belviro.GameEvents
 
 			GameObject parentGameObject = GetParentGameObject(eventTranslator, eventSender);
 
-			if (reactionFinished == null)
+			if (eventAction != Fabric.EventAction.PlaySound)
+			{
+				eventManager.PostEvent(eventName, eventAction, paramlist.Length > 0 ? paramlist[0] : null, parentGameObject);
+			}
+			else if (reactionFinished == null)
 			{
 				eventManager.PostEvent(eventName, parentGameObject);
 			}
