@@ -1,0 +1,225 @@
+using System;
+using System.IO;
+using System.Linq;
+using Belviro;
+using Belviro.Core;
+using Belviro.Localisation;
+using HSecrets;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The menus from the boot, through the player's input: settings, volume, credits, language, the
+// save game's deletion, the fatal error and the debug and jump-to menus.
+public class MenuTests
+{
+	private static SaveGame Save
+	{
+		get { return SingletonManager.Get<SaveGameBehaviour>().Data; }
+	}
+
+	private static UILabel Label(string name)
+	{
+		return Object.FindObjectsOfType<UILabel>().LastOrDefault(label => label.name == name && label.enabled && label.gameObject.activeInHierarchy);
+	}
+
+	// What the game writes to the console while it runs.
+	private static string Log(Action run)
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			run();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return log.ToString();
+	}
+
+	// A click that leads to another scene: true once it is loaded and the switch is over.
+	private static bool ClickTo(string line, string scene)
+	{
+		Program.Input("click " + line);
+		return Engine.RunUntil(() => Application.loadedLevelName == scene && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching(), 900);
+	}
+
+	// The game as launched again on this device: the player prefs stay.
+	private static void Relaunch()
+	{
+		PlayerPrefs.Save();
+		Engine.Reset();
+		SingletonManager.Clear();
+		Program.Boot();
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "TitleScreenHD", 1000));
+	}
+
+	private static void BootToTitle()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 1, 1000));
+	}
+
+	// A new game from the boot to the map, then the menu tab's settings button.
+	private static void BootToSettings()
+	{
+		BootToTitle();
+		Assert.True(ClickTo("OnPlayClicked", "Map"));
+		Program.Input("click OnMenuButtonClicked");
+		Assert.True(ClickTo("OnSettingsButtonClicked", "SettingsMenuMediator"));
+	}
+
+	[Fact]
+	public void SettingsMenuOpensTheLinksAfterTheirConfirmationAndGoesBackToTheMap()
+	{
+		BootToSettings();
+		Program.Input("click OnPrivacyPolicyButtonPressed");
+		Assert.Equal("Privacy Policy", Label("m_titleLabel").text);
+		string log = Log(() => Program.Input("click OnButton01Clicked"));
+		Assert.Contains("Application.OpenURL: http://www.studio.example/enigma-express-privacy-policy", log);
+
+		Program.Input("click OnSupportLinksButtonPressed");
+		Assert.StartsWith("Device: ", Label("m_supportLabel").text);
+		Program.Input("click OnButton02Clicked");   // "no"
+		Program.Input("frames 1");
+		Assert.Null(Label("m_titleLabel"));
+		Program.Input("click OnEmailUsButtonPressed");
+		log = Log(() => Program.Input("click OnButton01Clicked"));
+		Assert.Contains("Application.OpenURL: mailto:support@support-site.example?subject=", log);
+
+		Assert.True(ClickTo("OnBackToMapButtonPressed", "Map"));
+	}
+
+	[Fact]
+	public void VolumeSlidersAndMutesAreSavedAndSetTheAudioVolumes()
+	{
+		BootToSettings();
+		Assert.True(ClickTo("OnVolumeSettingsButtonPressed", "VolumeSettingsMenuMediator"));
+		Program.Input("click OnMusicVolumeChanged 0.25");
+		Program.Input("click ToggleVoiceOverMute");
+		Fabric.EventManager.PostedEvent music = Fabric.EventManager.Instance.PostedEvents.Last(posted => posted.EventName == "AdjustMusicVolume");
+		Fabric.EventManager.PostedEvent voiceOver = Fabric.EventManager.Instance.PostedEvents.Last(posted => posted.EventName == "AdjustVoiceOverVolume");
+		Assert.Equal(Fabric.EventAction.SetVolume, music.Action);
+		Assert.Equal(0.25f, music.Parameter);
+		Assert.Equal(0f, voiceOver.Parameter);
+		Assert.Null(GameObject.Find("VoiceOver"));   // a muted channel's slider hides
+
+		// Launched again: the splash sets the saved volumes and the hardware meter reports them.
+		string log = Log(Relaunch);
+		Assert.Contains("MusicVolume=0.25", log);
+		Assert.Contains("VoiceOverMuted=True", log);
+		Assert.Equal(0.25f, Fabric.EventManager.Instance.PostedEvents.Last(posted => posted.EventName == "AdjustMusicVolume").Parameter);
+	}
+
+	[Fact]
+	public void CreditsWithoutTextsShowNoLineAndReturnToSettings()
+	{
+		BootToSettings();
+		Assert.True(ClickTo("OnCreditsButtonPressed", "CreditsMediator"));
+		Assert.DoesNotContain(Object.FindObjectsOfType<UILabel>(), label => label.name == "Label");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "SettingsMenuMediator", 1200));
+	}
+
+	[Fact]
+	public void ChangingTheLanguageRelabelsTheScreenAndIsKeptAtTheNextLaunch()
+	{
+		BootToSettings();
+		Assert.True(ClickTo("OnChangeLanguageButtonPressed", "ChangeLanguageMenuMediator"));
+		Program.Input("frames 1");
+		Assert.Equal("Change Language", Label("Title").text);
+		Assert.Equal("Français", Label("Label_fr").text);
+
+		Program.Input("click OnFrenchButtonPressed");
+		Assert.Equal("Change the language of the game to Français?", Label("m_messageLabel").text);
+		Program.Input("click OnButton01Clicked");
+		// The French table holds no translation here: each label shows its key.
+		Assert.Equal("SET_ChangeLanguageTitle", Label("Title").text);
+		Assert.Equal("SET_LanguageLocalisedFrench", Label("Label_fr").text);
+		Assert.False(GameObject.Find("Language_fr").GetComponent<UIButton>().isEnabled);
+
+		Relaunch();
+		Assert.Equal("fr", SingletonManager.Get<LocalisationBehaviour>().CurrentLanguageCode);
+	}
+
+	[Fact]
+	public void DeletingTheSaveGameRestartsToTheTitleWithANewGame()
+	{
+		BootToSettings();
+		Program.Input("click IncreasePremiumCurrency");
+		Assert.Equal(200, Save.PremiumCurrency);
+
+		Program.Input("click OnDeleteSaveGameButtonPressed");
+		Assert.Equal("Delete Saved Game", Label("m_titleLabel").text);
+		Program.Input("click OnButton01Clicked");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "SplashHD", 300));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "TitleScreenHD" && SingletonManager.IsReady<SaveGameBehaviour>(), 1000));
+		Assert.Equal(100, Save.PremiumCurrency);
+		Assert.Equal(1, PlayerPrefs.GetInt("GameRunCount"));
+		Assert.Single(Object.FindObjectsOfType<Fabric.FabricManager>());
+	}
+
+	[Fact]
+	public void DebugButtonsChangeTheCurrencyAndTimerAndTheJumpToMenusLoadTheirScenes()
+	{
+		BootToSettings();
+		Program.Input("click IncreasePremiumCurrency");
+		Program.Input("click IncreasePremiumCurrency");
+		Program.Input("click DecreasePremiumCurrency");
+		Assert.Equal(200, Save.PremiumCurrency);
+		Program.Input("click PauseHiddenObjectSceneTimer");
+		Assert.True(SingletonManager.Get<GameState>().DEBUG_ShouldPauseHiddenObjectSceneTimer);
+		Program.Input("click ToggleDebugProfiler");   // a development build's profiler is off
+		Assert.False(SingletonManager.Get<DebugAssetProfiler>().ShouldDisplay);
+
+		Assert.True(ClickTo("JumpToScene", "JumpToSceneMenuMediator"));
+		Assert.True(ClickTo("JumpToHiddenObjectScene", "JumpToHiddenObjectScene"));
+		Assert.True(ClickTo("JumpToTrainStation", "HOS_BaseScene"));
+		Assert.Equal("ENG_trainStation", SingletonManager.Get<GameState>().HiddenObjectSceneName);
+		Assert.Equal("ENG_trainStation", Save.CurrentLocationName);
+	}
+
+	[Fact]
+	public void TheDialogueJumpMenuLoadsTheDialogueItNames()
+	{
+		BootToSettings();
+		Assert.True(ClickTo("JumpToScene", "JumpToSceneMenuMediator"));
+		Assert.True(ClickTo("JumpToDialogueENG", "JumpToDialogues_ENG"));
+		Assert.True(ClickTo("JumpTo_Tutorial_Intro", "Tutorial_Intro"));
+	}
+
+	[Fact]
+	public void OfflineTheConnectionErrorBoxShowsAndTheBackKeyClosesIt()
+	{
+		BootToTitle();
+		Program.Input("click OnSocialConnectButtonClicked");
+		Assert.True(Engine.RunUntil(() => Label("Message") != null, 60));
+		Program.Input("key Escape");
+		Assert.True(Engine.RunUntil(() => Label("Message") == null, 60));
+		Program.Input("frames 2");
+		Assert.Null(Object.FindObjectOfType<SettingsMenuConfirmationPopup>());   // the back key went to the box, not the quit popup
+	}
+
+	[Fact]
+	public void AKeyTheLanguagesTableLacksAnswersAsTheKeyAndThePlatformsVariationComesFirst()
+	{
+		BootToTitle();
+		LocalisationBehaviour localisation = SingletonManager.Get<LocalisationBehaviour>();
+		Assert.Equal("Yes", localisation.GetText("SET_ConfirmButton_YES"));
+		Assert.Equal("CREDITS_000", localisation.GetText("CREDITS_000"));
+
+		Assert.True(localisation.ChangeLocaleTo("de", string.Empty));
+		Assert.Equal("SET_ConfirmButton_YES", localisation.GetText("SET_ConfirmButton_YES"));
+
+		NamedTextEntry entry = new NamedTextEntry { Name = "SET_ConfirmButton_YES" };
+		entry.AddTranslation("Ja", LocalisationPlatform.Neutral);
+		entry.AddTranslation("Tippen: Ja", LocalisationPlatform.Mobile);
+		Resources.Load<NamedTextTable>("de.namedtext").NamedTexts.Add(entry.Name, entry);
+		Assert.Equal("Ja", localisation.GetText("SET_ConfirmButton_YES"));
+		Application.platform = RuntimePlatform.Android;
+		Assert.Equal("Tippen: Ja", localisation.GetText("SET_ConfirmButton_YES"));
+	}
+}
