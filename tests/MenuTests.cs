@@ -151,14 +151,21 @@ public class MenuTests
 		BootToSettings();
 		Program.Input("click IncreasePremiumCurrency");
 		Assert.Equal(200, Save.PremiumCurrency);
+		SingletonManager.Get<LocalisationBehaviour>().ChangeLocaleTo("fr", string.Empty);
 
 		Program.Input("click OnDeleteSaveGameButtonPressed");
-		Assert.Equal("Delete Saved Game", Label("m_titleLabel").text);
+		Assert.Equal("SET_DeleteSaveGameTitle", Label("m_titleLabel").text);
+		Program.Input("click OnButton02Clicked");   // "no" keeps it
+		Program.Input("frames 30");
+		Assert.Equal(200, Save.PremiumCurrency);
+
+		Program.Input("click OnDeleteSaveGameButtonPressed");
 		Program.Input("click OnButton01Clicked");
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "SplashHD", 300));
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "TitleScreenHD" && SingletonManager.IsReady<SaveGameBehaviour>(), 1000));
 		Assert.Equal(100, Save.PremiumCurrency);
 		Assert.Equal(1, PlayerPrefs.GetInt("GameRunCount"));
+		Assert.Equal("en", SingletonManager.Get<LocalisationBehaviour>().CurrentLanguageCode);   // the choice went with the save
 		Assert.Single(Object.FindObjectsOfType<Fabric.FabricManager>());
 	}
 

@@ -961,6 +961,10 @@ namespace Belviro.Social
 		/// </summary>
 		public IEnumerator ClearProgressCoroutine(bool deleteDeviceIdFile, bool deleteUserIdFile, bool clearDbProgress, bool clearDbHighScores)
 		{
+			// The local data goes (the save game and the other player prefs), so the game starts
+			// anew, also where this service never got ready (a fatal error at start).
+			UnityEngine.PlayerPrefs.DeleteAll();
+			UnityEngine.PlayerPrefs.Save();
 			if (m_dataStore == null)
 			{
 				yield break;
@@ -983,9 +987,6 @@ namespace Belviro.Social
 			content.ClearDbProgress = parameter.ClearDbProgress;
 			content.ClearDbHighScores = parameter.ClearDbHighScores;
 
-			// The local data goes (the save game and the other player prefs), so the game starts
-			// anew; the player's profile is kept without its progress.
-			UnityEngine.PlayerPrefs.DeleteAll();
 			UserProfile playerProfile = m_dataStore.Data.PlayerProfile;
 			playerProfile.ClearProgress();
 			m_dataStore.Save();
