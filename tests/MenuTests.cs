@@ -170,6 +170,69 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void WithAServerDeletingTheSaveClearsItThereAndTheRestartDoesNotBringItBack()
+	{
+		string[][] cloudSave = { new[] { "ServerRequestSettings", "CloudSaveEnabled", "true" }, new[] { "ServerRequestSettings", "SaveWaitIntervalBetweenSyncInSeconds", "1" } };
+		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(cloudSave)))
+		{
+			World.Fresh();
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "TitleScreenHD" && SingletonManager.IsReady<SaveGameBehaviour>()));
+			Program.Input("click OnPlayClicked");
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "Map" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+			Program.Input("click OnSettingsButtonClicked");
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SettingsMenuMediator" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+			Program.Input("click IncreasePremiumCurrency");
+			Assert.True(StudioServerRun.Until(() => Requests(run, "POST /api/v1/savegame/", "/save") >= 2));
+
+			Program.Input("click OnDeleteSaveGameButtonPressed");
+			Program.Input("click OnButton01Clicked");
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SplashHD"));
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "TitleScreenHD" && SingletonManager.IsReady<SaveGameBehaviour>()));
+			Assert.Equal(1, Requests(run, "POST /api/v1/clearprogress/"));
+			Assert.Equal(100, Save.PremiumCurrency);
+		}
+	}
+
+	// The server's requests so far that start and end so.
+	private static int Requests(StudioServerRun run, string start, string end = "")
+	{
+		lock (run.Server.Requests)
+		{
+			return run.Server.Requests.Count(request => request.StartsWith(start, StringComparison.Ordinal) && request.EndsWith(end, StringComparison.Ordinal));
+		}
+	}
+
+	[Fact]
+	public void AForcedUpgradeFromTheServersGameDataStopsAtTheFatalErrorWithItsStoreAndSupportButtons()
+	{
+		using (new StudioServerRun(StudioServerRun.GameData(new[] { "Version", "LowestValidVersion", "2.0.0" })))
+		{
+			World.Fresh();
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "FatalErrorScene"));
+			Program.Input("frames 2");
+			Assert.Equal("A new version of the game is available. Please update the game to carry on playing.", Label("m_errorMessageLabel").text);
+			Assert.NotNull(GameObject.Find("m_storeLinkButton"));
+			Assert.NotNull(GameObject.Find("m_supportButton"));
+			Assert.Null(GameObject.Find("m_deleteSavedGameButton"));
+
+			string log = Log(() =>
+			{
+				Program.Input("click OnSupportButtonClicked");
+				Program.Input("click OnEmailUsButtonClicked");
+			});
+			Assert.Contains("Application.OpenURL: http://www.game-support.example/", log);
+			Assert.Contains("Application.OpenURL: mailto:support@game-support.example?subject=", log);
+			Assert.StartsWith("Device: ", Label("m_supportLabel").text);
+
+			// There is no way on: the game stays at the error.
+			Program.Input("frames 300");
+			Assert.Equal("FatalErrorScene", Application.loadedLevelName);
+		}
+	}
+
+	[Fact]
 	public void DebugButtonsChangeTheCurrencyAndTimerAndTheJumpToMenusLoadTheirScenes()
 	{
 		BootToSettings();
