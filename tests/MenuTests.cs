@@ -233,6 +233,32 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void AtTheFatalErrorOfANewerCloudSaveDeletingTheSaveStartsANewGame()
+	{
+		string[][] cloudSave = { new[] { "ServerRequestSettings", "CloudSaveEnabled", "true" }, new[] { "ServerRequestSettings", "SaveWaitIntervalBetweenSyncInSeconds", "1" } };
+		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(cloudSave)))
+		{
+			// A newer version of the game saved to the cloud from this device.
+			World.Fresh();
+			string settings = File.ReadAllText(World.RepoFile("src/Resources/ApplicationSettings.json"));
+			Resources.Register("ApplicationSettings", new TextAsset(settings.Replace("\"1.0.0\"", "\"1.1.0\"")));
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SaveGameBehaviour>()));
+			Assert.True(StudioServerRun.Until(() => Requests(run, "POST /api/v1/savegame/", "/save") >= 1));
+
+			PlayerPrefs.Save();
+			Engine.Reset();
+			SingletonManager.Clear();
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "FatalErrorScene"));
+			Program.Input("frames 2");
+			Assert.NotNull(GameObject.Find("m_deleteSavedGameButton"));
+			Program.Input("click DeleteSavedGame");
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "TitleScreenHD" && SingletonManager.IsReady<SaveGameBehaviour>(), 20));
+		}
+	}
+
+	[Fact]
 	public void DebugButtonsChangeTheCurrencyAndTimerAndTheJumpToMenusLoadTheirScenes()
 	{
 		BootToSettings();

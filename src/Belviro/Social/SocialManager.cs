@@ -954,21 +954,15 @@ namespace Belviro.Social
 
 		/// <summary>
 		/// Clears the player's progress and scores here (deleting the local player prefs, the save
-		/// game among them) and asks the server to do what the flags
-		/// say (delete the device/user id records, clear the stored progress and high scores). A
-		/// new user id from the server replaces the player's. Ends when the server has answered or
-		/// the request failed.
+		/// game among them) and asks the server to do what the flags say (delete the device/user id
+		/// records, clear the stored progress and high scores), also before this service is ready
+		/// (a fatal error at start). A new user id from the server replaces the player's. Ends when
+		/// the server has answered or the request failed.
 		/// </summary>
 		public IEnumerator ClearProgressCoroutine(bool deleteDeviceIdFile, bool deleteUserIdFile, bool clearDbProgress, bool clearDbHighScores)
 		{
-			// The local data goes (the save game and the other player prefs), so the game starts
-			// anew, also where this service never got ready (a fatal error at start).
 			UnityEngine.PlayerPrefs.DeleteAll();
 			UnityEngine.PlayerPrefs.Save();
-			if (m_dataStore == null)
-			{
-				yield break;
-			}
 
 			ClearProgressParameter parameter = new ClearProgressParameter();
 			parameter.DeleteDeviceIdFile = deleteDeviceIdFile;
@@ -987,9 +981,13 @@ namespace Belviro.Social
 			content.ClearDbProgress = parameter.ClearDbProgress;
 			content.ClearDbHighScores = parameter.ClearDbHighScores;
 
-			UserProfile playerProfile = m_dataStore.Data.PlayerProfile;
-			playerProfile.ClearProgress();
-			m_dataStore.Save();
+			UserProfile playerProfile = null;
+			if (m_dataStore != null)
+			{
+				playerProfile = m_dataStore.Data.PlayerProfile;
+				playerProfile.ClearProgress();
+				m_dataStore.Save();
+			}
 
 			SocialRequestBuilder builder = GetRequestBuilder();
 			if (builder != null)
@@ -1010,7 +1008,7 @@ namespace Belviro.Social
 				}
 			}
 
-			if (parameter.Response != null && parameter.Response.HasUserIdChanged)
+			if (playerProfile != null && parameter.Response != null && parameter.Response.HasUserIdChanged)
 			{
 				playerProfile.UserId = parameter.Response.UserId;
 				m_dataStore.Save();
