@@ -30,6 +30,17 @@ public static class Unibiller
 
 	public static bool Initialised { get; private set; }
 
+	// A new world (Engine.Reset) is a new process: nothing read or bought yet.
+	static Unibiller()
+	{
+		UnityEngine.Engine.Internal_WorldReset += () =>
+		{
+			s_items.Clear();
+			s_purchaseCounts.Clear();
+			Initialised = false;
+		};
+	}
+
 	/// <summary>
 	/// Empty: no store account is signed in.
 	/// </summary>

@@ -187,6 +187,12 @@ namespace UnityEngine
 		}
 
 		/// <summary>
+		/// Raised by Reset, for the other stand-ins that keep a process's state (a new world is a
+		/// new process).
+		/// </summary>
+		internal static event Action Internal_WorldReset;
+
+		/// <summary>
 		/// Destroys every object (with OnDisable/OnDestroy) and forgets all engine state: scene
 		/// table, loaded level, clock, frame count, coroutines, pending loads and destroys, quit
 		/// request, Application settings, registered resources and the player prefs cache (which
@@ -194,6 +200,10 @@ namespace UnityEngine
 		/// </summary>
 		public static void Reset()
 		{
+			if (Internal_WorldReset != null)
+			{
+				Internal_WorldReset();
+			}
 			EngineRuntime.Reset();
 			s_frameCount = 0;
 			s_frameStep = DefaultFrameStep;
