@@ -130,14 +130,14 @@ public class MenuTests
 		BootToSettings();
 		Assert.True(ClickTo("OnChangeLanguageButtonPressed", "ChangeLanguageMenuMediator"));
 		Program.Input("frames 1");
-		Assert.Equal("Change Language", Label("Title").text);
+		Assert.Equal("Change Language", Label("LanguageTitle").text);
 		Assert.Equal("Français", Label("Label_fr").text);
 
 		Program.Input("click OnFrenchButtonPressed");
 		Assert.Equal("Change the language of the game to Français?", Label("m_messageLabel").text);
 		Program.Input("click OnButton01Clicked");
 		// The French table holds no translation here: each label shows its key.
-		Assert.Equal("SET_ChangeLanguageTitle", Label("Title").text);
+		Assert.Equal("SET_ChangeLanguageTitle", Label("LanguageTitle").text);
 		Assert.Equal("SET_LanguageLocalisedFrench", Label("Label_fr").text);
 		Assert.False(GameObject.Find("Language_fr").GetComponent<UIButton>().isEnabled);
 

@@ -3,11 +3,15 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Belviro;
 using Belviro.Core;
+using Belviro.Network.Advertising.AdvertProvider;
+using Belviro.Social;
 using HSecrets;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -45,6 +49,33 @@ public sealed class StudioServerRun : IDisposable
 		string file = Path.Combine(Path.GetTempPath(), "hsecrets-gamedata-" + Guid.NewGuid().ToString("N") + ".json");
 		File.WriteAllText(file, data.ToString());
 		return file;
+	}
+
+	/// <summary>
+	/// Another player, on another device, syncs with the server as the game does: a name and one
+	/// location's high score.
+	/// </summary>
+	public void AnotherPlayerSyncs(string deviceId, string name, string location, int highScore)
+	{
+		JObject profile = new JObject
+		{
+			["Name"] = name,
+			["UserId"] = Guid.Empty,
+			["IsPlayer"] = true,
+			["LastUnlockedLocation"] = location,
+			["LocationStates"] = new JArray(new JObject { ["LocationName"] = location, ["HighScore"] = highScore, ["LastUpdated"] = DateTime.UtcNow }),
+		};
+		JObject request = new JObject
+		{
+			["RequestId"] = Guid.NewGuid().ToString(),
+			["DeviceId"] = deviceId,
+			["SocialData"] = new JObject { ["PlayerProfile"] = profile, ["FriendUserInfos"] = new JArray() },
+		};
+		using (HttpClient client = new HttpClient())
+		using (StringContent content = new StringContent(request.ToString(), Encoding.UTF8, "application/json"))
+		{
+			client.PostAsync("http://" + Server.Address + "/api/v1/social/1.0.0", content).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+		}
 	}
 
 	/// <summary>Runs frames until the condition holds, giving the server's answers real time to come.</summary>
@@ -174,6 +205,240 @@ public class ServerTests
 			Program.Boot();
 			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "FatalErrorScene"));
 			Assert.False(SingletonManager.IsReady<SaveGameBehaviour>());
+		}
+	}
+
+	// A game past the tutorial (whose welcome back popup has been seen) on the map; the shop is
+	// then a click away.
+	private static SaveGame OnTheMap(int premiumCurrency)
+	{
+		SaveGame save = BootDevice();
+		save.SetTutorialState(SaveGame.TutorialState.Finished);
+		save.PremiumCurrency = premiumCurrency;
+		PlayerPrefs.SetString("MapWelcomeScreenDisplayedForVersion", "1.0.0");
+		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "TitleScreenHD" && SingletonManager.Get<StoreManager>().IsAvailable));
+		Program.Input("click OnPlayClicked");
+		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "Map" && UnityEngine.Object.FindObjectOfType<MapMediator>().IsInNavigationState() && !SingletonManager.Get<SceneManager>().IsSwitching()));
+		return save;
+	}
+
+	private static string Label(string name)
+	{
+		UILabel label = UnityEngine.Object.FindObjectsOfType<UILabel>().LastOrDefault(candidate => candidate.name == name && candidate.gameObject.activeInHierarchy);
+		return label != null ? label.text : null;
+	}
+
+	private static string[] ShopItems()
+	{
+		return UnityEngine.Object.FindObjectsOfType<HSecrets.Shop.ShopItems.ShopItem>().Where(item => item.gameObject.activeInHierarchy).Select(item => item.name).OrderBy(name => name, StringComparer.Ordinal).ToArray();
+	}
+
+	private static string Text(string key)
+	{
+		return SingletonManager.Get<Belviro.Localisation.LocalisationBehaviour>().GetText(key);
+	}
+
+	[Fact]
+	public void TheEnergyDisplaysShopSellsEnergyForPremiumCurrencyFromTheSave()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = OnTheMap(100);
+			Program.Input("click m_energyDisplay");
+			Program.Input("frames 2");
+			Assert.Equal(new[] { "01_icon_energy", "02_icon_energy" }, ShopItems());
+
+			Program.Input("click OnBuyItem 01_icon_energy");
+			Program.Input("click OnOkButtonClicked");
+			Assert.Equal(90, save.PremiumCurrency);
+			Assert.Equal(160, save.Energy);
+			Program.Input("click OnOkButtonClicked");
+			Assert.Equal("90", Label("m_hudPremiumCurrencyLabel"));
+			Assert.Null(UnityEngine.Object.FindObjectOfType<HSecrets.Shop.ShopPurchaseConfirmationPopup>());
+		}
+	}
+
+	[Fact]
+	public void APurchaseShortOfPremiumCurrencyIsRefusedAndLeadsToTheCurrencySection()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = OnTheMap(5);
+			Program.Input("click m_energyDisplay");
+			Program.Input("frames 2");
+			Program.Input("click OnBuyItem 01_icon_energy");
+			Program.Input("click OnOkButtonClicked");
+			Assert.Equal(5, save.PremiumCurrency);
+			Assert.Equal(110, save.Energy);
+
+			Program.Input("click OnOkButtonClicked");
+			Program.Input("frames 2");
+			Assert.Equal(new[] { "05_icon_premiumCurrency" }, ShopItems());
+		}
+	}
+
+	[Fact]
+	public void TheCurrencyDisplaysShopSellsTheCataloguesItemButBillingFailsIt()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = OnTheMap(100);
+			Program.Input("click m_premiumCurrencyDisplay");
+			Program.Input("frames 2");
+			Assert.Equal(new[] { "05_icon_premiumCurrency" }, ShopItems());
+			Assert.Equal("0.99", Label("m_realMoneyLabel"));
+
+			Program.Input("click OnBuyItem");
+			Program.Input("click OnOkButtonClicked");
+			Program.Input("frames 2");
+			Assert.Equal(Text("IAP_PurchaseFailed_Body"), Label("m_messageLabel"));
+			Assert.Equal(100, save.PremiumCurrency);
+		}
+	}
+
+	[Fact]
+	public void TheMenuTabsShopRestoresNothing()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = OnTheMap(100);
+			Program.Input("click OnShopButtonClicked");
+			Program.Input("click OnSectionButtonClicked Special");
+			Program.Input("frames 2");
+			Assert.Equal(new[] { "06_icon_removeAds", "0_GUI_restorePurchase" }, ShopItems());
+
+			Program.Input("click OnBuyItem 0_GUI_restorePurchase");
+			Program.Input("click OnYesButtonClicked");
+			Program.Input("frames 3");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<HSecrets.Shop.ShopRestorePurchasesPopup>());
+			Assert.Equal(0, SingletonManager.Get<StoreManager>().GetPurchaseCountForItem("remove_ads"));
+			Assert.False(save.AdvertDisableIAP);
+			Assert.True(GameObject.Find("m_closeButton") != null);
+		}
+	}
+
+	[Fact]
+	public void AnOlderServedTableKeepsTheBundledOneAndCachesNothing()
+	{
+		using (new StudioServerRun(StudioServerRun.GameData(new[] { "Version", "Version", "0" }, new[] { "Energy", "EnergyStartAmount", "130" })))
+		{
+			World.Fresh();
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SettingData>()));
+			Assert.True(SetupNetworking.IsNetworkReady);
+			Assert.Equal(110, SingletonManager.Get<SettingData>().EnergyStartAmount);
+			Assert.False(PlayerPrefs.HasKey("CloudProvider_Data"));
+		}
+	}
+
+	// The other device played offline and spent energy; its save was last changed the minutes
+	// given before the cloud's.
+	[Theory]
+	[InlineData(10, 100)]   // the cloud's is newer: it replaces the local one
+	[InlineData(0, 80)]     // the cloud's is older: the local one stays
+	public void ACloudSaveReplacesTheLocalOneOnlyWhenNewer(int localMinutesOlder, int energy)
+	{
+		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
+		{
+			string server = run.Server.Address;
+			Environment.SetEnvironmentVariable("GAME_SERVER", null);
+			BootDevice().DecreaseEnergy(30);
+
+			Environment.SetEnvironmentVariable("GAME_SERVER", server);
+			string otherDevice = Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH");
+			SaveGame save = BootDevice();
+			Assert.True(Uploaded(run, 1));
+			save.DecreaseEnergy(10);
+			Assert.True(Uploaded(run, 2));
+
+			PlayerPrefs.Save();
+			Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", otherDevice);
+			Engine.Reset();
+			SingletonManager.Clear();
+			PlayerPrefs.SetString("PlayerPrefsProvider_LastModified", DateTime.UtcNow.AddMinutes(-localMinutesOlder).ToString("o"));
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SaveGameBehaviour>()));
+			Assert.Equal(energy, SingletonManager.Get<SaveGameBehaviour>().Data.Energy);
+		}
+	}
+
+	[Fact]
+	public void SocialSyncAnswersTheOtherPlayersAsFriendsAndFindsThePlayerAgain()
+	{
+		using (StudioServerRun run = new StudioServerRun())
+		{
+			run.AnotherPlayerSyncs("another-device", "Ann", "ENG_trainStation", 1200);
+			BootDevice();
+			SocialManager social = SingletonManager.Get<SocialManager>();
+			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
+			Guid userId = social.UserId;
+			Assert.NotEqual(Guid.Empty, userId);
+			LeaderboardData ann = Assert.Single(social.GetFriendsPlayingFor("ENG_trainStation"));
+			Assert.Equal("Ann", ann.UserProfile.Name);
+			Assert.Equal(1200, ann.HighScore);
+
+			// Another data folder on this machine is the same player.
+			BootDevice();
+			social = SingletonManager.Get<SocialManager>();
+			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
+			Assert.Equal(userId, social.UserId);
+		}
+	}
+
+	[Fact]
+	public void ClearedProgressLeavesNoCloudSaveForTheNextDevice()
+	{
+		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
+		{
+			SaveGame save = BootDevice();
+			Assert.True(Uploaded(run, 1));
+			save.DecreaseEnergy(10);
+			Assert.True(Uploaded(run, 2));
+
+			SocialManager social = SingletonManager.Get<SocialManager>();
+			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
+			social.StartCoroutine(social.ClearProgressCoroutine(true, true, false, true));
+			Assert.True(StudioServerRun.Until(() => Count(run, "POST /api/v1/clearprogress/VERSION/savegame") == 1));
+
+			Assert.Equal(110, BootDevice().Energy);
+		}
+	}
+
+	[Fact]
+	public void TheServerJudgesEveryReceiptInvalid()
+	{
+		using (new StudioServerRun())
+		{
+			SaveGame save = BootDevice();
+			StoreManager store = SingletonManager.Get<StoreManager>();
+			Assert.True(StudioServerRun.Until(() => store.IsAvailable));
+			string invalid = null;
+			store.OnPurchaseCompleteWithReceiptValidationFailed += id => invalid = id;
+
+			Assert.True(Unibiller.TestOnlyMarkPurchased("premium_currency_100", "receipt"));
+			Assert.True(StudioServerRun.Until(() => invalid != null));
+			Assert.Equal("premium_currency_100", invalid);
+			Assert.Equal(100, save.PremiumCurrency);
+		}
+	}
+
+	[Fact]
+	public void AfterARoundNoAdvertProviderIsFoundAndTheGameGoesOn()
+	{
+		using (new StudioServerRun(StudioServerRun.GameData(new[] { "Advertising", "Enabled", "true" })))
+		{
+			World.Fresh();
+			Application.platform = RuntimePlatform.Android;
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SaveGameBehaviour>() && SingletonManager.IsReady<AdvertProviderManager>() && !SingletonManager.Get<SceneManager>().IsSwitching()));
+			SaveGame save = SingletonManager.Get<SaveGameBehaviour>().Data;
+			save.ReachedTrigger = true;
+			save.RoundsPlayedForAdverts = 5;
+
+			AdvertHelper.ShowAdvertIfEligible();
+			Assert.Equal(6, save.RoundsPlayedForAdverts);
+			Assert.Equal(0, save.AdvertWatches);
+			Assert.Equal(AdvertsAvailableEnum.Unavailable, SingletonManager.Get<AdvertProviderManager>().AreAdvertsAvailable(true));
 		}
 	}
 }

@@ -523,6 +523,8 @@ namespace HSecrets
                 case SaveGame.TutorialState.TrainStationHOSFindRemainingItemsInfoBox:
                 case SaveGame.TutorialState.TrainStationHOSFindRemainingItems:
                 {
+                    // A round left part way (restart or back key) starts again from its first step.
+                    TutorialHelper.SetTutorialState(SaveGame.TutorialState.TrainStationHOSStarted);
                     LocationHelper.SetCurrentLocation("ENG_trainStation");
                     GameState gameState = SingletonManager.Get<GameState>();
                     gameState.GameMode = LocationHelper.GetCurrentLocationGameMode();
@@ -549,7 +551,8 @@ namespace HSecrets
 
         /// <summary>
         /// After a tutorial dialogue the tutorial moves on to its next step, and that step picks
-        /// the next state. Outside the tutorial the map goes back to navigation.
+        /// the next state. Outside the tutorial the story scene counts as played and the map goes
+        /// back to navigation.
         /// </summary>
         public void OnDialogueSceneFinished()
         {
@@ -559,6 +562,7 @@ namespace HSecrets
 
             if(TutorialHelper.IsTutorialFinished())
             {
+                GetSaveGame().OnDialogueSceneFinished();
                 StartNavigation();
                 return;
             }
@@ -1505,10 +1509,22 @@ namespace HSecrets
         #region Scenes
 
         /// <summary>
-        /// The level and energy have been settled by the transition state; this leaves the map.
+        /// The level and energy have been settled by the transition state; this leaves the map,
+        /// once the map's own scene switch is over (a tutorial round resumed after a restart is
+        /// asked for while the map is still coming in).
         /// </summary>
         public void StartHiddenObjectSceneFromMap()
         {
+            StartCoroutine(StartHiddenObjectSceneFromMapCoroutine());
+        }
+
+        private IEnumerator StartHiddenObjectSceneFromMapCoroutine()
+        {
+            while(IsSceneSwitching())
+            {
+                yield return null;
+            }
+
             string levelName = GetHOSTransitionLevelToLoadName();
 
             GameState gameState = SingletonManager.Get<GameState>();

@@ -30,17 +30,6 @@ public static class Unibiller
 
 	public static bool Initialised { get; private set; }
 
-	// A new world (Engine.Reset) is a new process: nothing read or bought yet.
-	static Unibiller()
-	{
-		UnityEngine.Engine.Internal_WorldReset += () =>
-		{
-			s_items.Clear();
-			s_purchaseCounts.Clear();
-			Initialised = false;
-		};
-	}
-
 	/// <summary>
 	/// Empty: no store account is signed in.
 	/// </summary>
@@ -52,6 +41,14 @@ public static class Unibiller
 	public static PurchasableItem[] AllPurchasableItems
 	{
 		get { return s_items.ToArray(); }
+	}
+
+	/// <summary>Stand-in only: a new run of the program (Engine.Reset) starts with Unibill not initialised.</summary>
+	internal static void Internal_Reset()
+	{
+		s_items.Clear();
+		s_purchaseCounts.Clear();
+		Initialised = false;
 	}
 
 	/// <summary>

@@ -187,23 +187,13 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Raised by Reset, for the other stand-ins that keep a process's state (a new world is a
-		/// new process).
-		/// </summary>
-		internal static event Action Internal_WorldReset;
-
-		/// <summary>
 		/// Destroys every object (with OnDisable/OnDestroy) and forgets all engine state: scene
 		/// table, loaded level, clock, frame count, coroutines, pending loads and destroys, quit
 		/// request, Application settings, registered resources and the player prefs cache (which
-		/// reloads from its file on next use).
+		/// reloads from its file on next use); billing (Unibill) is not initialised again.
 		/// </summary>
 		public static void Reset()
 		{
-			if (Internal_WorldReset != null)
-			{
-				Internal_WorldReset();
-			}
 			EngineRuntime.Reset();
 			s_frameCount = 0;
 			s_frameStep = DefaultFrameStep;
@@ -214,6 +204,7 @@ namespace UnityEngine
 			Application.Internal_Reset();
 			Resources.Internal_Reset();
 			PlayerPrefs.Internal_ClearCache();
+			Unibiller.Internal_Reset();
 		}
 
 		internal static void Internal_RequestQuit()
