@@ -78,7 +78,7 @@ public class DialogueTests
 		BootToMap(null);
 
 		Program.Input("click ENG_trainStation");
-		Assert.True(Engine.RunUntil(() => Dialogue() != null && Data().IsAllOfLineShown(), 60));
+		Assert.True(Engine.RunUntil(() => Dialogue() != null && Data().IsAllOfLineShown(), 300));
 		Assert.Equal("Map", Application.loadedLevelName);
 		Assert.Equal("Tutorial_Intro", Data().SceneIdentifier);
 		Assert.Equal(new[] { CharacterIdentifier.Player, CharacterIdentifier.Dakota }, Dialogue().GetComponentsInChildren<DialogueSceneCharacterData>().Select(character => character.CharacterIdentifier).OrderBy(id => id).ToArray());

@@ -244,7 +244,7 @@ public class ServerTests
 		using (new StudioServerRun())
 		{
 			SaveGame save = OnTheMap(100);
-			Program.Input("click m_energyDisplay");
+			Program.Input("click MapEnergyDisplay");
 			Program.Input("frames 2");
 			Assert.Equal(new[] { "01_icon_energy", "02_icon_energy" }, ShopItems());
 
@@ -264,7 +264,7 @@ public class ServerTests
 		using (new StudioServerRun())
 		{
 			SaveGame save = OnTheMap(5);
-			Program.Input("click m_energyDisplay");
+			Program.Input("click MapEnergyDisplay");
 			Program.Input("frames 2");
 			Program.Input("click OnBuyItem 01_icon_energy");
 			Program.Input("click OnOkButtonClicked");
@@ -283,7 +283,7 @@ public class ServerTests
 		using (new StudioServerRun())
 		{
 			SaveGame save = OnTheMap(100);
-			Program.Input("click m_premiumCurrencyDisplay");
+			Program.Input("click MapPremiumCurrencyDisplay");
 			Program.Input("frames 2");
 			Assert.Equal(new[] { "05_icon_premiumCurrency" }, ShopItems());
 			Assert.Equal("0.99", Label("m_realMoneyLabel"));
