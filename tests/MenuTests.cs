@@ -13,6 +13,13 @@ using Object = UnityEngine.Object;
 // save game's deletion, the fatal error and the debug and jump-to menus.
 public class MenuTests
 {
+	// Game data that turns cloud save on, with a second between uploads.
+	private static readonly string[][] CloudSave =
+	{
+		new[] { "ServerRequestSettings", "CloudSaveEnabled", "true" },
+		new[] { "ServerRequestSettings", "SaveWaitIntervalBetweenSyncInSeconds", "1" },
+	};
+
 	private static SaveGame Save
 	{
 		get { return SingletonManager.Get<SaveGameBehaviour>().Data; }
@@ -172,8 +179,7 @@ public class MenuTests
 	[Fact]
 	public void WithAServerDeletingTheSaveClearsItThereAndTheRestartDoesNotBringItBack()
 	{
-		string[][] cloudSave = { new[] { "ServerRequestSettings", "CloudSaveEnabled", "true" }, new[] { "ServerRequestSettings", "SaveWaitIntervalBetweenSyncInSeconds", "1" } };
-		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(cloudSave)))
+		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
 		{
 			World.Fresh();
 			Program.Boot();
@@ -235,8 +241,7 @@ public class MenuTests
 	[Fact]
 	public void AtTheFatalErrorOfANewerCloudSaveDeletingTheSaveStartsANewGame()
 	{
-		string[][] cloudSave = { new[] { "ServerRequestSettings", "CloudSaveEnabled", "true" }, new[] { "ServerRequestSettings", "SaveWaitIntervalBetweenSyncInSeconds", "1" } };
-		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(cloudSave)))
+		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
 		{
 			// A newer version of the game saved to the cloud from this device.
 			World.Fresh();
