@@ -22,13 +22,9 @@ using Object = UnityEngine.Object;
 public class SocialJobTests
 {
 	// Boots to the title screen with its services ready (online when GAME_SERVER names a server).
-	private static void BootToTitle(Action beforeBoot = null)
+	private static void BootToTitle()
 	{
 		World.Fresh();
-		if (beforeBoot != null)
-		{
-			beforeBoot();
-		}
 		Program.Boot();
 		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
 		Assert.Equal(Environment.GetEnvironmentVariable("GAME_SERVER") != null, SetupNetworking.IsNetworkReady);
@@ -112,7 +108,7 @@ public class SocialJobTests
 			BootToTitle();
 			PlayToMap();
 			Program.Input("click OnSettingsButtonClicked");
-			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SettingsMenu" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SettingsMenuMediator" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
 
 			Program.Input("click LoginButtonPressed Facebook");
 			Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("FacebookHasAuthenticated", -1) == (int)EnumLoginState.DidNotLogin));
@@ -187,7 +183,7 @@ public class SocialJobTests
 		{
 			BootToTitle();
 			PlayToMapAfterTheTutorial();
-			Program.Input("click m_energyDisplay");
+			Program.Input("click MapEnergyDisplay");
 			Assert.Contains("Ask for Energy", Labels("m_titleLabel"));
 			string log = ServicesLog(() => Program.Input("click OnBuyItem 07_icon_energy"));
 			Assert.NotNull(Shown<SocialConnectPopup>());
@@ -321,8 +317,14 @@ public class SocialJobTests
 		{
 			// The English table ships no share texts (without one, a share stops there): the
 			// test's own stand in.
-			string english = System.IO.File.ReadAllText(World.RepoFile("src/Resources/en.namedtext.json")).TrimEnd().TrimEnd('}');
-			BootToTitle(() => Resources.Register("en.namedtext", new TextAsset(english + ", \"Facebook_ComeAndPlay_Body\": \"fb text\", \"Twitter_ComeAndPlay_Body\": \"tw text\" }")));
+			BootToTitle();
+			Belviro.Localisation.NamedTextTable english = Resources.Load<Belviro.Localisation.NamedTextTable>("en.namedtext");
+			foreach (KeyValuePair<string, string> text in new Dictionary<string, string> { { "Facebook_ComeAndPlay_Body", "fb text" }, { "Twitter_ComeAndPlay_Body", "tw text" } })
+			{
+				Belviro.Localisation.NamedTextEntry entry = new Belviro.Localisation.NamedTextEntry { Name = text.Key };
+				entry.AddTranslation(text.Value, Belviro.Localisation.LocalisationPlatform.Neutral);
+				english.NamedTexts.Add(entry.Name, entry);
+			}
 			PlayToMapAfterTheTutorial();
 			Program.Input("click OnFriendsButtonClicked");
 			Program.Input("click ShareToFacebook");
@@ -403,7 +405,7 @@ public class SocialJobTests
 		Program.Input("click ShowSocialRequestScreen");
 		Assert.Null(Shown<SocialRequestsScreen>());
 		Program.Input("click OnSettingsButtonClicked");
-		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SettingsMenu" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SettingsMenuMediator" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
 		string log = ServicesLog(() => Program.Input("click LoginButtonPressed Facebook"));
 		Assert.Contains("SetupNetworking: No connection", log);
 		Assert.DoesNotContain("Login", log);
