@@ -24,16 +24,8 @@ namespace Belviro
 				GameEventEnums
 			}
 
-			private readonly StandardTypeSets m_typeSet;
-
 			public ValidTypes(StandardTypeSets typeSet)
 			{
-				m_typeSet = typeSet;
-			}
-
-			public StandardTypeSets TypeSet
-			{
-				get { return m_typeSet; }
 			}
 		}
 

@@ -136,10 +136,6 @@ namespace HSecrets
         private GameObject m_borderPointCompletePopup;
 
         [SerializeField]
-        private GameObject m_borderPointFindItemsPopupPrefab;
-        private GameObject m_borderPointFindItemsPopup;
-
-        [SerializeField]
         private GameObject m_borderPointUnlockNowPopupPrefab;
         private GameObject m_borderPointUnlockNowPopup;
 
@@ -1137,11 +1133,6 @@ namespace HSecrets
             return GetSaveGame().GetDistanceInFrontOfPlayer(locationName);
         }
 
-        public string GetCurrentCountryIdentifierName()
-        {
-            return LocationHelper.GetCurrentCountryIdentifier();
-        }
-
         /// <summary>
         /// Challenges are played where the challenge says: a border point challenge at its
         /// challenge location, a friend or character challenge at the location it was sent from.
@@ -1996,23 +1987,6 @@ namespace HSecrets
         {
             DestroyPopup(m_borderPointCompletePopup, "border point complete popup");
             m_borderPointCompletePopup = null;
-        }
-
-        public void InstantiateBorderPointFindItemsPopup()
-        {
-            m_borderPointFindItemsPopup = InstantiatePopup(m_borderPointFindItemsPopup, m_borderPointFindItemsPopupPrefab, "border point find items popup");
-            m_borderPointFindItemsPopup.GetComponent<MapBorderPointFindItemsPopup>().Initialise(this);
-        }
-
-        public void DestroyBorderPointFindItemsPopup()
-        {
-            DestroyPopup(m_borderPointFindItemsPopup, "border point find items popup");
-            m_borderPointFindItemsPopup = null;
-        }
-
-        public MapBorderPointFindItemsPopup GetBorderPointFindItemsPopup()
-        {
-            return GetPopup<MapBorderPointFindItemsPopup>(m_borderPointFindItemsPopup, "border point find items popup");
         }
 
         public void InstantiateBorderPointUnlockNowPopup()

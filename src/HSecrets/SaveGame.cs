@@ -208,19 +208,6 @@ namespace HSecrets
 		public List<BorderUnlockProfile> BorderUnlockProfiles;
 
 		/// <summary>
-		/// One item of a border point's find-items task: how many have been found out of how many
-		/// are needed, and the location where they are found.
-		/// </summary>
-		[Serializable]
-		public class BorderUnlockItem
-		{
-			public string Name;
-			public string LocationName;
-			public int FoundCount;
-			public int NumberToFind;
-		}
-
-		/// <summary>
 		/// Values are saved by number, so the numbering is not in play order: the inserted steps
 		/// use high values from 247 to 254 so the earlier numbers keep their meaning. Changing an
 		/// existing value would move saved players to a different step.

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Belviro.Social.GooglePlay
 {
 	namespace UsingWebPicasaService
@@ -11,14 +9,6 @@ namespace Belviro.Social.GooglePlay
 		/// </summary>
 		public class Entry
 		{
-			public Id id{ get; set; }
-			public Published published{ get; set; }
-			public Updated updated{ get; set; }
-			public List<Category> category{ get; set; }
-			public Title title{ get; set; }
-			public Summary summary{ get; set; }
-			public List<Link> link{ get; set; }
-			public List<Author> author{ get; set; }
 			public Gphotouser gphotouser{ get; set; }
 			public Gphotonickname gphotonickname{ get; set; }
 			public Gphotothumbnail gphotothumbnail{ get; set; }
