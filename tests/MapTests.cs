@@ -13,29 +13,25 @@ using Xunit;
 public class MapTests
 {
 	// Boots to the title screen and hands over the new game's save to change before the map.
-	private static SaveGame BootToTitle(TestServer server = null)
+	private static SaveGame BootToTitle(bool online = false)
 	{
 		World.Fresh();
 		Program.Boot();
-		if (server != null)
-		{
-			server.PointNetworkingHere();
-		}
 		Stopwatch clock = Stopwatch.StartNew();
-		while (!(PlayerPrefs.GetInt("GameRunCount") == 1 && (server == null || SetupNetworking.IsNetworkReady)) && clock.Elapsed.TotalSeconds < 10)
+		while (!(PlayerPrefs.GetInt("GameRunCount") == 1 && (!online || SetupNetworking.IsNetworkReady)) && clock.Elapsed.TotalSeconds < 10)
 		{
 			Engine.RunFrame();
-			Thread.Sleep(server == null ? 0 : 2);
+			Thread.Sleep(online ? 2 : 0);
 		}
-		Assert.Equal(server != null, SetupNetworking.IsNetworkReady);
+		Assert.Equal(online, SetupNetworking.IsNetworkReady);
 		return SingletonManager.Get<SaveGameBehaviour>().Data;
 	}
 
 	// The tutorial done: the train station and the bank are open, the player at the bank. With a
-	// server, the game is online (the studio's server answers on this machine).
-	private static SaveGame BootPastTutorial(TestServer server = null)
+	// server stand-in running, the game is online.
+	private static SaveGame BootPastTutorial(bool online = false)
 	{
-		SaveGame save = BootToTitle(server);
+		SaveGame save = BootToTitle(online);
 		save.SetTutorialState(SaveGame.TutorialState.Finished);
 		save.FindLocationStatus("ENG_trainStation").State = SaveGame.LocationState.FullyUnlocked;
 		save.FindLocationStatus("ENG_bankVault").State = SaveGame.LocationState.FullyUnlocked;
@@ -235,9 +231,9 @@ public class MapTests
 	[Fact]
 	public void CountdownRewardIsCollectedIntoTheCountersAndTheCountersAndMenuTabOpenTheShop()
 	{
-		using (TestServer server = new TestServer(request => null))
+		using (new StudioServerRun())
 		{
-			SaveGame save = BootPastTutorial(server);
+			SaveGame save = BootPastTutorial(true);
 			int energy = save.Energy;
 			MapMediator map = PlayToNavigation();
 			Assert.True(Engine.RunUntil(() => GameObject.Find("m_collectButton") != null, 120));
@@ -266,9 +262,9 @@ public class MapTests
 	[Fact]
 	public void TheNextCountdownRewardComesOnceItsDurationHasPassedAndFliesItsClueToTheCounter()
 	{
-		using (TestServer server = new TestServer(request => null))
+		using (new StudioServerRun())
 		{
-			SaveGame save = BootPastTutorial(server);
+			SaveGame save = BootPastTutorial(true);
 			save.IsCountDownRewardEnabled = true;
 			save.CurrentCountDownRewardIndex = -1;
 			save.NextCountDownRewardIndex = 1;
@@ -402,9 +398,9 @@ public class MapTests
 	[Fact]
 	public void OnlineABorderAsksFriendsAndTheLastBorderIsComingSoon()
 	{
-		using (TestServer server = new TestServer(request => null))
+		using (new StudioServerRun())
 		{
-			SaveGame save = BootPastTutorial(server);
+			SaveGame save = BootPastTutorial(true);
 			foreach (string name in MapMediator.Locations)
 			{
 				save.FindLocationStatus(name).State = SaveGame.LocationState.FullyUnlocked;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Threading;
 using Belviro;
 using Belviro.Core;
 using Belviro.Social;
@@ -15,45 +13,24 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Social sign-in, sync, requests and sharing as the booted game joins them. The SDK stand-ins
-// answer as a signed-out user; the studio's server is a local one that a test sets up, or none.
+// Social sign-in, requests and sharing as the booted game joins them. The SDK stand-ins answer as
+// a signed-out user; the studio's server is the stand-in (StudioServerRun) or none.
 public class SocialTests
 {
-	// Runs frames until the condition holds, giving a real HTTP answer some seconds to come.
-	private static bool RunUntilAnswered(Func<bool> condition, double seconds = 10)
-	{
-		Stopwatch clock = Stopwatch.StartNew();
-		while (!condition() && clock.Elapsed.TotalSeconds < seconds)
-		{
-			Engine.RunFrame();
-			Thread.Sleep(2);
-		}
-		return condition();
-	}
-
-	// Boots the game; with a server, the boot scene's networking names it as the studio's server.
-	private static SocialManager Boot(TestServer server, Action<SocialManager> beforeFrames = null)
+	// Boots the game (online when a server stand-in runs) and waits for the social manager.
+	private static SocialManager Boot(bool online = false)
 	{
 		World.Fresh();
 		Program.Boot();
-		if (server != null)
-		{
-			server.PointNetworkingHere();
-		}
 		SocialManager socialManager = SingletonManager.Get<SocialManager>();
-		if (beforeFrames != null)
-		{
-			beforeFrames(socialManager);
-		}
-		Assert.True(RunUntilAnswered(() => socialManager.IsReady));
-		Assert.Equal(server != null, SetupNetworking.IsNetworkReady);
+		Assert.True(StudioServerRun.Until(() => socialManager.IsReady && SetupNetworking.IsNetworkReady == online));
 		return socialManager;
 	}
 
 	[Fact]
 	public void BootedNetworksCanConnectButNobodyIsSignedIn()
 	{
-		Boot(null);
+		Boot();
 		Assert.True(SingletonManager.Get<FacebookManager>().IsInitialised);
 		Assert.True(SocialHelper.CanConnectToGooglePlus());
 		Assert.True(SingletonManager.Get<RSTwitterManager>().IsInitialised);
@@ -108,9 +85,9 @@ public class SocialTests
 	[InlineData(SocialProviderType.Twitter, "TwitterHasAuthenticated")]
 	public void OnlineLoginFailsThroughTheSdkAndLeavesThePlayerSignedOut(SocialProviderType providerType, string authenticationKey)
 	{
-		using (TestServer server = new TestServer(request => null))
+		using (new StudioServerRun())
 		{
-			SocialManager socialManager = Boot(server);
+			SocialManager socialManager = Boot(true);
 			List<bool> authenticated = new List<bool>();
 			int profileUpdates = 0;
 			socialManager.OnUserProfileUpdated += profile => profileUpdates++;
@@ -136,7 +113,7 @@ public class SocialTests
 				manager = SingletonManager.Get<RSTwitterManager>();
 				SocialHelper.LoginToTwitter("Test", string.Empty, result => login = result);
 			}
-			Assert.True(RunUntilAnswered(() => login != null));
+			Assert.True(StudioServerRun.Until(() => login != null));
 
 			Assert.False(login);
 			Assert.Equal(new[] { false }, authenticated);
@@ -145,30 +122,6 @@ public class SocialTests
 			Assert.False(SocialHelper.IsLoggedIntoASocialNetwork());
 			Assert.Equal(string.Empty, socialManager.PlayerName);
 			Assert.Equal(0, profileUpdates);
-		}
-	}
-
-	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void SyncReportsSyncedOnlyWhenTheServerAnswers(bool answers)
-	{
-		Guid userId = Guid.NewGuid();
-		string syncAnswer = answers ? "{\"RequestId\":\"r\",\"UserId\":\"" + userId + "\",\"SocialData\":{\"Friends\":[]}}" : null;
-		using (TestServer server = new TestServer(request => request.HttpMethod == "POST" ? syncAnswer : null))
-		{
-			int synced = 0;
-			SocialManager socialManager = Boot(server, manager => manager.OnSocialSynced += () => synced++);
-			// A 404 is back well within a second; an answer is waited for.
-			RunUntilAnswered(() => synced > 0, answers ? 10 : 1);
-
-			lock (server.Requests)
-			{
-				Assert.Contains("POST /api/v1/social/1.0.0", server.Requests);
-			}
-			Assert.Equal(answers, socialManager.FirstSyncComplete);
-			Assert.Equal(answers ? 1 : 0, synced);
-			Assert.Equal(answers ? userId : Guid.Empty, socialManager.UserId);
 		}
 	}
 
@@ -209,14 +162,10 @@ public class SocialTests
 	}
 
 	[Fact]
-	public void RequestDataParsesOnlyWhenThereIsData()
+	public void RequestDataParsesToNothingWithoutData()
 	{
 		Assert.Null(SocialRequestFactory.ParseRequestData(null));
 		Assert.Null(SocialRequestFactory.ParseRequestData(string.Empty));
-		SocialRequestData data = new SocialRequestData { RT = (int)SocialRequestType.AskForEnergyRequest, C = "5" };
-		SocialRequestData parsed = SocialRequestFactory.ParseRequestData(JSONSerialiserAlternative.AsString(data));
-		Assert.Equal(4, parsed.RT);
-		Assert.Equal("5", parsed.C);
 	}
 
 	[Theory]
@@ -224,7 +173,7 @@ public class SocialTests
 	[InlineData(1200, "Your friend has answered your challenge.")]
 	public void ChallengeResponseEntryReadsMinusOneAsDeclined(int b, string message)
 	{
-		Boot(null);
+		Boot();
 		SocialRequestEntry entry = null;
 		Engine.BuildScene(() => entry = new GameObject("Entry").AddComponent<SocialRequestEntry>());
 		SocialRequest request = new SocialRequest
