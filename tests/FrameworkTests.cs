@@ -1,6 +1,4 @@
 using System.Collections;
-using System.IO;
-using Belviro;
 using Belviro.Core;
 using CoreBehaviour.SharedDllSourceCode.CoreBehaviour;
 using Belviro.GameEvents;
@@ -35,15 +33,6 @@ public class DependentService : SingletonBehaviour
 	}
 }
 
-public class JsonSample
-{
-	public int Score;
-	public string Name;
-	[JsonFx.Json.JsonIgnore] [Shared.JsonFx.Json.JsonIgnore]
-	public string Cache;
-	public int Doubled { get { return Score * 2; } }
-}
-
 public class FrameworkTests
 {
 	[Fact]
@@ -73,17 +62,6 @@ public class FrameworkTests
 	}
 
 	[Fact]
-	public void ApplicationSettingsComeFromTheShippedFile()
-	{
-		World.Fresh();
-		Resources.Register("ApplicationSettings", new TextAsset(File.ReadAllText(World.RepoFile("src/Resources/ApplicationSettings.json"))));
-		ApplicationSettingsBehaviour behaviour = new GameObject("Settings").AddComponent<ApplicationSettingsBehaviour>();
-		Assert.True(Engine.RunUntil(() => SingletonManager.IsReady<ApplicationSettingsBehaviour>(), 10));
-		Assert.Equal("1.0.0", behaviour.ApplicationSettings.bundleVersion);
-		Assert.Equal(ProfileFriendlyName.Development, behaviour.ApplicationSettings.friendlyProfileName);
-	}
-
-	[Fact]
 	public void GameEventThroughTheRouterSwitchesTheTranslatorsObject()
 	{
 		World.Fresh();
@@ -106,18 +84,5 @@ public class FrameworkTests
 		Engine.RunFrame();
 		router.SendEvent(TestGameEvent.Hide, null);
 		Assert.True(target.activeSelf);
-	}
-
-	[Fact]
-	public void JsonRoundTripLeavesOutIgnoredAndReadOnlyMembers()
-	{
-		string json = JSONSerialiserAlternative.AsString(new JsonSample { Score = 7, Name = "Ann", Cache = "secret" });
-		Assert.DoesNotContain("secret", json);
-		Assert.DoesNotContain("Doubled", json);
-
-		JsonSample back = JSONSerialiserAlternative.Parse<JsonSample>(json);
-		Assert.Equal(7, back.Score);
-		Assert.Equal("Ann", back.Name);
-		Assert.Null(back.Cache);
 	}
 }

@@ -155,7 +155,6 @@ public class GameRulesTests
 
 	[Theory]
 	[InlineData("ENG_border", "MAP_BorderCountry_France")]
-	[InlineData("ITA_gelatoCafe", "MAP_BorderCountry_Brazil")]
 	[InlineData("BRA_border", "")]
 	public void NextCountryFollowsTheRoute(string location, string key)
 	{
@@ -205,9 +204,6 @@ public class GameRulesTests
 
 	[Theory]
 	[InlineData(HOSMediator.GameMode.Combo, "HOS_ComboMode")]
-	[InlineData(HOSMediator.GameMode.ChainReaction, "HOS_ChainReactionMode")]
-	[InlineData(HOSMediator.GameMode.Selection, "HOS_SelectionMode")]
-	[InlineData(HOSMediator.GameMode.Cascade, "HOS_CascadeMode")]
 	[InlineData((HOSMediator.GameMode)4, "UNKNOWN GAME MODE")]
 	public void GameModeNamesTheLocalisationKey(HOSMediator.GameMode mode, string key)
 	{

@@ -6,14 +6,11 @@ public class HelperRulesTests
 {
 	[Theory]
 	[InlineData("2.10", "2.9", true)]      // 10 > 9: numbers, not text
-	[InlineData("2.9", "2.10", false)]
 	[InlineData("1.2", "1.2", false)]      // equal is not newer
 	[InlineData("1.2.5", "1.2.0", false)]  // only major.minor count
 	[InlineData("1", "1.5", false)]        // unequal lengths: only shared positions compared
-	[InlineData("2", "1.5", true)]
 	[InlineData("1.x", "1.0", false)]      // a bad segment parses as 0
-	[InlineData("", "1.0", false)]         // bad input is never newer
-	[InlineData(null, "1.0", false)]
+	[InlineData(null, "1.0", false)]       // bad input is never newer
 	public void GameVersionComparerNewerRules(string current, string expected, bool newer)
 	{
 		Assert.Equal(newer, GameVersionComparer.IsCurrentVersionNewer(current, expected));

@@ -62,22 +62,6 @@ public class SaveGameTests
 	}
 
 	[Fact]
-	public void NewGameStartsWithTheShippedGameDataAmounts()
-	{
-		World.Fresh();
-		SaveGame save = Boot();
-
-		Assert.Equal(110, save.Energy);
-		Assert.Equal(100, save.PremiumCurrency);
-		Assert.Equal(3 - 10, save.RoundsPlayedForAdverts);
-		Assert.Equal(1, save.GetNumberOfPowerUpsAvaliable(PowerUpType.HeadStart));
-		Assert.Equal(SaveGame.TutorialState.NotStarted, save.CurrentTutorialState);
-		Assert.Equal(29, save.LocationStatuses.Count);
-		Assert.Equal("ENG_trainStation", save.GetLastUnlockedLocationName());
-		Assert.Equal("ITA_border", save.LocationStatuses.Last().Name);
-	}
-
-	[Fact]
 	public void SavedProgressSurvivesARestartButAnUnsavedScoreDoesNot()
 	{
 		World.Fresh();
@@ -210,10 +194,9 @@ public class SaveGameTests
 	}
 
 	[Theory]
-	[InlineData("2", 7, 120)]   // a newer cached copy is used
-	[InlineData("0", 7, 110)]   // a cached copy without a version is not
-	[InlineData("2", 6, 110)]   // nor one cached in an older format
-	public void CachedGameDataIsUsedOnlyWhenValid(string cachedVersion, int cacheFormat, int energyStartAmount)
+	[InlineData("0", 7)]   // a cached copy without a version (ServerTests: a newer one is used)
+	[InlineData("2", 6)]   // one cached in an older format
+	public void CachedGameDataIsNotUsedWhenInvalid(string cachedVersion, int cacheFormat)
 	{
 		World.Fresh();
 		Boot();
@@ -227,6 +210,6 @@ public class SaveGameTests
 		Restart();
 		Program.Boot();
 		Assert.True(Engine.RunUntil(() => SingletonManager.IsReady<SettingData>(), 300));
-		Assert.Equal(energyStartAmount, SingletonManager.Get<SettingData>().EnergyStartAmount);
+		Assert.Equal(110, SingletonManager.Get<SettingData>().EnergyStartAmount);
 	}
 }

@@ -405,7 +405,7 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void TheServerJudgesEveryReceiptInvalid()
+	public void AReceiptTheServerJudgesInvalidGivesNoCurrency()
 	{
 		using (new StudioServerRun())
 		{

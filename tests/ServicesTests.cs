@@ -219,7 +219,7 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void PlayOnTheTitleScreenRegistersForPushNotifications()
+	public void PlayOnTheTitleScreenAsksForPushButFindsNoService()
 	{
 		Boot();
 		Assert.True(Engine.RunUntil(() => PlayerPrefs.HasKey("GameRunCount"), 900));

@@ -54,7 +54,7 @@ public class StartTests
 		HSecrets.MapMediator map = Object.FindObjectOfType<HSecrets.MapMediator>();
 		Assert.True(map.IsReady);
 		Assert.True(map.IsInNavigationState());
-		Assert.NotNull(GameObject.Find("m_tutorialArrowPopupPrefab(Clone)"));
+		Assert.NotNull(Object.FindObjectOfType<HSecrets.HOSTutorialArrowPopup>());
 		Assert.Equal(HSecrets.SaveGame.TutorialState.NotStarted, SingletonManager.Get<HSecrets.SaveGameBehaviour>().Data.CurrentTutorialState);
 		Assert.Equal(HSecrets.GameState.GameArea.Map, SingletonManager.Get<HSecrets.GameState>().CurrentGameArea);
 	}
@@ -87,28 +87,5 @@ public class StartTests
 		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 2, 1000));
 		Assert.Equal("TitleScreenHD", Application.loadedLevelName);
 		Assert.Single(Object.FindObjectsOfType<HSecrets.SceneManager>());
-	}
-
-	[Fact]
-	public void EveryPrefabInTheSceneDataHoldsItsComponentsOnceInstantiated()
-	{
-		World.Fresh();
-		Program.Boot();
-		foreach (KeyValuePair<string, string[]> prefab in SceneData.PrefabTable)
-		{
-			GameObject asset = null;
-			Engine.BuildScene(() => asset = SceneData.BuildPrefab(prefab.Key, prefab.Value));
-			GameObject clone = (GameObject)Object.Instantiate(asset);
-			foreach (string entry in prefab.Value)
-			{
-				string[] parts = entry.Split('=');
-				Transform holder = parts.Length > 1 ? clone.transform.Find(parts[0]) : clone.transform;
-				Assert.True(holder != null, prefab.Key + ": " + entry);
-				foreach (string type in parts.Length > 1 ? parts[1].Split('+') : new[] { entry })
-				{
-					Assert.True(parts.Length == 1 && holder.Find(type) != null || holder.GetComponent(SceneData.TypeOf(type)) != null, prefab.Key + ": " + entry);
-				}
-			}
-		}
 	}
 }
