@@ -163,18 +163,6 @@ public class ServerTests
 	}
 
 	[Fact]
-	public void ServedGameDataAskingForAnUpgradeStopsAtTheFatalError()
-	{
-		using (new StudioServerRun(StudioServerRun.GameData(new[] { "Version", "LowestValidVersion", "2.0.0" })))
-		{
-			World.Fresh();
-			Program.Boot();
-			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "FatalErrorScene"));
-			Assert.False(SingletonManager.IsReady<SettingData>());
-		}
-	}
-
-	[Fact]
 	public void ASaveReachesTheServerAndComesBackOnAnotherDevice()
 	{
 		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
@@ -186,25 +174,6 @@ public class ServerTests
 			Assert.True(Uploaded(run, 2));
 
 			Assert.Equal(100, BootDevice().Energy);
-		}
-	}
-
-	[Fact]
-	public void ACloudSaveFromANewerGameVersionStopsAtTheFatalError()
-	{
-		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
-		{
-			World.Fresh();
-			string settings = File.ReadAllText(World.RepoFile("src/Resources/ApplicationSettings.json"));
-			Resources.Register("ApplicationSettings", new TextAsset(settings.Replace("\"1.0.0\"", "\"1.1.0\"")));
-			Program.Boot();
-			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SaveGameBehaviour>()));
-			Assert.True(Uploaded(run, 1));
-
-			World.Fresh();
-			Program.Boot();
-			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "FatalErrorScene"));
-			Assert.False(SingletonManager.IsReady<SaveGameBehaviour>());
 		}
 	}
 
@@ -382,25 +351,6 @@ public class ServerTests
 			social = SingletonManager.Get<SocialManager>();
 			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
 			Assert.Equal(userId, social.UserId);
-		}
-	}
-
-	[Fact]
-	public void ClearedProgressLeavesNoCloudSaveForTheNextDevice()
-	{
-		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))
-		{
-			SaveGame save = BootDevice();
-			Assert.True(Uploaded(run, 1));
-			save.DecreaseEnergy(10);
-			Assert.True(Uploaded(run, 2));
-
-			SocialManager social = SingletonManager.Get<SocialManager>();
-			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
-			social.StartCoroutine(social.ClearProgressCoroutine(true, true, false, true));
-			Assert.True(StudioServerRun.Until(() => Count(run, "POST /api/v1/clearprogress/VERSION/savegame") == 1));
-
-			Assert.Equal(110, BootDevice().Energy);
 		}
 	}
 

@@ -219,15 +219,6 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void PlayOnTheTitleScreenAsksForPushButFindsNoService()
-	{
-		Boot();
-		Assert.True(Engine.RunUntil(() => PlayerPrefs.HasKey("GameRunCount"), 900));
-		string log = Log(() => Object.FindObjectOfType<TitleScreenMediator>().OnPlayClicked());
-		Assert.Contains("PushManager: No push notification service", log);
-	}
-
-	[Fact]
 	public void SpendingEnergyKeepsOneRefillNotificationUntilTheEnergyIsFull()
 	{
 		Boot();

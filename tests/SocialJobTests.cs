@@ -367,7 +367,7 @@ public class SocialJobTests
 	// 7. Notifications.
 
 	[Fact]
-	public void PlayRegistersForPushAndTheMapSchedulesTheCharacterChallengeReminder()
+	public void PlayFindsNoPushServiceAndTheMapSchedulesTheCharacterChallengeReminder()
 	{
 		World.Fresh();
 		Program.Boot();

@@ -79,11 +79,9 @@ public class SocialTests
 		Assert.Equal(3, results.Count);
 	}
 
-	[Theory]
-	[InlineData(SocialProviderType.Facebook, "FacebookHasAuthenticated")]
-	[InlineData(SocialProviderType.GooglePlay, "GooglePlayHasAuthenticated")]
-	[InlineData(SocialProviderType.Twitter, "TwitterHasAuthenticated")]
-	public void OnlineLoginFailsThroughTheSdkAndLeavesThePlayerSignedOut(SocialProviderType providerType, string authenticationKey)
+	// Facebook and Google+ sign-ins fail the same way through the connect popup (SocialJobTests).
+	[Fact]
+	public void OnlineTwitterLoginFailsThroughTheSdkAndLeavesThePlayerSignedOut()
 	{
 		using (new StudioServerRun())
 		{
@@ -91,34 +89,18 @@ public class SocialTests
 			List<bool> authenticated = new List<bool>();
 			int profileUpdates = 0;
 			socialManager.OnUserProfileUpdated += profile => profileUpdates++;
-			PlayerPrefs.DeleteKey(authenticationKey);
+			PlayerPrefs.DeleteKey("TwitterHasAuthenticated");
+			RSTwitterManager twitter = SingletonManager.Get<RSTwitterManager>();
+			twitter.OnAuthenticateComplete += authenticated.Add;
 
 			bool? login = null;
-			ISocialProvider manager;
-			if (providerType == SocialProviderType.Facebook)
-			{
-				SingletonManager.Get<FacebookManager>().OnAuthenticateComplete += authenticated.Add;
-				manager = SingletonManager.Get<FacebookManager>();
-				SocialHelper.LoginToFacebook("Test", string.Empty, result => login = result);
-			}
-			else if (providerType == SocialProviderType.GooglePlay)
-			{
-				SingletonManager.Get<GooglePlayManager>().OnAuthenticateComplete += authenticated.Add;
-				manager = SingletonManager.Get<GooglePlayManager>();
-				SocialHelper.LoginToGooglePlus("Test", string.Empty, result => login = result);
-			}
-			else
-			{
-				SingletonManager.Get<RSTwitterManager>().OnAuthenticateComplete += authenticated.Add;
-				manager = SingletonManager.Get<RSTwitterManager>();
-				SocialHelper.LoginToTwitter("Test", string.Empty, result => login = result);
-			}
+			SocialHelper.LoginToTwitter("Test", string.Empty, result => login = result);
 			Assert.True(StudioServerRun.Until(() => login != null));
 
 			Assert.False(login);
 			Assert.Equal(new[] { false }, authenticated);
-			Assert.Equal((int)EnumLoginState.DidNotLogin, PlayerPrefs.GetInt(authenticationKey, -1));
-			Assert.False(manager.IsLoggedIn);
+			Assert.Equal((int)EnumLoginState.DidNotLogin, PlayerPrefs.GetInt("TwitterHasAuthenticated", -1));
+			Assert.False(twitter.IsLoggedIn);
 			Assert.False(SocialHelper.IsLoggedIntoASocialNetwork());
 			Assert.Equal(string.Empty, socialManager.PlayerName);
 			Assert.Equal(0, profileUpdates);
