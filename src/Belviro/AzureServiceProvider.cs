@@ -23,7 +23,7 @@ namespace Belviro
     {
         private const string PlayerPrefsKey_InstallDateTimeUtc = "AzureServiceProvider_InstallDateTimeUtc";
 
-        private static readonly HttpClient s_httpClient = new HttpClient();
+        private static readonly HttpClient HttpClient = new HttpClient();
 
         [SerializeField]
         private Servers m_server = Servers.Impala;
@@ -102,7 +102,7 @@ namespace Belviro
 
             string responseText;
             using (StringContent content = new StringContent(JSONSerialiserAlternative.AsString(requestContent), Encoding.UTF8, "application/json"))
-            using (HttpResponseMessage response = s_httpClient.PostAsync(requestBuilder.ToString(), content).GetAwaiter().GetResult())
+            using (HttpResponseMessage response = HttpClient.PostAsync(requestBuilder.ToString(), content).GetAwaiter().GetResult())
             {
                 if (!response.IsSuccessStatusCode)
                 {
@@ -122,7 +122,7 @@ namespace Belviro
             string data = serverResponse.Data;
             if (!string.IsNullOrEmpty(serverResponse.FileUrl))
             {
-                data = s_httpClient.GetStringAsync(serverResponse.FileUrl).GetAwaiter().GetResult();
+                data = HttpClient.GetStringAsync(serverResponse.FileUrl).GetAwaiter().GetResult();
             }
 
             if (string.IsNullOrEmpty(data))

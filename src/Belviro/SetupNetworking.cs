@@ -36,11 +36,11 @@ namespace Belviro
 			public string ServerName;
 		}
 
-		private static readonly object s_lock = new object();
-		private static readonly Dictionary<Servers, StaticRequestDetails> s_serverDetails = new Dictionary<Servers, StaticRequestDetails>();
-		private static readonly HttpClient s_httpClient = new HttpClient();
-		private static bool s_isNetworkReady;
-		private static TimeSpan s_serverTimeOffset = TimeSpan.Zero;
+		private static readonly object Lock = new object();
+		private static readonly Dictionary<Servers, StaticRequestDetails> ServerDetails = new Dictionary<Servers, StaticRequestDetails>();
+		private static readonly HttpClient HttpClient = new HttpClient();
+		private static bool NetworkReady;
+		private static TimeSpan ServerTimeOffset = TimeSpan.Zero;
 
 		[SerializeField]
 		private ServerAddress[] m_servers = new ServerAddress[0];
@@ -67,9 +67,9 @@ namespace Belviro
 		{
 			get
 			{
-				lock (s_lock)
+				lock (Lock)
 				{
-					return s_isNetworkReady;
+					return NetworkReady;
 				}
 			}
 		}
@@ -78,9 +78,9 @@ namespace Belviro
 		{
 			get
 			{
-				lock (s_lock)
+				lock (Lock)
 				{
-					return DateTime.UtcNow + s_serverTimeOffset;
+					return DateTime.UtcNow + ServerTimeOffset;
 				}
 			}
 		}
@@ -99,10 +99,10 @@ namespace Belviro
 		/// </summary>
 		public static StaticRequestDetails GetServerDetails(Servers server)
 		{
-			lock (s_lock)
+			lock (Lock)
 			{
 				StaticRequestDetails serverDetails;
-				if (s_serverDetails.TryGetValue(server, out serverDetails))
+				if (ServerDetails.TryGetValue(server, out serverDetails))
 				{
 					return serverDetails;
 				}
@@ -122,9 +122,9 @@ namespace Belviro
 
 			WaitingFor.SetIsWaitingFor<SetupNetworking>();
 			string gameVersion = SingletonManager.Get<ApplicationSettingsBehaviour>().ApplicationSettings.bundleVersion;
-			lock (s_lock)
+			lock (Lock)
 			{
-				s_serverDetails.Clear();
+				ServerDetails.Clear();
 				foreach (ServerAddress serverAddress in m_servers)
 				{
 					if (serverAddress == null || string.IsNullOrEmpty(serverAddress.ServerName))
@@ -132,7 +132,7 @@ namespace Belviro
 						continue;
 					}
 
-					s_serverDetails[serverAddress.Server] = new StaticRequestDetails
+					ServerDetails[serverAddress.Server] = new StaticRequestDetails
 					{
 						Protocol = serverAddress.Protocol,
 						ServerProtocol = serverAddress.ServerProtocol,
@@ -216,7 +216,7 @@ namespace Belviro
 			CancellationTokenSource timeout = new CancellationTokenSource(TimeSpan.FromSeconds(m_timeRequestTimeoutInSeconds));
 			HttpRequestMessage request = new HttpRequestMessage(System.Net.Http.HttpMethod.Head, url);
 			DateTime requestedAtUtc = DateTime.UtcNow;
-			Task<HttpResponseMessage> response = s_httpClient.SendAsync(request, timeout.Token);
+			Task<HttpResponseMessage> response = HttpClient.SendAsync(request, timeout.Token);
 
 			while (!response.IsCompleted)
 			{
@@ -238,9 +238,9 @@ namespace Belviro
 						// The server's clock at the middle of the round trip.
 						DateTime answeredAtUtc = DateTime.UtcNow;
 						DateTime localTimeUtc = requestedAtUtc + TimeSpan.FromTicks((answeredAtUtc - requestedAtUtc).Ticks / 2);
-						lock (s_lock)
+						lock (Lock)
 						{
-							s_serverTimeOffset = answer.Headers.Date.Value.UtcDateTime - localTimeUtc;
+							ServerTimeOffset = answer.Headers.Date.Value.UtcDateTime - localTimeUtc;
 						}
 					}
 				}
@@ -253,13 +253,13 @@ namespace Belviro
 
 		private void SetConnectionState(bool isNetworkReady)
 		{
-			lock (s_lock)
+			lock (Lock)
 			{
-				if (s_isNetworkReady == isNetworkReady)
+				if (NetworkReady == isNetworkReady)
 				{
 					return;
 				}
-				s_isNetworkReady = isNetworkReady;
+				NetworkReady = isNetworkReady;
 			}
 
 			Logging.Log("SetupNetworking: " + (isNetworkReady ? "Online" : "Offline"));

@@ -13,12 +13,12 @@ namespace HSecrets
         /// Location names in map order (the settings' list). The index of a name is the index used
         /// by the save game's location statuses and by the L field of challenge request data.
         /// </summary>
-        private static readonly List<string> s_locations = new List<string>(SettingData.LocationNames);
+        private static readonly List<string> LocationList = new List<string>(SettingData.LocationNames);
 
         /// <summary>
         /// Country identifiers in the order the train visits them.
         /// </summary>
-        private static readonly string[] s_countries = new string[]
+        private static readonly string[] Countries = new string[]
         {
             "ENG",
             "FRA",
@@ -30,7 +30,7 @@ namespace HSecrets
 
         public static List<string> Locations
         {
-            get { return s_locations; }
+            get { return LocationList; }
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace HSecrets
         /// </summary>
         public static string GetCountryForLocation(string locationName)
         {
-            if (string.IsNullOrEmpty(locationName) || !s_locations.Contains(locationName))
+            if (string.IsNullOrEmpty(locationName) || !LocationList.Contains(locationName))
             {
                 return null;
             }
@@ -53,7 +53,7 @@ namespace HSecrets
         /// </summary>
         public static int GetIndexForCountry(string countryName)
         {
-            return System.Array.IndexOf(s_countries, countryName);
+            return System.Array.IndexOf(Countries, countryName);
         }
     }
 }

@@ -839,7 +839,7 @@ namespace HSecrets
         {
             SaveGame saveGame = GetSaveGame();
             string lastUnlockedLocationName = saveGame.GetLastUnlockedLocationName();
-            if(!s_locations.Contains(lastUnlockedLocationName))
+            if(!LocationList.Contains(lastUnlockedLocationName))
             {
                 return;
             }
@@ -859,7 +859,7 @@ namespace HSecrets
             }
 
             string nextLocationName = LocationHelper.GetNextLockedLocationName();
-            if(s_locations.Contains(nextLocationName))
+            if(LocationList.Contains(nextLocationName))
             {
                 m_trackUnlockLogic.SetTrackUnlockRatio(nextLocationName, GetTrackBuildingRatio(nextLocationName));
             }
@@ -1106,7 +1106,7 @@ namespace HSecrets
             SaveGame saveGame = GetSaveGame();
             string currentLocationName = saveGame.CurrentLocationName;
 
-            if(!s_locations.Contains(currentLocationName) || currentLocationName != saveGame.GetLastUnlockedLocationName())
+            if(!LocationList.Contains(currentLocationName) || currentLocationName != saveGame.GetLastUnlockedLocationName())
             {
                 return false;
             }
@@ -1149,7 +1149,7 @@ namespace HSecrets
 
             if(gameState.IsAttemptingFriendChallenge() || gameState.IsAttemptingCharacterChallenge())
             {
-                return LocationHelper.GetLevelToLoadName(s_locations[gameState.ChallengeSocialRequest.ChallengeRequestData.L]);
+                return LocationHelper.GetLevelToLoadName(LocationList[gameState.ChallengeSocialRequest.ChallengeRequestData.L]);
             }
 
             return LocationHelper.GetCurrentLevelToLoadName();
@@ -1649,7 +1649,7 @@ namespace HSecrets
             SettingData settingData = GetSettingData();
             SettingData.PlayerAbility playerAbility = settingData.GetPlayerAbility(saveGame.CalculateAverageHighScoreInCompletedLocations());
             SettingData.CharacterChallengeLevel challengeLevel = settingData.GetCharacterChallengeLevelForPlayerAbility(playerAbility);
-            HOSMediator.GameMode gameMode = LocationHelper.GetLocationGameMode(s_locations[locationIndex]);
+            HOSMediator.GameMode gameMode = LocationHelper.GetLocationGameMode(LocationList[locationIndex]);
 
             ChallengeRequestData challengeRequestData = new ChallengeRequestData();
             challengeRequestData.B = settingData.GetCharacterChallengeTarget(challengeLevel, SettingData.CharacterChallengeType.Score, gameMode);
