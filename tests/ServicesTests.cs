@@ -17,7 +17,7 @@ using Object = UnityEngine.Object;
 // profiler) through the game's own users of them.
 public class ServicesTests
 {
-	private static readonly string[] French = { "SET_ChangeLanguageTitle", "Changer de langue", "LOADING_Hint_001", "Touchez vite les objets.", "SET_LanguageLocalisedFrench", "Français" };
+	private static readonly string[] French = { "SET_ChangeLanguageTitle", "Changer de langue", "LOADING_Hint_001", "Touchez vite les objets." };
 
 	// A language's table of these texts (key, text, key, text ...), for every platform.
 	private static NamedTextTable Table(params string[] texts)
@@ -103,40 +103,28 @@ public class ServicesTests
 		return menu;
 	}
 
+	// The menu's own relabelling is MenuTests' job test; here the tips and a language without a table.
 	[Fact]
-	public void ChoosingALanguageReTextsLabelsAndALanguageThatDoesNotShipKeepsTheOld()
+	public void ChoosingALanguageReTextsTheTipsAndALanguageThatDoesNotShipKeepsTheOld()
 	{
 		Boot();
 		UILabel title = Widget<UILabel>("Title");
 		title.gameObject.AddComponent<NGUILocaliser>().SetNamedTextKey("SET_ChangeLanguageTitle");
 		UILabel tip = Widget<UILabel>("Tip");
 		tip.gameObject.AddComponent<LoadingScreenTipsLocaliser>();
-		UILabel missing = Widget<UILabel>("Missing");
-		missing.gameObject.AddComponent<NGUILocaliser>().SetNamedTextKey("NO_SUCH_KEY");
-		ChangeLanguageMenuMediator menu = LanguageMenu(out UILabel message, out UIButton english, out UIButton french);
-		Assert.Equal("Change Language", title.text);
-		Assert.Equal("NO_SUCH_KEY", missing.text);   // a key without a text shows itself
+		ChangeLanguageMenuMediator menu = LanguageMenu(out _, out _, out _);
 		Assert.Equal("Tap the items on your list as quickly as you can to build up a combo.", tip.text);
-		Assert.False(english.isEnabled);
 
 		Resources.Register("fr.namedtext", Table(French));
 		menu.OnFrenchButtonPressed();
-		Assert.Equal("Change the language of the game to Français?", message.text);   // its own name, formatted in
 		menu.OnPopupButton01Clicked();
-		Assert.Equal("Changer de langue", title.text);
 		Assert.Equal("Touchez vite les objets.", tip.text);
-		Assert.True(english.isEnabled);
-		Assert.False(french.isEnabled);
-		Assert.Equal("fr", PlayerPrefs.GetString("Localisation_LanguageCode"));
 
 		// German without a table (a text asset in its place): the locale and the texts stay French.
 		Resources.Register("de.namedtext", new TextAsset(string.Empty));
 		menu.OnGermanButtonPressed();
 		menu.OnPopupButton01Clicked();
 		Assert.Equal("fr", SingletonManager.Get<LocalisationBehaviour>().CurrentLocaleString);
-		Assert.Equal("Changer de langue", title.text);
-		menu.OnEnglishButtonPressed();
-		menu.OnPopupButton02Clicked();   // "no"
 		Assert.Equal("Changer de langue", title.text);
 	}
 
