@@ -136,10 +136,6 @@ namespace HSecrets
         private GameObject m_borderPointCompletePopup;
 
         [SerializeField]
-        private GameObject m_borderPointFindItemsPopupPrefab;
-        private GameObject m_borderPointFindItemsPopup;
-
-        [SerializeField]
         private GameObject m_borderPointUnlockNowPopupPrefab;
         private GameObject m_borderPointUnlockNowPopup;
 
@@ -843,7 +839,7 @@ namespace HSecrets
         {
             SaveGame saveGame = GetSaveGame();
             string lastUnlockedLocationName = saveGame.GetLastUnlockedLocationName();
-            if(!s_locations.Contains(lastUnlockedLocationName))
+            if(!LocationList.Contains(lastUnlockedLocationName))
             {
                 return;
             }
@@ -863,7 +859,7 @@ namespace HSecrets
             }
 
             string nextLocationName = LocationHelper.GetNextLockedLocationName();
-            if(s_locations.Contains(nextLocationName))
+            if(LocationList.Contains(nextLocationName))
             {
                 m_trackUnlockLogic.SetTrackUnlockRatio(nextLocationName, GetTrackBuildingRatio(nextLocationName));
             }
@@ -1110,7 +1106,7 @@ namespace HSecrets
             SaveGame saveGame = GetSaveGame();
             string currentLocationName = saveGame.CurrentLocationName;
 
-            if(!s_locations.Contains(currentLocationName) || currentLocationName != saveGame.GetLastUnlockedLocationName())
+            if(!LocationList.Contains(currentLocationName) || currentLocationName != saveGame.GetLastUnlockedLocationName())
             {
                 return false;
             }
@@ -1137,11 +1133,6 @@ namespace HSecrets
             return GetSaveGame().GetDistanceInFrontOfPlayer(locationName);
         }
 
-        public string GetCurrentCountryIdentifierName()
-        {
-            return LocationHelper.GetCurrentCountryIdentifier();
-        }
-
         /// <summary>
         /// Challenges are played where the challenge says: a border point challenge at its
         /// challenge location, a friend or character challenge at the location it was sent from.
@@ -1158,7 +1149,7 @@ namespace HSecrets
 
             if(gameState.IsAttemptingFriendChallenge() || gameState.IsAttemptingCharacterChallenge())
             {
-                return LocationHelper.GetLevelToLoadName(s_locations[gameState.ChallengeSocialRequest.ChallengeRequestData.L]);
+                return LocationHelper.GetLevelToLoadName(LocationList[gameState.ChallengeSocialRequest.ChallengeRequestData.L]);
             }
 
             return LocationHelper.GetCurrentLevelToLoadName();
@@ -1658,7 +1649,7 @@ namespace HSecrets
             SettingData settingData = GetSettingData();
             SettingData.PlayerAbility playerAbility = settingData.GetPlayerAbility(saveGame.CalculateAverageHighScoreInCompletedLocations());
             SettingData.CharacterChallengeLevel challengeLevel = settingData.GetCharacterChallengeLevelForPlayerAbility(playerAbility);
-            HOSMediator.GameMode gameMode = LocationHelper.GetLocationGameMode(s_locations[locationIndex]);
+            HOSMediator.GameMode gameMode = LocationHelper.GetLocationGameMode(LocationList[locationIndex]);
 
             ChallengeRequestData challengeRequestData = new ChallengeRequestData();
             challengeRequestData.B = settingData.GetCharacterChallengeTarget(challengeLevel, SettingData.CharacterChallengeType.Score, gameMode);
@@ -1996,23 +1987,6 @@ namespace HSecrets
         {
             DestroyPopup(m_borderPointCompletePopup, "border point complete popup");
             m_borderPointCompletePopup = null;
-        }
-
-        public void InstantiateBorderPointFindItemsPopup()
-        {
-            m_borderPointFindItemsPopup = InstantiatePopup(m_borderPointFindItemsPopup, m_borderPointFindItemsPopupPrefab, "border point find items popup");
-            m_borderPointFindItemsPopup.GetComponent<MapBorderPointFindItemsPopup>().Initialise(this);
-        }
-
-        public void DestroyBorderPointFindItemsPopup()
-        {
-            DestroyPopup(m_borderPointFindItemsPopup, "border point find items popup");
-            m_borderPointFindItemsPopup = null;
-        }
-
-        public MapBorderPointFindItemsPopup GetBorderPointFindItemsPopup()
-        {
-            return GetPopup<MapBorderPointFindItemsPopup>(m_borderPointFindItemsPopup, "border point find items popup");
         }
 
         public void InstantiateBorderPointUnlockNowPopup()
