@@ -47,30 +47,14 @@ namespace UnityEngine
 			get { return m_gameObject != null ? m_gameObject.transform : null; }
 		}
 
-		public string tag
-		{
-			get { return m_gameObject.tag; }
-			set { m_gameObject.tag = value; }
-		}
-
 		public Animation animation
 		{
 			get { return GetComponent<Animation>(); }
 		}
 
-		public Renderer renderer
-		{
-			get { return GetComponent<Renderer>(); }
-		}
-
 		public Collider collider
 		{
 			get { return GetComponent<Collider>(); }
-		}
-
-		public Camera camera
-		{
-			get { return GetComponent<Camera>(); }
 		}
 
 		public T GetComponent<T>()
@@ -83,34 +67,14 @@ namespace UnityEngine
 			return m_gameObject.GetComponent(type);
 		}
 
-		public Component GetComponent(string type)
-		{
-			return m_gameObject.GetComponent(type);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return m_gameObject.GetComponents<T>();
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			return m_gameObject.GetComponents(type);
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return m_gameObject.GetComponentInChildren<T>();
-		}
-
-		public T GetComponentInChildren<T>(bool includeInactive)
-		{
-			return m_gameObject.GetComponentInChildren<T>(includeInactive);
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return m_gameObject.GetComponentInChildren(type);
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -121,26 +85,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			return m_gameObject.GetComponentsInChildren<T>(includeInactive);
-		}
-
-		public Component[] GetComponentsInChildren(Type type)
-		{
-			return m_gameObject.GetComponentsInChildren(type);
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			return m_gameObject.GetComponentsInChildren(type, includeInactive);
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			return m_gameObject.GetComponentInParent<T>();
-		}
-
-		public Component GetComponentInParent(Type type)
-		{
-			return m_gameObject.GetComponentInParent(type);
 		}
 
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
@@ -188,11 +132,6 @@ namespace UnityEngine
 		internal void Internal_SetEnabledRaw(bool value)
 		{
 			m_enabled = value;
-		}
-
-		public bool isActiveAndEnabled
-		{
-			get { return m_enabled && gameObject != null && gameObject.activeInHierarchy; }
 		}
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): coroutines and what they can wait for
-// (YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame, AsyncOperation), the scheduler
-// that resumes them frame by frame, and MonoBehaviour.Invoke timers.
+// (YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame, AsyncOperation) and the
+// scheduler that resumes them frame by frame.
 //
 // A coroutine runs to its first yield when started. Then: `null` (or any other value) waits for
 // the next frame; WaitForSeconds waits for game time (scaled); WaitForEndOfFrame resumes after
@@ -10,7 +10,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -117,18 +116,8 @@ namespace UnityEngine
 			AsyncOperation
 		}
 
-		private sealed class InvokeEntry
-		{
-			public MonoBehaviour Owner;
-			public string MethodName;
-			public double Time;
-			public float RepeatRate;
-			public bool Cancelled;
-		}
-
 		private static readonly List<Coroutine> s_running = new List<Coroutine>();
 		private static List<Coroutine> s_endOfFrame = new List<Coroutine>();
-		private static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
 
 		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
@@ -313,17 +302,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (Coroutine coroutine in s_running)
-			{
-				if (ReferenceEquals(coroutine.m_owner, owner) && coroutine.m_routine == routine)
-				{
-					coroutine.m_finished = true;
-				}
-			}
-		}
-
 		internal static void Stop(MonoBehaviour owner, Coroutine routine)
 		{
 			if (routine != null && ReferenceEquals(routine.m_owner, owner))
@@ -354,86 +332,10 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void AddInvoke(MonoBehaviour owner, string methodName, float time, float repeatRate)
-		{
-			s_invokes.Add(new InvokeEntry
-			{
-				Owner = owner,
-				MethodName = methodName,
-				Time = Time.Internal_timeDouble + time,
-				RepeatRate = repeatRate
-			});
-		}
-
-		internal static void CancelInvoke(MonoBehaviour owner, string methodName)
-		{
-			foreach (InvokeEntry entry in s_invokes)
-			{
-				if (ReferenceEquals(entry.Owner, owner) && (methodName == null || entry.MethodName == methodName))
-				{
-					entry.Cancelled = true;
-				}
-			}
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-		{
-			foreach (InvokeEntry entry in s_invokes)
-			{
-				if (!entry.Cancelled && ReferenceEquals(entry.Owner, owner) && (methodName == null || entry.MethodName == methodName))
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
-		/// <summary>
-		/// Calls the Invoke timers that are due, in the order they were set.
-		/// </summary>
-		internal static void RunInvokes()
-		{
-			int count = s_invokes.Count;
-			for (int i = 0; i < count; i++)
-			{
-				InvokeEntry entry = s_invokes[i];
-				if (entry.Cancelled)
-				{
-					continue;
-				}
-				if (entry.Owner.Internal_destroyed)
-				{
-					entry.Cancelled = true;
-					continue;
-				}
-				if (Time.Internal_timeDouble < entry.Time)
-				{
-					continue;
-				}
-				if (entry.RepeatRate > 0f)
-				{
-					entry.Time += entry.RepeatRate;
-				}
-				else
-				{
-					entry.Cancelled = true;
-				}
-				MethodInfo method = EngineRuntime.FindCallable(entry.Owner.GetType(), entry.MethodName, null, false);
-				if (method == null)
-				{
-					Debug.LogError("Trying to Invoke method: " + entry.Owner.GetType().Name + "." + entry.MethodName + " couldn't be called.");
-					continue;
-				}
-				EngineRuntime.InvokeMethod(entry.Owner, method, null);
-			}
-			s_invokes.RemoveAll(e => e.Cancelled);
-		}
-
 		internal static void Clear()
 		{
 			s_running.Clear();
 			s_endOfFrame = new List<Coroutine>();
-			s_invokes.Clear();
 		}
 	}
 }

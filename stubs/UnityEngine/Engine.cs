@@ -3,7 +3,7 @@
 // Application.LoadLevel uses, builds a scene, and resets everything between tests.
 //
 // One frame: the clock advances one fixed step; level loads asked for with LoadLevelAsync happen;
-// outside libraries' answers queued with Engine.Later run; Start runs for components that have not started; Update; Invoke timers; coroutines; LateUpdate;
+// outside libraries' answers queued with Engine.Later run; Start runs for components that have not started; Update; coroutines; LateUpdate;
 // coroutines waiting for the end of the frame; Destroy calls take effect; level loads asked for
 // with LoadLevel during the frame happen; after Application.Quit, OnApplicationQuit is sent.
 using System;
@@ -56,7 +56,6 @@ namespace UnityEngine
 				RunLater();
 				EngineRuntime.StartPhase();
 				EngineRuntime.UpdatePhase("Update");
-				CoroutineScheduler.RunInvokes();
 				CoroutineScheduler.RunPhase();
 				EngineRuntime.UpdatePhase("LateUpdate");
 				CoroutineScheduler.RunEndOfFrame();

@@ -23,10 +23,6 @@ namespace UnityEngine
 		internal bool Internal_dontDestroyOnLoad;
 		internal bool Internal_isPrefab;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -34,18 +30,6 @@ namespace UnityEngine
 			m_transform.Internal_Attach(this);
 			m_components.Add(m_transform);
 			EngineRuntime.RegisterGameObject(this);
-		}
-
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			if (components == null)
-			{
-				return;
-			}
-			foreach (Type type in components)
-			{
-				AddComponent(type);
-			}
 		}
 
 		public GameObject gameObject
@@ -130,19 +114,9 @@ namespace UnityEngine
 			get { return GetComponent<Animation>(); }
 		}
 
-		public Renderer renderer
-		{
-			get { return GetComponent<Renderer>(); }
-		}
-
 		public Collider collider
 		{
 			get { return GetComponent<Collider>(); }
-		}
-
-		public Camera camera
-		{
-			get { return GetComponent<Camera>(); }
 		}
 
 		public T AddComponent<T>() where T : Component

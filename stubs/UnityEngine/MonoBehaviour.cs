@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): MonoBehaviour, the base of the game's scripts:
-// coroutines (run by CoroutineScheduler in Coroutines.cs), Invoke timers and print.
+// coroutines (run by CoroutineScheduler in Coroutines.cs).
 using System;
 using System.Collections;
 using System.Reflection;
@@ -63,11 +63,6 @@ namespace UnityEngine
 			return CoroutineScheduler.Start(this, routine, methodName);
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			CoroutineScheduler.Stop(this, routine);
-		}
-
 		public void StopCoroutine(Coroutine routine)
 		{
 			CoroutineScheduler.Stop(this, routine);
@@ -84,44 +79,6 @@ namespace UnityEngine
 		public void StopAllCoroutines()
 		{
 			CoroutineScheduler.StopAll(this);
-		}
-
-		/// <summary>
-		/// Calls the named method after time seconds of game time.
-		/// </summary>
-		public void Invoke(string methodName, float time)
-		{
-			CoroutineScheduler.AddInvoke(this, methodName, time, -1f);
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			CoroutineScheduler.AddInvoke(this, methodName, time, repeatRate);
-		}
-
-		public void CancelInvoke()
-		{
-			CoroutineScheduler.CancelInvoke(this, null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			CoroutineScheduler.CancelInvoke(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return CoroutineScheduler.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return CoroutineScheduler.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }

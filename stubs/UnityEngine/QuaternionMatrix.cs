@@ -8,8 +8,6 @@ namespace UnityEngine
 {
 	public struct Quaternion
 	{
-		public const float kEpsilon = 1E-06f;
-
 		public float x;
 		public float y;
 		public float z;
@@ -219,19 +217,6 @@ namespace UnityEngine
 
 		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 
-		public static Matrix4x4 identity
-		{
-			get
-			{
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = 1f;
-				m.m11 = 1f;
-				m.m22 = 1f;
-				m.m33 = 1f;
-				return m;
-			}
-		}
-
 		/// <summary>Translation * rotation * scale.</summary>
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
@@ -324,21 +309,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		/// <summary>A full transform of a point, with the perspective divide.</summary>
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			Vector3 result;
-			result.x = m00 * v.x + m01 * v.y + m02 * v.z + m03;
-			result.y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
-			result.z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-			float wValue = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			wValue = 1f / wValue;
-			result.x *= wValue;
-			result.y *= wValue;
-			result.z *= wValue;
-			return result;
-		}
-
 		/// <summary>An affine transform of a point (the bottom row is ignored).</summary>
 		public Vector3 MultiplyPoint3x4(Vector3 v)
 		{
@@ -346,16 +316,6 @@ namespace UnityEngine
 			result.x = m00 * v.x + m01 * v.y + m02 * v.z + m03;
 			result.y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
 			result.z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-			return result;
-		}
-
-		/// <summary>A direction: rotation and scale only, no translation.</summary>
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			Vector3 result;
-			result.x = m00 * v.x + m01 * v.y + m02 * v.z;
-			result.y = m10 * v.x + m11 * v.y + m12 * v.z;
-			result.z = m20 * v.x + m21 * v.y + m22 * v.z;
 			return result;
 		}
 

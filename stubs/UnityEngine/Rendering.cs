@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): scene components for drawing and hit tests
-// (Renderer, MeshRenderer, MeshFilter, Camera, Collider, BoxCollider, ParticleSystem). Nothing is
-// drawn and no physics runs; each keeps its state, and the camera's screen/world conversions
+// (Renderer, MeshFilter, Camera, Collider, BoxCollider, ParticleSystem). Nothing is drawn
+// and no physics runs; each keeps its state, and the camera's screen/world conversions
 // and the collider's bounds are computed for real.
 
 namespace UnityEngine
@@ -9,23 +9,6 @@ namespace UnityEngine
 	{
 		private Material m_sharedMaterial;
 		private Material m_instanceMaterial;
-		private bool m_enabled = true;
-
-		public bool enabled
-		{
-			get { return m_enabled; }
-			set { m_enabled = value; }
-		}
-
-		public Material sharedMaterial
-		{
-			get { return m_sharedMaterial; }
-			set
-			{
-				m_sharedMaterial = value;
-				m_instanceMaterial = null;
-			}
-		}
 
 		/// <summary>
 		/// This renderer's own copy of its material, made on first use, as the engine does, so
@@ -55,28 +38,6 @@ namespace UnityEngine
 				m_instanceMaterial = value;
 			}
 		}
-
-		/// <summary>
-		/// The world-space box of the mesh on this object, or an empty box at the object's position
-		/// when there is no mesh.
-		/// </summary>
-		public Bounds bounds
-		{
-			get
-			{
-				MeshFilter meshFilter = GetComponent<MeshFilter>();
-				Mesh mesh = (meshFilter != null) ? meshFilter.sharedMesh : null;
-				if (mesh == null)
-				{
-					return new Bounds(transform.position, Vector3.zero);
-				}
-				return Collider.TransformBounds(transform, mesh.bounds.center, mesh.bounds.size);
-			}
-		}
-	}
-
-	public class MeshRenderer : Renderer
-	{
 	}
 
 	public class MeshFilter : Component
@@ -84,12 +45,6 @@ namespace UnityEngine
 		private Mesh m_mesh;
 
 		public Mesh sharedMesh
-		{
-			get { return m_mesh; }
-			set { m_mesh = value; }
-		}
-
-		public Mesh mesh
 		{
 			get { return m_mesh; }
 			set { m_mesh = value; }
@@ -108,27 +63,7 @@ namespace UnityEngine
 		private bool m_orthographic = false;
 		private float m_orthographicSize = 5f;
 		private float m_fieldOfView = 60f;
-		private int m_cullingMask = -1;
 		private Rect m_rect = new Rect(0f, 0f, 1f, 1f);
-
-		/// <summary>
-		/// The first enabled camera on an active object whose tag is MainCamera; else null.
-		/// </summary>
-		public static Camera main
-		{
-			get
-			{
-				foreach (Object found in FindObjectsOfType(typeof(Camera)))
-				{
-					Camera camera = (Camera)found;
-					if (camera.enabled && camera.gameObject.tag == "MainCamera")
-					{
-						return camera;
-					}
-				}
-				return null;
-			}
-		}
 
 		/// <summary>Width over height of the camera's pixels, unless set.</summary>
 		public float aspect
@@ -154,25 +89,6 @@ namespace UnityEngine
 		{
 			get { return m_orthographicSize; }
 			set { m_orthographicSize = value; }
-		}
-
-		public float fieldOfView
-		{
-			get { return m_fieldOfView; }
-			set { m_fieldOfView = value; }
-		}
-
-		public int cullingMask
-		{
-			get { return m_cullingMask; }
-			set { m_cullingMask = value; }
-		}
-
-		/// <summary>The part of the screen drawn to, as fractions of the screen.</summary>
-		public Rect rect
-		{
-			get { return m_rect; }
-			set { m_rect = value; }
 		}
 
 		private Rect pixelRect
@@ -308,100 +224,35 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>
-	/// A particle system that shows nothing but remembers whether it is playing, paused or
-	/// stopped, and how many particles it was asked to emit.
-	/// </summary>
+	/// <summary>A particle system that shows nothing.</summary>
 	public class ParticleSystem : Component
 	{
-		private bool m_isPlaying;
-		private bool m_isPaused;
-		private int m_particleCount;
-
-		public bool isPlaying
-		{
-			get { return m_isPlaying; }
-		}
-
-		public bool isPaused
-		{
-			get { return m_isPaused; }
-		}
-
-		public int particleCount
-		{
-			get { return m_particleCount; }
-		}
-
 		public void Play()
 		{
-			Play(true);
 		}
 
 		public void Play(bool withChildren)
 		{
-			m_isPlaying = true;
-			m_isPaused = false;
-			ForChildren(withChildren, delegate(ParticleSystem child) { child.Play(false); });
 		}
 
 		public void Stop()
 		{
-			Stop(true);
 		}
 
 		public void Stop(bool withChildren)
 		{
-			m_isPlaying = false;
-			m_isPaused = false;
-			ForChildren(withChildren, delegate(ParticleSystem child) { child.Stop(false); });
-		}
-
-		public void Pause()
-		{
-			Pause(true);
 		}
 
 		public void Pause(bool withChildren)
 		{
-			if (m_isPlaying)
-			{
-				m_isPlaying = false;
-				m_isPaused = true;
-			}
-			ForChildren(withChildren, delegate(ParticleSystem child) { child.Pause(false); });
 		}
 
-		/// <summary>Removes every particle; whether it is playing is unchanged.</summary>
 		public void Clear()
 		{
-			Clear(true);
 		}
 
 		public void Clear(bool withChildren)
 		{
-			m_particleCount = 0;
-			ForChildren(withChildren, delegate(ParticleSystem child) { child.Clear(false); });
-		}
-
-		public void Emit(int count)
-		{
-			m_particleCount += count;
-		}
-
-		private void ForChildren(bool withChildren, System.Action<ParticleSystem> action)
-		{
-			if (!withChildren)
-			{
-				return;
-			}
-			foreach (ParticleSystem child in GetComponentsInChildren<ParticleSystem>(true))
-			{
-				if (child != this)
-				{
-					action(child);
-				}
-			}
 		}
 	}
 }
