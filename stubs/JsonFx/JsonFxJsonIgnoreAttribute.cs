@@ -1,5 +1,5 @@
 // Stand-in for JsonFx v2 (JsonFx.Json.JsonIgnoreAttribute): marks a field or property that JSON
-// serialisation leaves out. Shared.JsonFx.Json.JsonReader/JsonWriter honour it too.
+// serialisation leaves out (JSONSerialiserAlternative honours it).
 using System;
 
 namespace JsonFx.Json
