@@ -1,7 +1,7 @@
 // Stand-in for the Fabric audio middleware (Fabric.EventManager, Fabric.OnEventNotify,
 // Fabric.EventNotificationType, Fabric.EventAction): takes the audio events the game posts (with
 // their action and its value, such as a volume to set) and remembers them; nothing plays, so no
-// event ever reports that it finished on its own.
+// event ever reports that it finished.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -30,8 +30,6 @@ namespace Fabric
 			public string EventName;
 			public EventAction Action;
 			public object Parameter;
-			public GameObject ParentGameObject;
-			public OnEventNotify NotifyCallback;
 		}
 
 		private static EventManager s_instance;
@@ -74,11 +72,6 @@ namespace Fabric
 			}
 		}
 
-		public bool PostEvent(string eventName)
-		{
-			return PostEvent(eventName, null);
-		}
-
 		public bool PostEvent(string eventName, GameObject parentGameObject)
 		{
 			return PostEventNotify(eventName, parentGameObject, null);
@@ -94,12 +87,12 @@ namespace Fabric
 				return false;
 			}
 
-			m_postedEvents.Add(new PostedEvent() { EventName = eventName, Action = eventAction, Parameter = parameter, ParentGameObject = parentGameObject });
+			m_postedEvents.Add(new PostedEvent() { EventName = eventName, Action = eventAction, Parameter = parameter });
 			return true;
 		}
 
 		/// <summary>
-		/// Posts the event and keeps the callback, which Fabric calls as the sound plays and ends.
+		/// Posts the event; no sound plays or ends, so the callback is never called.
 		/// </summary>
 		public bool PostEventNotify(string eventName, GameObject parentGameObject, OnEventNotify notifyCallback)
 		{
@@ -108,26 +101,8 @@ namespace Fabric
 				return false;
 			}
 
-			m_postedEvents.Add(new PostedEvent() { EventName = eventName, ParentGameObject = parentGameObject, NotifyCallback = notifyCallback });
+			m_postedEvents.Add(new PostedEvent() { EventName = eventName });
 			return true;
-		}
-
-		/// <summary>
-		/// Stand-in only: the sounds of the posted events "end" now, so each kept callback is told
-		/// OnFinished once.
-		/// </summary>
-		public void StandInFinishPostedEvents()
-		{
-			List<PostedEvent> postedEvents = new List<PostedEvent>(m_postedEvents);
-			foreach (PostedEvent postedEvent in postedEvents)
-			{
-				OnEventNotify notifyCallback = postedEvent.NotifyCallback;
-				postedEvent.NotifyCallback = null;
-				if (notifyCallback != null)
-				{
-					notifyCallback(EventNotificationType.OnFinished, postedEvent.EventName, null, postedEvent.ParentGameObject);
-				}
-			}
 		}
 	}
 }

@@ -32,14 +32,6 @@ namespace Fabric
 			}
 		}
 
-		/// <summary>
-		/// Path of each loaded asset ("Audio_Music_MenuLoop") to the asset.
-		/// </summary>
-		public IDictionary<string, GameObject> LoadedAssets
-		{
-			get { return m_loadedAssets; }
-		}
-
 		private void Awake()
 		{
 			s_instance = this;

@@ -97,11 +97,6 @@ public static class FB
 	{
 	}
 
-	public static void PublishInstall(FacebookDelegate callback = null)
-	{
-		AnswerWithError(callback, "publish install");
-	}
-
 	private static void AnswerWithError(FacebookDelegate callback, string what)
 	{
 		if (callback == null)
