@@ -9,14 +9,6 @@ public class IgnoreTimeScale : MonoBehaviour
 	private float mTimeDelta = 0f;
 	private bool mTimeStarted = false;
 
-	/// <summary>
-	/// The real time that passed between the last two calls of UpdateRealTimeDelta.
-	/// </summary>
-	public float realTimeDelta
-	{
-		get { return mTimeDelta; }
-	}
-
 	protected virtual void OnEnable()
 	{
 		mTimeStarted = true;

@@ -27,12 +27,6 @@ public class UIAtlas : MonoBehaviour
 		}
 	}
 
-	public List<UISpriteData> spriteList
-	{
-		get { return mSprites; }
-		set { mSprites = value; }
-	}
-
 	/// <summary>
 	/// The sprite with exactly this name, or null.
 	/// </summary>

@@ -17,11 +17,7 @@ public class UILabel : UIWidget
 				value = "";
 			}
 
-			if (mText != value)
-			{
-				mText = value;
-				mChanged = true;
-			}
+			mText = value;
 		}
 	}
 
@@ -30,11 +26,7 @@ public class UILabel : UIWidget
 		get { return mFont; }
 		set
 		{
-			if (mFont != value)
-			{
-				mFont = value;
-				mChanged = true;
-			}
+			mFont = value;
 		}
 	}
 }

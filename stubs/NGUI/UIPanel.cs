@@ -1,5 +1,5 @@
 // Stand-in for the NGUI widget library: UIPanel, the parent that draws the widgets under it. It
-// keeps its alpha; Refresh marks its widgets changed. Nothing is drawn.
+// keeps its alpha. Nothing is drawn.
 using UnityEngine;
 
 public class UIPanel : MonoBehaviour
@@ -13,15 +13,9 @@ public class UIPanel : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Asks for every widget under the panel to be drawn again.
+	/// Asks for every widget under the panel to be drawn again; nothing is drawn here.
 	/// </summary>
 	public void Refresh()
 	{
-		UIWidget[] widgets = GetComponentsInChildren<UIWidget>();
-
-		for (int i = 0; i < widgets.Length; ++i)
-		{
-			widgets[i].MarkAsChanged();
-		}
 	}
 }

@@ -22,11 +22,7 @@ public class UISprite : UIWidget
 		get { return mAtlas; }
 		set
 		{
-			if (mAtlas != value)
-			{
-				mAtlas = value;
-				mChanged = true;
-			}
+			mAtlas = value;
 		}
 	}
 
@@ -35,11 +31,7 @@ public class UISprite : UIWidget
 		get { return mSpriteName; }
 		set
 		{
-			if (mSpriteName != value)
-			{
-				mSpriteName = value;
-				mChanged = true;
-			}
+			mSpriteName = value;
 		}
 	}
 
@@ -48,11 +40,7 @@ public class UISprite : UIWidget
 		get { return mType; }
 		set
 		{
-			if (mType != value)
-			{
-				mType = value;
-				mChanged = true;
-			}
+			mType = value;
 		}
 	}
 
@@ -66,11 +54,7 @@ public class UISprite : UIWidget
 		{
 			float val = Mathf.Clamp01(value);
 
-			if (mFillAmount != val)
-			{
-				mFillAmount = val;
-				mChanged = true;
-			}
+			mFillAmount = val;
 		}
 	}
 

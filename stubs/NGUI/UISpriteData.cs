@@ -1,10 +1,8 @@
 // Stand-in for the NGUI widget library: UISpriteData, one sprite's entry in a UIAtlas (its name and
-// pixel rectangle).
+// pixel size).
 public class UISpriteData
 {
 	public string name = "Sprite";
-	public int x = 0;
-	public int y = 0;
 	public int width = 0;
 	public int height = 0;
 }

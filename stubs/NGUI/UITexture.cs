@@ -12,11 +12,7 @@ public class UITexture : UIWidget
 		get { return mTexture; }
 		set
 		{
-			if (mTexture != value)
-			{
-				mTexture = value;
-				mChanged = true;
-			}
+			mTexture = value;
 		}
 	}
 
@@ -29,7 +25,6 @@ public class UITexture : UIWidget
 		set
 		{
 			mRect = value;
-			mChanged = true;
 		}
 	}
 }

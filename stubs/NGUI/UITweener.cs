@@ -82,14 +82,6 @@ public abstract class UITweener : IgnoreTimeScale
 		}
 	}
 
-	/// <summary>
-	/// The tween's progress, 0 to 1, before easing.
-	/// </summary>
-	public float tweenFactor
-	{
-		get { return mFactor; }
-	}
-
 	void Update()
 	{
 		float delta = ignoreTimeScale ? UpdateRealTimeDelta() : Time.deltaTime;

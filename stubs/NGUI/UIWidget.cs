@@ -26,15 +26,12 @@ public class UIWidget : MonoBehaviour
 	[SerializeField] protected int mHeight = 100;
 	[SerializeField] protected int mDepth = 0;
 
-	protected bool mChanged = true;
-
 	public Color color
 	{
 		get { return mColor; }
 		set
 		{
 			mColor = value;
-			mChanged = true;
 		}
 	}
 
@@ -54,11 +51,7 @@ public class UIWidget : MonoBehaviour
 		get { return mDepth; }
 		set
 		{
-			if (mDepth != value)
-			{
-				mDepth = value;
-				mChanged = true;
-			}
+			mDepth = value;
 		}
 	}
 
@@ -68,11 +61,7 @@ public class UIWidget : MonoBehaviour
 		set
 		{
 			if (value < 2) value = 2;
-			if (mWidth != value)
-			{
-				mWidth = value;
-				mChanged = true;
-			}
+			mWidth = value;
 		}
 	}
 
@@ -82,11 +71,7 @@ public class UIWidget : MonoBehaviour
 		set
 		{
 			if (value < 2) value = 2;
-			if (mHeight != value)
-			{
-				mHeight = value;
-				mChanged = true;
-			}
+			mHeight = value;
 		}
 	}
 
@@ -95,11 +80,7 @@ public class UIWidget : MonoBehaviour
 		get { return mPivot; }
 		set
 		{
-			if (mPivot != value)
-			{
-				mPivot = value;
-				mChanged = true;
-			}
+			mPivot = value;
 		}
 	}
 
@@ -148,18 +129,8 @@ public class UIWidget : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// True when something changed since the widget was last drawn; nothing draws here, so it stays
-	/// set until the next change is made.
-	/// </summary>
-	public bool hasChanged
-	{
-		get { return mChanged; }
-	}
-
 	public virtual void MarkAsChanged()
 	{
-		mChanged = true;
 	}
 
 	/// <summary>
@@ -177,7 +148,5 @@ public class UIWidget : MonoBehaviour
 
 		Vector3 ls = t.localScale;
 		t.localScale = new Vector3(Mathf.Sign(ls.x), Mathf.Sign(ls.y), 1f);
-
-		mChanged = true;
 	}
 }
