@@ -4,6 +4,5 @@ namespace Uniject
 {
 	public interface IResourceLoader
 	{
-		string LoadJson(string name);
 	}
 }

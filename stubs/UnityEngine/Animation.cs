@@ -87,11 +87,6 @@ namespace UnityEngine
 
 		public WrapMode wrapMode { get; set; }
 
-		public AnimationState this[string name]
-		{
-			get { return FindState(name); }
-		}
-
 		/// <summary>True while any state is playing.</summary>
 		public bool isPlaying
 		{
@@ -173,16 +168,6 @@ namespace UnityEngine
 		public void Stop()
 		{
 			foreach (AnimationState state in m_states)
-			{
-				state.enabled = false;
-				state.time = 0f;
-			}
-		}
-
-		public void Stop(string name)
-		{
-			AnimationState state = FindState(name);
-			if (state != null)
 			{
 				state.enabled = false;
 				state.time = 0f;

@@ -15,9 +15,7 @@ namespace UnityEngine
 
 		private static RuntimePlatform s_platform = DefaultPlatform;
 		private static string s_loadedLevelName = string.Empty;
-		private static int s_loadedLevel;
 		private static int s_targetFrameRate = -1;
-		private static bool s_runInBackground;
 
 		/// <summary>The platform the game believes it runs on; settable by the host and the tests.</summary>
 		public static RuntimePlatform platform
@@ -31,11 +29,6 @@ namespace UnityEngine
 			get { return false; }
 		}
 
-		public static bool isPlaying
-		{
-			get { return true; }
-		}
-
 		public static bool isMobilePlatform
 		{
 			get { return s_platform == RuntimePlatform.Android || s_platform == RuntimePlatform.IPhonePlayer; }
@@ -46,21 +39,10 @@ namespace UnityEngine
 			get { return s_loadedLevelName; }
 		}
 
-		public static int loadedLevel
-		{
-			get { return s_loadedLevel; }
-		}
-
 		public static int targetFrameRate
 		{
 			get { return s_targetFrameRate; }
 			set { s_targetFrameRate = value; }
-		}
-
-		public static bool runInBackground
-		{
-			get { return s_runInBackground; }
-			set { s_runInBackground = value; }
 		}
 
 		public static string dataPath
@@ -102,42 +84,22 @@ namespace UnityEngine
 
 		public static void LoadLevel(string name)
 		{
-			EngineRuntime.LoadLevel(name, -1, false);
-		}
-
-		public static void LoadLevel(int index)
-		{
-			EngineRuntime.LoadLevel(null, index, false);
+			EngineRuntime.LoadLevel(name, false);
 		}
 
 		public static AsyncOperation LoadLevelAsync(string levelName)
 		{
-			return EngineRuntime.LoadLevelAsync(levelName, -1, false);
-		}
-
-		public static AsyncOperation LoadLevelAsync(int index)
-		{
-			return EngineRuntime.LoadLevelAsync(null, index, false);
+			return EngineRuntime.LoadLevelAsync(levelName, false);
 		}
 
 		public static void LoadLevelAdditive(string name)
 		{
-			EngineRuntime.LoadLevel(name, -1, true);
-		}
-
-		public static void LoadLevelAdditive(int index)
-		{
-			EngineRuntime.LoadLevel(null, index, true);
+			EngineRuntime.LoadLevel(name, true);
 		}
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
 		{
-			return EngineRuntime.LoadLevelAsync(levelName, -1, true);
-		}
-
-		public static AsyncOperation LoadLevelAdditiveAsync(int index)
-		{
-			return EngineRuntime.LoadLevelAsync(null, index, true);
+			return EngineRuntime.LoadLevelAsync(levelName, true);
 		}
 
 		/// <summary>No browser here: the address is only logged.</summary>
@@ -151,19 +113,16 @@ namespace UnityEngine
 			Engine.Internal_RequestQuit();
 		}
 
-		internal static void Internal_SetLoadedLevel(string name, int index)
+		internal static void Internal_SetLoadedLevel(string name)
 		{
 			s_loadedLevelName = name;
-			s_loadedLevel = index;
 		}
 
 		internal static void Internal_Reset()
 		{
 			s_platform = DefaultPlatform;
 			s_loadedLevelName = string.Empty;
-			s_loadedLevel = 0;
 			s_targetFrameRate = -1;
-			s_runInBackground = false;
 		}
 	}
 }

@@ -217,8 +217,6 @@ namespace UnityEngine
 
 	public class AudioClip : Object
 	{
-		/// <summary>The clip's length in seconds.</summary>
-		public float length { get; set; }
 	}
 
 	public class Mesh : Object
@@ -276,18 +274,6 @@ namespace UnityEngine
 
 		public Shader shader { get; set; }
 
-		public Texture mainTexture
-		{
-			get { return GetTexture("_MainTex"); }
-			set { SetTexture("_MainTex", value); }
-		}
-
-		public Color color
-		{
-			get { return GetColor("_Color"); }
-			set { SetColor("_Color", value); }
-		}
-
 		public void SetFloat(string propertyName, float value)
 		{
 			m_floats[propertyName] = value;
@@ -335,11 +321,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		private readonly byte[] m_bytes;
-
-		public TextAsset()
-			: this(new byte[0])
-		{
-		}
 
 		public TextAsset(string text)
 			: this(Encoding.UTF8.GetBytes(text ?? string.Empty))

@@ -13,16 +13,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute
 	{
-		private readonly string m_menuName;
-
 		public AddComponentMenu(string menuName)
 		{
-			m_menuName = menuName;
-		}
-
-		public string componentMenu
-		{
-			get { return m_menuName; }
 		}
 	}
 

@@ -75,22 +75,8 @@ namespace UnityEngine
 			get { return m_isDone || (m_doneFrame >= 0 && Engine.FrameCount >= m_doneFrame); }
 		}
 
-		public float progress
-		{
-			get
-			{
-				if (isDone)
-				{
-					return 1f;
-				}
-				return m_allowSceneActivation ? 0f : 0.9f;
-			}
-		}
-
-		public int priority { get; set; }
-
 		/// <summary>
-		/// While false, a level load waits (progress 0.9) before it replaces the scene.
+		/// While false, a level load waits before it replaces the scene.
 		/// </summary>
 		public bool allowSceneActivation
 		{

@@ -46,26 +46,6 @@ namespace UnityEngine
 			Write("Exception: ", exception);
 		}
 
-		public static void LogException(Exception exception, Object context)
-		{
-			Write("Exception: ", exception);
-		}
-
-		public static void LogFormat(string format, params object[] args)
-		{
-			Write(null, string.Format(format, args));
-		}
-
-		public static void LogWarningFormat(string format, params object[] args)
-		{
-			Write("Warning: ", string.Format(format, args));
-		}
-
-		public static void LogErrorFormat(string format, params object[] args)
-		{
-			Write("Error: ", string.Format(format, args));
-		}
-
 		private static void Write(string prefix, object message)
 		{
 			string text = message == null ? "Null" : message.ToString();

@@ -51,7 +51,7 @@ namespace UnityEngine
 			try
 			{
 				s_frameCount++;
-				Time.Internal_Advance(s_frameStep, s_frameCount);
+				Time.Internal_Advance(s_frameStep);
 				EngineRuntime.RunAsyncLoads();
 				RunLater();
 				EngineRuntime.StartPhase();
@@ -174,15 +174,6 @@ namespace UnityEngine
 		{
 			prefab.Internal_SetActiveRaw(false);
 			prefab.Internal_isPrefab = true;
-		}
-
-		/// <summary>
-		/// Sends OnApplicationPause(paused) to every component, as the engine does when the
-		/// application goes to the background and comes back.
-		/// </summary>
-		public static void SendApplicationPause(bool paused)
-		{
-			EngineRuntime.SendToAll("OnApplicationPause", paused);
 		}
 
 		/// <summary>

@@ -641,18 +641,7 @@ namespace UnityEngine
 
 		private static bool ResolveScene(PendingLoad load)
 		{
-			if (load.Name != null)
-			{
-				load.Index = SceneIndex(load.Name);
-			}
-			else if (load.Index >= 0 && load.Index < s_scenes.Count)
-			{
-				load.Name = s_scenes[load.Index].Name;
-			}
-			else
-			{
-				load.Index = -1;
-			}
+			load.Index = SceneIndex(load.Name);
 			if (load.Index < 0)
 			{
 				Debug.LogError("Level '" + (load.Name ?? "") + "' (" + load.Index + ") couldn't be loaded because it has not been added to the build settings.");
@@ -665,9 +654,9 @@ namespace UnityEngine
 		/// Application.LoadLevel(Additive): at once when nothing else runs, else at the end of the
 		/// current frame (after its Destroy calls).
 		/// </summary>
-		internal static void LoadLevel(string name, int index, bool additive)
+		internal static void LoadLevel(string name, bool additive)
 		{
-			PendingLoad load = new PendingLoad { Name = name, Index = index, Additive = additive };
+			PendingLoad load = new PendingLoad { Name = name, Additive = additive };
 			if (!ResolveScene(load))
 			{
 				return;
@@ -683,9 +672,9 @@ namespace UnityEngine
 		/// Application.LoadLevel(Additive)Async: the load happens at the start of the next frame;
 		/// the operation is done from then on. Null for a level that is not registered.
 		/// </summary>
-		internal static AsyncOperation LoadLevelAsync(string name, int index, bool additive)
+		internal static AsyncOperation LoadLevelAsync(string name, bool additive)
 		{
-			PendingLoad load = new PendingLoad { Name = name, Index = index, Additive = additive, Operation = new AsyncOperation() };
+			PendingLoad load = new PendingLoad { Name = name, Additive = additive, Operation = new AsyncOperation() };
 			if (!ResolveScene(load))
 			{
 				return null;
@@ -755,8 +744,7 @@ namespace UnityEngine
 						DestroyNow(root);
 					}
 				}
-				Application.Internal_SetLoadedLevel(scene.Name, load.Index);
-				Time.Internal_LevelLoaded();
+				Application.Internal_SetLoadedLevel(scene.Name);
 			}
 			SceneBuild.Run(scene.Build);
 			if (!load.Additive)

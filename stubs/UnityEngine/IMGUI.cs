@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): the immediate-mode GUI (GUI, GUILayout, GUIStyle,
 // GUIStyleState, GUISkin, GUILayoutOption, FontStyle, TextAnchor). Nothing is drawn and nobody
-// clicks: buttons answer false, toggles and text fields hand back the value they were given, and
-// the GUI colours and skin keep what is set.
+// clicks: buttons answer false, toggles hand back the value they were given, and the GUI colours
+// and skin keep what is set.
 namespace UnityEngine
 {
 	public enum FontStyle
@@ -71,17 +71,11 @@ namespace UnityEngine
 
 	public class GUISkin : ScriptableObject
 	{
-		private GUIStyle m_box = NamedStyle("box");
 		private GUIStyle m_button = NamedStyle("button");
 		private GUIStyle m_label = NamedStyle("label");
-		private GUIStyle m_toggle = NamedStyle("toggle");
-		private GUIStyle m_textField = NamedStyle("textfield");
 
-		public GUIStyle box { get { return m_box; } set { m_box = value; } }
 		public GUIStyle button { get { return m_button; } set { m_button = value; } }
 		public GUIStyle label { get { return m_label; } set { m_label = value; } }
-		public GUIStyle toggle { get { return m_toggle; } set { m_toggle = value; } }
-		public GUIStyle textField { get { return m_textField; } set { m_textField = value; } }
 
 		private static GUIStyle NamedStyle(string name)
 		{
@@ -91,34 +85,16 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A layout hint (a width, a height, ...); kept but not applied.</summary>
+	/// <summary>A layout hint (a width, a height, ...); not applied.</summary>
 	public sealed class GUILayoutOption
 	{
-		internal enum Type
-		{
-			FixedWidth,
-			FixedHeight,
-			MinWidth,
-			StretchWidth
-		}
-
-		internal readonly Type type;
-		internal readonly object value;
-
-		internal GUILayoutOption(Type type, object value)
-		{
-			this.type = type;
-			this.value = value;
-		}
 	}
 
 	public static class GUI
 	{
 		private static GUISkin s_skin;
 
-		public static Color color { get; set; } = Color.white;
 		public static Color contentColor { get; set; } = Color.white;
-		public static int depth { get; set; }
 
 		public static GUISkin skin
 		{
@@ -140,22 +116,8 @@ namespace UnityEngine
 		{
 		}
 
-		public static void Label(Rect position, string text, GUIStyle style)
-		{
-		}
-
 		public static void Box(Rect position, string text)
 		{
-		}
-
-		public static void Box(Rect position, string text, GUIStyle style)
-		{
-		}
-
-		/// <summary>Nobody clicks here: false.</summary>
-		public static bool Button(Rect position, string text)
-		{
-			return false;
 		}
 	}
 
@@ -173,10 +135,6 @@ namespace UnityEngine
 		{
 		}
 
-		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
-		{
-		}
-
 		public static void EndHorizontal()
 		{
 		}
@@ -185,24 +143,7 @@ namespace UnityEngine
 		{
 		}
 
-		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options)
-		{
-		}
-
 		public static void EndVertical()
-		{
-		}
-
-		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options)
-		{
-			return scrollPosition;
-		}
-
-		public static void EndScrollView()
-		{
-		}
-
-		public static void Label(string text, params GUILayoutOption[] options)
 		{
 		}
 
@@ -228,12 +169,6 @@ namespace UnityEngine
 			return value;
 		}
 
-		/// <summary>Nobody types here: the text is unchanged.</summary>
-		public static string TextField(string text, params GUILayoutOption[] options)
-		{
-			return text;
-		}
-
 		public static void Space(float pixels)
 		{
 		}
@@ -244,22 +179,17 @@ namespace UnityEngine
 
 		public static GUILayoutOption Width(float width)
 		{
-			return new GUILayoutOption(GUILayoutOption.Type.FixedWidth, width);
+			return new GUILayoutOption();
 		}
 
 		public static GUILayoutOption Height(float height)
 		{
-			return new GUILayoutOption(GUILayoutOption.Type.FixedHeight, height);
-		}
-
-		public static GUILayoutOption MinWidth(float minWidth)
-		{
-			return new GUILayoutOption(GUILayoutOption.Type.MinWidth, minWidth);
+			return new GUILayoutOption();
 		}
 
 		public static GUILayoutOption ExpandWidth(bool expand)
 		{
-			return new GUILayoutOption(GUILayoutOption.Type.StretchWidth, expand ? 1 : 0);
+			return new GUILayoutOption();
 		}
 	}
 }

@@ -9,21 +9,16 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI * 2f / 360f;
 		public const float Rad2Deg = 1f / Deg2Rad;
-		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Tan(float f) { return (float)Math.Tan(f); }
 		public static float Asin(float f) { return (float)Math.Asin(f); }
-		public static float Acos(float f) { return (float)Math.Acos(f); }
-		public static float Atan(float f) { return (float)Math.Atan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int value) { return Math.Abs(value); }
 		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
 		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
-		public static float Log(float f) { return (float)Math.Log(f); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
 		public static float Round(float f) { return (float)Math.Round(f); }
 		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
@@ -37,19 +32,6 @@ namespace UnityEngine
 		public static int Max(int a, int b) { return (a > b) ? a : b; }
 
 		public static float Clamp(float value, float min, float max)
-		{
-			if (value < min)
-			{
-				value = min;
-			}
-			else if (value > max)
-			{
-				value = max;
-			}
-			return value;
-		}
-
-		public static int Clamp(int value, int min, int max)
 		{
 			if (value < min)
 			{
@@ -80,24 +62,13 @@ namespace UnityEngine
 
 	/// <summary>
 	/// The engine's random numbers. The generator starts from a fixed seed, so a run repeats
-	/// exactly; setting seed restarts it from that seed.
+	/// exactly.
 	/// </summary>
 	public static class Random
 	{
 		private const int DefaultSeed = 0;
 
-		private static int s_seed = DefaultSeed;
 		private static System.Random s_random = new System.Random(DefaultSeed);
-
-		public static int seed
-		{
-			get { return s_seed; }
-			set
-			{
-				s_seed = value;
-				s_random = new System.Random(value);
-			}
-		}
 
 		/// <summary>A float in [0, 1], both ends included.</summary>
 		public static float value

@@ -131,29 +131,9 @@ namespace UnityEngine
 			EngineRuntime.ScheduleDestroy(obj, t);
 		}
 
-		public static void DestroyImmediate(Object obj)
-		{
-			EngineRuntime.DestroyNow(obj);
-		}
-
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-		{
-			EngineRuntime.DestroyNow(obj);
-		}
-
 		public static void DestroyObject(Object obj)
 		{
 			Destroy(obj, 0f);
-		}
-
-		public static void DestroyObject(Object obj, float t)
-		{
-			Destroy(obj, t);
-		}
-
-		public static Object Instantiate(Object original)
-		{
-			return Cloning.Instantiate(original, false, Vector3.zero, Quaternion.identity);
 		}
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)

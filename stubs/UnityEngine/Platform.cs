@@ -39,7 +39,6 @@ namespace UnityEngine
 	public static class Input
 	{
 		private static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
-		private static Vector3 s_mousePosition = Vector3.zero;
 
 		/// <summary>True only while a stand-in-only call to SetKeyDown has marked the key.</summary>
 		public static bool GetKeyDown(KeyCode key)
@@ -47,10 +46,10 @@ namespace UnityEngine
 			return s_keysDown.Contains(key);
 		}
 
-		/// <summary>The pointer position in pixels; (0, 0, 0) unless set by SetMousePosition.</summary>
+		/// <summary>The pointer position in pixels: (0, 0, 0) here.</summary>
 		public static Vector3 mousePosition
 		{
-			get { return s_mousePosition; }
+			get { return Vector3.zero; }
 		}
 
 		/// <summary>No pointer button is held here.</summary>
@@ -85,19 +84,6 @@ namespace UnityEngine
 			{
 				s_keysDown.Remove(key);
 			}
-		}
-
-		/// <summary>Stand-in only: moves the pointer.</summary>
-		public static void SetMousePosition(Vector3 position)
-		{
-			s_mousePosition = position;
-		}
-
-		/// <summary>Stand-in only: releases every key and puts the pointer back at (0, 0, 0).</summary>
-		public static void ResetInputState()
-		{
-			s_keysDown.Clear();
-			s_mousePosition = Vector3.zero;
 		}
 	}
 
@@ -250,27 +236,10 @@ namespace UnityEngine
 	{
 		private readonly string m_className;
 
-		public AndroidJavaObject(string className, params object[] args)
-		{
-			m_className = className;
-			Debug.Log("AndroidJavaObject: no Java VM; cannot create " + className);
-		}
-
 		protected AndroidJavaObject(string className, bool isClass)
 		{
 			m_className = className;
 			Debug.Log("AndroidJavaClass: no Java VM; cannot find " + className);
-		}
-
-		public void Call(string methodName, params object[] args)
-		{
-			LogCall("Call", methodName);
-		}
-
-		public ReturnType Call<ReturnType>(string methodName, params object[] args)
-		{
-			LogCall("Call", methodName);
-			return default(ReturnType);
 		}
 
 		public void CallStatic(string methodName, params object[] args)

@@ -79,25 +79,12 @@ namespace UnityEngine
 			}
 		}
 
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
-		}
-
 		public static float GetFloat(string key, float defaultValue)
 		{
 			lock (s_lock)
 			{
 				object value;
 				return Values.TryGetValue(key, out value) && value is float ? (float)value : defaultValue;
-			}
-		}
-
-		public static void SetFloat(string key, float value)
-		{
-			lock (s_lock)
-			{
-				Values[key] = value;
 			}
 		}
 

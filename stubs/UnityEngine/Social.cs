@@ -51,15 +51,6 @@ namespace UnityEngine
 
 namespace UnityEngine.SocialPlatforms
 {
-	public enum UserState
-	{
-		Online,
-		OnlineAndAway,
-		OnlineAndBusy,
-		Offline,
-		Playing
-	}
-
 	public enum TimeScope
 	{
 		Today,
@@ -71,8 +62,6 @@ namespace UnityEngine.SocialPlatforms
 	{
 		string userName { get; }
 		string id { get; }
-		bool isFriend { get; }
-		UserState state { get; }
 		Texture2D image { get; }
 	}
 
@@ -82,7 +71,6 @@ namespace UnityEngine.SocialPlatforms
 		void LoadFriends(Action<bool> callback);
 		IUserProfile[] friends { get; }
 		bool authenticated { get; }
-		bool underage { get; }
 	}
 
 	public interface IAchievement
@@ -99,9 +87,6 @@ namespace UnityEngine.SocialPlatforms
 
 	public interface IScore
 	{
-		string leaderboardID { get; }
-		long value { get; }
-		string userID { get; }
 	}
 
 	public interface ISocialPlatform
@@ -132,17 +117,9 @@ namespace UnityEngine.SocialPlatforms.GameCenter
 	/// </summary>
 	public class GameCenterPlatform : SignedOutPlatform
 	{
-		private static bool s_showDefaultAchievementBanner;
-
-		/// <summary>Remembered; no banner is shown.</summary>
+		/// <summary>No banner is shown.</summary>
 		public static void ShowDefaultAchievementCompletionBanner(bool value)
 		{
-			s_showDefaultAchievementBanner = value;
-		}
-
-		internal static bool DefaultAchievementCompletionBannerShown
-		{
-			get { return s_showDefaultAchievementBanner; }
 		}
 
 		/// <summary>No leaderboard screen is shown.</summary>
@@ -223,16 +200,6 @@ namespace UnityEngine.SocialPlatforms.Impl
 			get { return string.Empty; }
 		}
 
-		public bool isFriend
-		{
-			get { return false; }
-		}
-
-		public UserState state
-		{
-			get { return UserState.Offline; }
-		}
-
 		public Texture2D image
 		{
 			get { return null; }
@@ -244,11 +211,6 @@ namespace UnityEngine.SocialPlatforms.Impl
 		}
 
 		public bool authenticated
-		{
-			get { return false; }
-		}
-
-		public bool underage
 		{
 			get { return false; }
 		}

@@ -35,11 +35,6 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform parent)
-		{
-			SetParent(parent, true);
-		}
-
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
 			if (ReferenceEquals(parent, null) || parent.Internal_destroyed)
@@ -171,11 +166,6 @@ namespace UnityEngine
 			return current;
 		}
 
-		public Transform FindChild(string name)
-		{
-			return Find(name);
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return m_children.ToArray().GetEnumerator();
@@ -191,14 +181,6 @@ namespace UnityEngine
 				}
 			}
 			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_children.ToArray())
-			{
-				child.SetParent(null, true);
-			}
 		}
 
 		public Vector3 localPosition
@@ -237,12 +219,6 @@ namespace UnityEngine
 			set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
-
 		/// <summary>
 		/// The world scale as the product of the local scales up the chain (rotation skew is
 		/// ignored, as in the engine's lossy value).
@@ -277,11 +253,6 @@ namespace UnityEngine
 		public Vector3 TransformPoint(Vector3 position)
 		{
 			return localToWorldMatrix.MultiplyPoint3x4(position);
-		}
-
-		public Vector3 InverseTransformPoint(Vector3 position)
-		{
-			return worldToLocalMatrix.MultiplyPoint3x4(position);
 		}
 	}
 
