@@ -1,6 +1,6 @@
 // Stand-in for the Amazon GameCircle plugin (AGSClient, AmazonLogging, GameCirclePopupLocation): the
 // service client. GameCircle runs only on Amazon devices, so the service never becomes ready; the
-// pop-up and logging settings it is given are remembered.
+// pop-up settings it is given change nothing.
 using System;
 
 public static class AGSClient
@@ -14,18 +14,12 @@ public static class AGSClient
 
 	public static AmazonLogging.AmazonLoggingLevel errorLevel = AmazonLogging.AmazonLoggingLevel.Silent;
 
-	public static bool PopUpEnabled { get; private set; }
-
-	public static GameCirclePopupLocation PopUpLocation { get; private set; }
-
 	public static void SetPopUpEnabled(bool enabled)
 	{
-		PopUpEnabled = enabled;
 	}
 
 	public static void SetPopUpLocation(GameCirclePopupLocation location)
 	{
-		PopUpLocation = location;
 	}
 
 	/// <summary>

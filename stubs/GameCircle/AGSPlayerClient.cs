@@ -43,13 +43,11 @@ public class AGSRequestPlayerResponse
 {
 	public string error;
 	public AGSPlayer player;
-	public int userData;
 
 	public AGSRequestPlayerResponse(string error, AGSPlayer player, int userData)
 	{
 		this.error = error;
 		this.player = player;
-		this.userData = userData;
 	}
 
 	public bool IsError()

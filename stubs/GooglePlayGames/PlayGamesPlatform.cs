@@ -12,7 +12,7 @@ namespace GooglePlayGames
 
 		private readonly PlayGamesLocalUser m_localUser = new PlayGamesLocalUser();
 
-		public static bool DebugLogEnabled { get; set; }
+		public static bool DebugLogEnabled { set { } }
 
 		/// <summary>
 		/// Made on first use, as in the plugin.

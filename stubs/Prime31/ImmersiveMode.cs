@@ -1,12 +1,8 @@
 // Stand-in for the Android immersive-mode plugin (ImmersiveMode; not a Prime31 plugin, kept in this
-// folder as the issue asks): remembers that the current activity was handed to it; there is no
-// Android activity here to hide the system bars of.
+// folder as the issue asks): there is no Android activity here to hide the system bars of.
 public static class ImmersiveMode
 {
-	public static bool IsCurrentActivityAdded { get; private set; }
-
 	public static void AddCurrentActivity()
 	{
-		IsCurrentActivityAdded = true;
 	}
 }

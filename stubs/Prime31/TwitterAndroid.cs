@@ -1,5 +1,5 @@
-// Stand-in for Prime31's Twitter plugin for Android (Prime31.TwitterAndroid): keeps the settings it
-// is given and answers as a signed-out user. A login attempt fails, and every request or status
+// Stand-in for Prime31's Twitter plugin for Android (Prime31.TwitterAndroid): answers as a
+// signed-out user. A login attempt fails, and every request or status
 // update fails, through TwitterManager's events on a later frame; nothing is sent anywhere.
 using System.Collections.Generic;
 
@@ -9,17 +9,8 @@ namespace Prime31
 	{
 		private const string NotAvailable = "Twitter is not available: no account can be signed in here";
 
-		public static string ConsumerKey { get; private set; }
-
-		public static string ConsumerSecret { get; private set; }
-
-		public static string UrlScheme { get; private set; }
-
 		public static void init(string consumerKey, string consumerSecret, string urlScheme)
 		{
-			ConsumerKey = consumerKey;
-			ConsumerSecret = consumerSecret;
-			UrlScheme = urlScheme;
 		}
 
 		public static bool isLoggedIn()
