@@ -1,5 +1,5 @@
 // Stand-in for the NGUI widget library: UISprite, a widget showing one sprite of an atlas. It keeps
-// the atlas, sprite name, type and fill amount; nothing is drawn.
+// the atlas, sprite name and type; nothing is drawn.
 using UnityEngine;
 
 public class UISprite : UIWidget
@@ -15,7 +15,6 @@ public class UISprite : UIWidget
 	[SerializeField] protected UIAtlas mAtlas;
 	[SerializeField] protected string mSpriteName;
 	[SerializeField] protected Type mType = Type.Simple;
-	[SerializeField] protected float mFillAmount = 1.0f;
 
 	public UIAtlas atlas
 	{
@@ -49,12 +48,8 @@ public class UISprite : UIWidget
 	/// </summary>
 	public float fillAmount
 	{
-		get { return mFillAmount; }
 		set
 		{
-			float val = Mathf.Clamp01(value);
-
-			mFillAmount = val;
 		}
 	}
 

@@ -1,18 +1,15 @@
 // Stand-in for the NGUI widget library: UITexture, a widget showing a whole texture. It keeps the
-// texture and the UV rectangle; nothing is drawn.
+// UV rectangle; nothing is drawn.
 using UnityEngine;
 
 public class UITexture : UIWidget
 {
-	[SerializeField] protected Texture mTexture;
 	[SerializeField] protected Rect mRect = new Rect(0f, 0f, 1f, 1f);
 
 	public Texture mainTexture
 	{
-		get { return mTexture; }
 		set
 		{
-			mTexture = value;
 		}
 	}
 
