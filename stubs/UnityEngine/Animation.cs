@@ -59,7 +59,7 @@ namespace UnityEngine
 
 		public float time { get; set; }
 
-		public float weight { get; set; }
+		public float weight { set { } }
 
 		public float speed { get; set; }
 

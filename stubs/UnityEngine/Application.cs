@@ -15,7 +15,6 @@ namespace UnityEngine
 
 		private static RuntimePlatform s_platform = DefaultPlatform;
 		private static string s_loadedLevelName = string.Empty;
-		private static int s_targetFrameRate = -1;
 
 		/// <summary>The platform the game believes it runs on; settable by the host and the tests.</summary>
 		public static RuntimePlatform platform
@@ -41,8 +40,7 @@ namespace UnityEngine
 
 		public static int targetFrameRate
 		{
-			get { return s_targetFrameRate; }
-			set { s_targetFrameRate = value; }
+			set { }
 		}
 
 		public static string dataPath
@@ -122,7 +120,6 @@ namespace UnityEngine
 		{
 			s_platform = DefaultPlatform;
 			s_loadedLevelName = string.Empty;
-			s_targetFrameRate = -1;
 		}
 	}
 }

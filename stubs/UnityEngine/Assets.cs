@@ -221,7 +221,6 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
-		public Bounds bounds { get; set; }
 	}
 
 	/// <summary>A shader by name. Find hands back one shader object per name.</summary>
@@ -242,12 +241,10 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A material: its shader, colour, textures and named float values, kept as set.</summary>
+	/// <summary>A material: its shader and named float values, kept as set.</summary>
 	public class Material : Object
 	{
 		private readonly Dictionary<string, float> m_floats = new Dictionary<string, float>();
-		private readonly Dictionary<string, Texture> m_textures = new Dictionary<string, Texture>();
-		private readonly Dictionary<string, Color> m_colors = new Dictionary<string, Color>();
 
 		public Material(Shader shader)
 		{
@@ -261,14 +258,6 @@ namespace UnityEngine
 			foreach (KeyValuePair<string, float> pair in source.m_floats)
 			{
 				m_floats[pair.Key] = pair.Value;
-			}
-			foreach (KeyValuePair<string, Texture> pair in source.m_textures)
-			{
-				m_textures[pair.Key] = pair.Value;
-			}
-			foreach (KeyValuePair<string, Color> pair in source.m_colors)
-			{
-				m_colors[pair.Key] = pair.Value;
 			}
 		}
 
@@ -284,33 +273,6 @@ namespace UnityEngine
 			float value;
 			m_floats.TryGetValue(propertyName, out value);
 			return value;
-		}
-
-		public void SetTexture(string propertyName, Texture texture)
-		{
-			m_textures[propertyName] = texture;
-		}
-
-		public Texture GetTexture(string propertyName)
-		{
-			Texture texture;
-			m_textures.TryGetValue(propertyName, out texture);
-			return texture;
-		}
-
-		public void SetColor(string propertyName, Color color)
-		{
-			m_colors[propertyName] = color;
-		}
-
-		public Color GetColor(string propertyName)
-		{
-			Color color;
-			if (!m_colors.TryGetValue(propertyName, out color))
-			{
-				color = Color.white;
-			}
-			return color;
 		}
 	}
 

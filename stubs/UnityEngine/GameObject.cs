@@ -181,35 +181,10 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component component in m_components)
-			{
-				if (!component.Internal_destroyed && (component.GetType().Name == type || component.GetType().FullName == type))
-				{
-					return component;
-				}
-			}
-			return null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> result = new List<T>();
 			CollectComponents(result);
-			return result.ToArray();
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> result = new List<Component>();
-			foreach (Component component in m_components)
-			{
-				if (!component.Internal_destroyed && type.IsInstanceOfType(component))
-				{
-					result.Add(component);
-				}
-			}
 			return result.ToArray();
 		}
 
@@ -240,28 +215,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public Component GetComponentInChildren(Type type)
-		{
-			if (!activeInHierarchy)
-			{
-				return null;
-			}
-			Component found = GetComponent(type);
-			if (found != null)
-			{
-				return found;
-			}
-			foreach (Transform child in m_transform.Internal_children)
-			{
-				found = child.gameObject.GetComponentInChildren(type);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
-		}
-
 		public T[] GetComponentsInChildren<T>()
 		{
 			return GetComponentsInChildren<T>(false);
@@ -272,52 +225,6 @@ namespace UnityEngine
 			List<T> result = new List<T>();
 			CollectInChildren(result, includeInactive);
 			return result.ToArray();
-		}
-
-		public Component[] GetComponentsInChildren(Type type)
-		{
-			return GetComponentsInChildren(type, false);
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> all = new List<Component>();
-			CollectInChildren(all, includeInactive);
-			return all.FindAll(c => type.IsInstanceOfType(c)).ToArray();
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_transform; t != null; t = t.Internal_parent)
-			{
-				if (!t.gameObject.activeInHierarchy)
-				{
-					continue;
-				}
-				T found = t.gameObject.GetComponent<T>();
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return default(T);
-		}
-
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = m_transform; t != null; t = t.Internal_parent)
-			{
-				if (!t.gameObject.activeInHierarchy)
-				{
-					continue;
-				}
-				Component found = t.gameObject.GetComponent(type);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
 		}
 
 		private void CollectComponents<T>(List<T> result)

@@ -95,7 +95,6 @@ namespace UnityEngine
 		private static int s_width = 1024;
 		private static int s_height = 768;
 		private static float s_dpi = 132f;
-		private static int s_sleepTimeout = -2;
 
 		public static int width
 		{
@@ -115,11 +114,10 @@ namespace UnityEngine
 			set { s_dpi = value; }
 		}
 
-		/// <summary>-1 never sleeps, -2 follows the system setting (the default).</summary>
+		/// <summary>No screen sleeps here.</summary>
 		public static int sleepTimeout
 		{
-			get { return s_sleepTimeout; }
-			set { s_sleepTimeout = value; }
+			set { }
 		}
 	}
 

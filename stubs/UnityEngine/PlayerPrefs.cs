@@ -79,15 +79,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static float GetFloat(string key, float defaultValue)
-		{
-			lock (s_lock)
-			{
-				object value;
-				return Values.TryGetValue(key, out value) && value is float ? (float)value : defaultValue;
-			}
-		}
-
 		public static string GetString(string key)
 		{
 			return GetString(key, string.Empty);

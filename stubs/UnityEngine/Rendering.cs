@@ -42,19 +42,12 @@ namespace UnityEngine
 
 	public class MeshFilter : Component
 	{
-		private Mesh m_mesh;
-
-		public Mesh sharedMesh
-		{
-			get { return m_mesh; }
-			set { m_mesh = value; }
-		}
 	}
 
 	/// <summary>
 	/// A camera. It draws nothing, but converts between screen pixels and world space for real:
-	/// orthographic (orthographicSize is half the view height) or perspective (fieldOfView is the
-	/// vertical angle). Screen points have z = distance in front of the camera along its forward
+	/// orthographic (orthographicSize is half the view height) or perspective (a vertical angle of
+	/// 60 degrees). Screen points have z = distance in front of the camera along its forward
 	/// axis; the transform's scale is ignored, as in the engine.
 	/// </summary>
 	public class Camera : Behaviour
@@ -154,7 +147,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		private bool m_enabled = true;
-		private bool m_isTrigger;
 
 		public bool enabled
 		{
@@ -164,8 +156,7 @@ namespace UnityEngine
 
 		public bool isTrigger
 		{
-			get { return m_isTrigger; }
-			set { m_isTrigger = value; }
+			set { }
 		}
 
 		/// <summary>The world-space box around the collider; empty while it is disabled.</summary>
@@ -231,27 +222,11 @@ namespace UnityEngine
 		{
 		}
 
-		public void Play(bool withChildren)
-		{
-		}
-
 		public void Stop()
 		{
 		}
 
-		public void Stop(bool withChildren)
-		{
-		}
-
-		public void Pause(bool withChildren)
-		{
-		}
-
 		public void Clear()
-		{
-		}
-
-		public void Clear(bool withChildren)
 		{
 		}
 	}
