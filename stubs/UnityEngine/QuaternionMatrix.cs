@@ -93,11 +93,6 @@ namespace UnityEngine
 			return new Quaternion(-rotation.x * inv, -rotation.y * inv, -rotation.z * inv, rotation.w * inv);
 		}
 
-		public static float Dot(Quaternion a, Quaternion b)
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-		}
-
 		public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
 		{
 			return new Quaternion(
@@ -114,31 +109,6 @@ namespace UnityEngine
 			Vector3 uv = Vector3.Cross(u, point);
 			Vector3 uuv = Vector3.Cross(u, uv);
 			return point + (uv * rotation.w + uuv) * 2f;
-		}
-
-		public static bool operator ==(Quaternion lhs, Quaternion rhs)
-		{
-			return Dot(lhs, rhs) > 0.999999f;
-		}
-
-		public static bool operator !=(Quaternion lhs, Quaternion rhs)
-		{
-			return !(lhs == rhs);
-		}
-
-		public override bool Equals(object other)
-		{
-			if (!(other is Quaternion))
-			{
-				return false;
-			}
-			Quaternion q = (Quaternion)other;
-			return x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-		}
-
-		public override int GetHashCode()
-		{
-			return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
 		}
 
 		public override string ToString()
@@ -317,42 +287,6 @@ namespace UnityEngine
 			result.y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
 			result.z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
 			return result;
-		}
-
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			for (int i = 0; i < 16; i++)
-			{
-				if (lhs[i] != rhs[i])
-				{
-					return false;
-				}
-			}
-			return true;
-		}
-
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			return !(lhs == rhs);
-		}
-
-		public override bool Equals(object other)
-		{
-			if (!(other is Matrix4x4))
-			{
-				return false;
-			}
-			return this == (Matrix4x4)other;
-		}
-
-		public override int GetHashCode()
-		{
-			int hash = 0;
-			for (int i = 0; i < 16; i++)
-			{
-				hash = hash * 31 + this[i].GetHashCode();
-			}
-			return hash;
 		}
 
 		public override string ToString()

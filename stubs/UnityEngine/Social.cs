@@ -4,7 +4,6 @@
 // Authenticate and LoadFriends answer false, loads answer empty arrays and reports answer false.
 // Answers come back on a later frame, as the service's would; nothing is pretended to succeed.
 using System;
-using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.GameCenter;
 using UnityEngine.SocialPlatforms.Impl;

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): the vector value types Vector2 and Vector3,
 // computing for real.
-using System;
 using System.Globalization;
 
 namespace UnityEngine
@@ -17,27 +16,6 @@ namespace UnityEngine
 		}
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-
-		public float sqrMagnitude { get { return x * x + y * y; } }
-
-		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static bool operator ==(Vector2 lhs, Vector2 rhs) { return (lhs - rhs).sqrMagnitude < 9.99999944E-11f; }
-		public static bool operator !=(Vector2 lhs, Vector2 rhs) { return !(lhs == rhs); }
-
-		public override bool Equals(object other)
-		{
-			if (!(other is Vector2))
-			{
-				return false;
-			}
-			Vector2 v = (Vector2)other;
-			return x.Equals(v.x) && y.Equals(v.y);
-		}
-
-		public override int GetHashCode()
-		{
-			return x.GetHashCode() ^ (y.GetHashCode() << 2);
-		}
 
 		public override string ToString()
 		{
