@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): WWW and WWWForm. A WWW makes a real HTTP request
-// (System.Net.Http.HttpClient) in the background: GET, or POST when it has post data.
-// A coroutine that yields it resumes on the next frame, that frame waiting for the answer. error
-// is null on success and holds the message on failure (including "404 Not Found" style answers for
-// non-2xx statuses).
+// (System.Net.Http.HttpClient) in the background: GET, or POST when it has post data. A coroutine
+// that yields it resumes on the next frame, that frame waiting for the answer. error is null on
+// success and holds the message on failure (including "404 Not Found" style answers for non-2xx
+// statuses).
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
