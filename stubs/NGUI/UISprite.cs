@@ -7,8 +7,6 @@ public class UISprite : UIWidget
 	public enum Type
 	{
 		Simple,
-		Sliced,
-		Tiled,
 		Filled,
 	}
 

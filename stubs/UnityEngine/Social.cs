@@ -52,8 +52,6 @@ namespace UnityEngine.SocialPlatforms
 {
 	public enum TimeScope
 	{
-		Today,
-		Week,
 		AllTime
 	}
 
