@@ -423,8 +423,8 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Sends a message with one argument to every awake component on an active object.</summary>
-		internal static void SendToAll(string message, object argument)
+		/// <summary>Sends a message to every awake component on an active object.</summary>
+		internal static void SendToAll(string message)
 		{
 			int count = s_components.Count;
 			for (int i = 0; i < count; i++)
@@ -434,14 +434,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				if (argument == null)
-				{
-					CallMessage(component, message);
-				}
-				else
-				{
-					CallMessage(component, message, argument);
-				}
+				CallMessage(component, message);
 			}
 		}
 
@@ -781,7 +774,7 @@ namespace UnityEngine
 				return;
 			}
 			s_quitHandled = true;
-			SendToAll("OnApplicationQuit", null);
+			SendToAll("OnApplicationQuit");
 			PlayerPrefs.Save();
 		}
 

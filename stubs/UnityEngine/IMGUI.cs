@@ -8,8 +8,7 @@ namespace UnityEngine
 	{
 		Normal,
 		Bold,
-		Italic,
-		BoldAndItalic
+		Italic
 	}
 
 	public enum TextAnchor
