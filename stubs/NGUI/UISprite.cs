@@ -1,5 +1,5 @@
 // Stand-in for the NGUI widget library: UISprite, a widget showing one sprite of an atlas. It keeps
-// the atlas, sprite name, type and fill amount; nothing is drawn.
+// the atlas, sprite name and type; nothing is drawn.
 using UnityEngine;
 
 public class UISprite : UIWidget
@@ -7,26 +7,19 @@ public class UISprite : UIWidget
 	public enum Type
 	{
 		Simple,
-		Sliced,
-		Tiled,
 		Filled,
 	}
 
 	[SerializeField] protected UIAtlas mAtlas;
 	[SerializeField] protected string mSpriteName;
 	[SerializeField] protected Type mType = Type.Simple;
-	[SerializeField] protected float mFillAmount = 1.0f;
 
 	public UIAtlas atlas
 	{
 		get { return mAtlas; }
 		set
 		{
-			if (mAtlas != value)
-			{
-				mAtlas = value;
-				mChanged = true;
-			}
+			mAtlas = value;
 		}
 	}
 
@@ -35,11 +28,7 @@ public class UISprite : UIWidget
 		get { return mSpriteName; }
 		set
 		{
-			if (mSpriteName != value)
-			{
-				mSpriteName = value;
-				mChanged = true;
-			}
+			mSpriteName = value;
 		}
 	}
 
@@ -48,11 +37,7 @@ public class UISprite : UIWidget
 		get { return mType; }
 		set
 		{
-			if (mType != value)
-			{
-				mType = value;
-				mChanged = true;
-			}
+			mType = value;
 		}
 	}
 
@@ -61,16 +46,8 @@ public class UISprite : UIWidget
 	/// </summary>
 	public float fillAmount
 	{
-		get { return mFillAmount; }
 		set
 		{
-			float val = Mathf.Clamp01(value);
-
-			if (mFillAmount != val)
-			{
-				mFillAmount = val;
-				mChanged = true;
-			}
 		}
 	}
 

@@ -10,8 +10,6 @@ namespace UnityEngine
 	public enum WrapMode
 	{
 		Default = 0,
-		Once = 1,
-		Clamp = 1,
 		Loop = 2,
 		PingPong = 4,
 		ClampForever = 8
@@ -59,7 +57,7 @@ namespace UnityEngine
 
 		public float time { get; set; }
 
-		public float weight { get; set; }
+		public float weight { set { } }
 
 		public float speed { get; set; }
 
@@ -86,11 +84,6 @@ namespace UnityEngine
 		public AnimationClip clip { get; set; }
 
 		public WrapMode wrapMode { get; set; }
-
-		public AnimationState this[string name]
-		{
-			get { return FindState(name); }
-		}
 
 		/// <summary>True while any state is playing.</summary>
 		public bool isPlaying
@@ -173,16 +166,6 @@ namespace UnityEngine
 		public void Stop()
 		{
 			foreach (AnimationState state in m_states)
-			{
-				state.enabled = false;
-				state.time = 0f;
-			}
-		}
-
-		public void Stop(string name)
-		{
-			AnimationState state = FindState(name);
-			if (state != null)
 			{
 				state.enabled = false;
 				state.time = 0f;

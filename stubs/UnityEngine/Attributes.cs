@@ -13,29 +13,16 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute
 	{
-		private readonly string m_menuName;
-
 		public AddComponentMenu(string menuName)
 		{
-			m_menuName = menuName;
-		}
-
-		public string componentMenu
-		{
-			get { return m_menuName; }
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class RangeAttribute : Attribute
 	{
-		public readonly float min;
-		public readonly float max;
-
 		public RangeAttribute(float min, float max)
 		{
-			this.min = min;
-			this.max = max;
 		}
 	}
 }

@@ -3,7 +3,7 @@
 // Application.LoadLevel uses, builds a scene, and resets everything between tests.
 //
 // One frame: the clock advances one fixed step; level loads asked for with LoadLevelAsync happen;
-// outside libraries' answers queued with Engine.Later run; Start runs for components that have not started; Update; Invoke timers; coroutines; LateUpdate;
+// outside libraries' answers queued with Engine.Later run; Start runs for components that have not started; Update; coroutines; LateUpdate;
 // coroutines waiting for the end of the frame; Destroy calls take effect; level loads asked for
 // with LoadLevel during the frame happen; after Application.Quit, OnApplicationQuit is sent.
 using System;
@@ -51,12 +51,11 @@ namespace UnityEngine
 			try
 			{
 				s_frameCount++;
-				Time.Internal_Advance(s_frameStep, s_frameCount);
+				Time.Internal_Advance(s_frameStep);
 				EngineRuntime.RunAsyncLoads();
 				RunLater();
 				EngineRuntime.StartPhase();
 				EngineRuntime.UpdatePhase("Update");
-				CoroutineScheduler.RunInvokes();
 				CoroutineScheduler.RunPhase();
 				EngineRuntime.UpdatePhase("LateUpdate");
 				CoroutineScheduler.RunEndOfFrame();
@@ -175,15 +174,6 @@ namespace UnityEngine
 		{
 			prefab.Internal_SetActiveRaw(false);
 			prefab.Internal_isPrefab = true;
-		}
-
-		/// <summary>
-		/// Sends OnApplicationPause(paused) to every component, as the engine does when the
-		/// application goes to the background and comes back.
-		/// </summary>
-		public static void SendApplicationPause(bool paused)
-		{
-			EngineRuntime.SendToAll("OnApplicationPause", paused);
 		}
 
 		/// <summary>

@@ -14,10 +14,6 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
 		IPhonePlayer = 8,
 		Android = 11,
 		LinuxPlayer = 13
@@ -25,21 +21,12 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
-		Backspace = 8,
-		Tab = 9,
-		Return = 13,
-		Escape = 27,
-		Space = 32,
-		Mouse0 = 323,
-		Mouse1 = 324,
-		Mouse2 = 325
+		Escape = 27
 	}
 
 	public static class Input
 	{
 		private static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
-		private static Vector3 s_mousePosition = Vector3.zero;
 
 		/// <summary>True only while a stand-in-only call to SetKeyDown has marked the key.</summary>
 		public static bool GetKeyDown(KeyCode key)
@@ -47,10 +34,10 @@ namespace UnityEngine
 			return s_keysDown.Contains(key);
 		}
 
-		/// <summary>The pointer position in pixels; (0, 0, 0) unless set by SetMousePosition.</summary>
+		/// <summary>The pointer position in pixels: (0, 0, 0) here.</summary>
 		public static Vector3 mousePosition
 		{
-			get { return s_mousePosition; }
+			get { return Vector3.zero; }
 		}
 
 		/// <summary>No pointer button is held here.</summary>
@@ -86,19 +73,6 @@ namespace UnityEngine
 				s_keysDown.Remove(key);
 			}
 		}
-
-		/// <summary>Stand-in only: moves the pointer.</summary>
-		public static void SetMousePosition(Vector3 position)
-		{
-			s_mousePosition = position;
-		}
-
-		/// <summary>Stand-in only: releases every key and puts the pointer back at (0, 0, 0).</summary>
-		public static void ResetInputState()
-		{
-			s_keysDown.Clear();
-			s_mousePosition = Vector3.zero;
-		}
 	}
 
 	/// <summary>
@@ -109,7 +83,6 @@ namespace UnityEngine
 		private static int s_width = 1024;
 		private static int s_height = 768;
 		private static float s_dpi = 132f;
-		private static int s_sleepTimeout = -2;
 
 		public static int width
 		{
@@ -129,11 +102,10 @@ namespace UnityEngine
 			set { s_dpi = value; }
 		}
 
-		/// <summary>-1 never sleeps, -2 follows the system setting (the default).</summary>
+		/// <summary>No screen sleeps here.</summary>
 		public static int sleepTimeout
 		{
-			get { return s_sleepTimeout; }
-			set { s_sleepTimeout = value; }
+			set { }
 		}
 	}
 
@@ -250,27 +222,10 @@ namespace UnityEngine
 	{
 		private readonly string m_className;
 
-		public AndroidJavaObject(string className, params object[] args)
-		{
-			m_className = className;
-			Debug.Log("AndroidJavaObject: no Java VM; cannot create " + className);
-		}
-
 		protected AndroidJavaObject(string className, bool isClass)
 		{
 			m_className = className;
 			Debug.Log("AndroidJavaClass: no Java VM; cannot find " + className);
-		}
-
-		public void Call(string methodName, params object[] args)
-		{
-			LogCall("Call", methodName);
-		}
-
-		public ReturnType Call<ReturnType>(string methodName, params object[] args)
-		{
-			LogCall("Call", methodName);
-			return default(ReturnType);
 		}
 
 		public void CallStatic(string methodName, params object[] args)

@@ -8,8 +8,6 @@ namespace UnityEngine
 {
 	public struct Quaternion
 	{
-		public const float kEpsilon = 1E-06f;
-
 		public float x;
 		public float y;
 		public float z;
@@ -95,11 +93,6 @@ namespace UnityEngine
 			return new Quaternion(-rotation.x * inv, -rotation.y * inv, -rotation.z * inv, rotation.w * inv);
 		}
 
-		public static float Dot(Quaternion a, Quaternion b)
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-		}
-
 		public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
 		{
 			return new Quaternion(
@@ -116,31 +109,6 @@ namespace UnityEngine
 			Vector3 uv = Vector3.Cross(u, point);
 			Vector3 uuv = Vector3.Cross(u, uv);
 			return point + (uv * rotation.w + uuv) * 2f;
-		}
-
-		public static bool operator ==(Quaternion lhs, Quaternion rhs)
-		{
-			return Dot(lhs, rhs) > 0.999999f;
-		}
-
-		public static bool operator !=(Quaternion lhs, Quaternion rhs)
-		{
-			return !(lhs == rhs);
-		}
-
-		public override bool Equals(object other)
-		{
-			if (!(other is Quaternion))
-			{
-				return false;
-			}
-			Quaternion q = (Quaternion)other;
-			return x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-		}
-
-		public override int GetHashCode()
-		{
-			return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
 		}
 
 		public override string ToString()
@@ -218,19 +186,6 @@ namespace UnityEngine
 		}
 
 		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
-		public static Matrix4x4 identity
-		{
-			get
-			{
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = 1f;
-				m.m11 = 1f;
-				m.m22 = 1f;
-				m.m33 = 1f;
-				return m;
-			}
-		}
 
 		/// <summary>Translation * rotation * scale.</summary>
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
@@ -324,21 +279,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		/// <summary>A full transform of a point, with the perspective divide.</summary>
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			Vector3 result;
-			result.x = m00 * v.x + m01 * v.y + m02 * v.z + m03;
-			result.y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
-			result.z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-			float wValue = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			wValue = 1f / wValue;
-			result.x *= wValue;
-			result.y *= wValue;
-			result.z *= wValue;
-			return result;
-		}
-
 		/// <summary>An affine transform of a point (the bottom row is ignored).</summary>
 		public Vector3 MultiplyPoint3x4(Vector3 v)
 		{
@@ -347,52 +287,6 @@ namespace UnityEngine
 			result.y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
 			result.z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
 			return result;
-		}
-
-		/// <summary>A direction: rotation and scale only, no translation.</summary>
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			Vector3 result;
-			result.x = m00 * v.x + m01 * v.y + m02 * v.z;
-			result.y = m10 * v.x + m11 * v.y + m12 * v.z;
-			result.z = m20 * v.x + m21 * v.y + m22 * v.z;
-			return result;
-		}
-
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			for (int i = 0; i < 16; i++)
-			{
-				if (lhs[i] != rhs[i])
-				{
-					return false;
-				}
-			}
-			return true;
-		}
-
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
-		{
-			return !(lhs == rhs);
-		}
-
-		public override bool Equals(object other)
-		{
-			if (!(other is Matrix4x4))
-			{
-				return false;
-			}
-			return this == (Matrix4x4)other;
-		}
-
-		public override int GetHashCode()
-		{
-			int hash = 0;
-			for (int i = 0; i < 16; i++)
-			{
-				hash = hash * 31 + this[i].GetHashCode();
-			}
-			return hash;
 		}
 
 		public override string ToString()

@@ -4,7 +4,6 @@
 // Authenticate and LoadFriends answer false, loads answer empty arrays and reports answer false.
 // Answers come back on a later frame, as the service's would; nothing is pretended to succeed.
 using System;
-using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.GameCenter;
 using UnityEngine.SocialPlatforms.Impl;
@@ -51,19 +50,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SocialPlatforms
 {
-	public enum UserState
-	{
-		Online,
-		OnlineAndAway,
-		OnlineAndBusy,
-		Offline,
-		Playing
-	}
-
 	public enum TimeScope
 	{
-		Today,
-		Week,
 		AllTime
 	}
 
@@ -71,8 +59,6 @@ namespace UnityEngine.SocialPlatforms
 	{
 		string userName { get; }
 		string id { get; }
-		bool isFriend { get; }
-		UserState state { get; }
 		Texture2D image { get; }
 	}
 
@@ -82,7 +68,6 @@ namespace UnityEngine.SocialPlatforms
 		void LoadFriends(Action<bool> callback);
 		IUserProfile[] friends { get; }
 		bool authenticated { get; }
-		bool underage { get; }
 	}
 
 	public interface IAchievement
@@ -99,9 +84,6 @@ namespace UnityEngine.SocialPlatforms
 
 	public interface IScore
 	{
-		string leaderboardID { get; }
-		long value { get; }
-		string userID { get; }
 	}
 
 	public interface ISocialPlatform
@@ -132,17 +114,9 @@ namespace UnityEngine.SocialPlatforms.GameCenter
 	/// </summary>
 	public class GameCenterPlatform : SignedOutPlatform
 	{
-		private static bool s_showDefaultAchievementBanner;
-
-		/// <summary>Remembered; no banner is shown.</summary>
+		/// <summary>No banner is shown.</summary>
 		public static void ShowDefaultAchievementCompletionBanner(bool value)
 		{
-			s_showDefaultAchievementBanner = value;
-		}
-
-		internal static bool DefaultAchievementCompletionBannerShown
-		{
-			get { return s_showDefaultAchievementBanner; }
 		}
 
 		/// <summary>No leaderboard screen is shown.</summary>
@@ -223,16 +197,6 @@ namespace UnityEngine.SocialPlatforms.Impl
 			get { return string.Empty; }
 		}
 
-		public bool isFriend
-		{
-			get { return false; }
-		}
-
-		public UserState state
-		{
-			get { return UserState.Offline; }
-		}
-
 		public Texture2D image
 		{
 			get { return null; }
@@ -244,11 +208,6 @@ namespace UnityEngine.SocialPlatforms.Impl
 		}
 
 		public bool authenticated
-		{
-			get { return false; }
-		}
-
-		public bool underage
 		{
 			get { return false; }
 		}
