@@ -9,6 +9,23 @@ using Xunit;
 
 public static class World
 {
+	/// <summary>What the game writes to the console while it runs.</summary>
+	public static string Log(Action run)
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			run();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return log.ToString();
+	}
+
 	public static void Fresh()
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "hsecrets-tests-" + Guid.NewGuid().ToString("N"));

@@ -30,22 +30,6 @@ public class MenuTests
 		return Object.FindObjectsOfType<UILabel>().LastOrDefault(label => label.name == name && label.enabled && label.gameObject.activeInHierarchy);
 	}
 
-	// What the game writes to the console while it runs.
-	private static string Log(Action run)
-	{
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			run();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
 
 	// A click that leads to another scene: true once it is loaded and the switch is over.
 	private static bool ClickTo(string line, string scene)
@@ -86,7 +70,7 @@ public class MenuTests
 		BootToSettings();
 		Program.Input("click OnPrivacyPolicyButtonPressed");
 		Assert.Equal("Privacy Policy", Label("m_titleLabel").text);
-		string log = Log(() => Program.Input("click OnButton01Clicked"));
+		string log = World.Log(() => Program.Input("click OnButton01Clicked"));
 		Assert.Contains("Application.OpenURL: http://www.studio.example/enigma-express-privacy-policy", log);
 
 		Program.Input("click OnSupportLinksButtonPressed");
@@ -95,7 +79,7 @@ public class MenuTests
 		Program.Input("frames 1");
 		Assert.Null(Label("m_titleLabel"));
 		Program.Input("click OnEmailUsButtonPressed");
-		log = Log(() => Program.Input("click OnButton01Clicked"));
+		log = World.Log(() => Program.Input("click OnButton01Clicked"));
 		Assert.Contains("Application.OpenURL: mailto:support@support-site.example?subject=", log);
 
 		Assert.True(ClickTo("OnBackToMapButtonPressed", "Map"));
@@ -116,7 +100,7 @@ public class MenuTests
 		Assert.Null(GameObject.Find("VoiceOver"));   // a muted channel's slider hides
 
 		// Launched again: the splash sets the saved volumes and the hardware meter reports them.
-		string log = Log(Relaunch);
+		string log = World.Log(Relaunch);
 		Assert.Contains("MusicVolume=0.25", log);
 		Assert.Contains("VoiceOverMuted=True", log);
 		Assert.Equal(0.25f, Fabric.EventManager.Instance.PostedEvents.Last(posted => posted.EventName == "AdjustMusicVolume").Parameter);
@@ -223,7 +207,7 @@ public class MenuTests
 			Assert.NotNull(GameObject.Find("m_supportButton"));
 			Assert.Null(GameObject.Find("m_deleteSavedGameButton"));
 
-			string log = Log(() =>
+			string log = World.Log(() =>
 			{
 				Program.Input("click OnSupportButtonClicked");
 				Program.Input("click OnEmailUsButtonClicked");

@@ -44,22 +44,6 @@ public class ServicesTests
 		Assert.True(Engine.RunUntil(() => SingletonManager.IsReady<SaveGameBehaviour>() && SingletonManager.IsReady<FontManager>() && SingletonManager.IsReady<MessageBoxManager>(), 600));
 	}
 
-	// What the game writes to the console while it runs.
-	private static string Log(Action run)
-	{
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			run();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
-	}
 
 	// A serialized field, as the scene file sets it (or a service's own list, to read it back).
 	private static FieldInfo Field(object target, string field)
@@ -195,7 +179,7 @@ public class ServicesTests
 	[InlineData(null, false, false)]                             // the telemetry switch off
 	public void StartupTelemetryFollowsTheSettingsSwitchAndIgnoreList(string ignored, bool audioLogged, bool currencyLogged)
 	{
-		string log = Log(() =>
+		string log = World.Log(() =>
 		{
 			Boot(gameData: data => ignored == null
 				? data.Replace("\"ShouldLogTelemetry\": \"true\"", "\"ShouldLogTelemetry\": \"false\"")
@@ -266,7 +250,7 @@ public class ServicesTests
 		WatermarkTag tag = new GameObject("Watermark").AddComponent<WatermarkTag>();
 		Texture2D texture = new Texture2D(64, 64);
 
-		string log = Log(() => SingletonManager.Get<DebugAssetProfiler>().TakeSample());
+		string log = World.Log(() => SingletonManager.Get<DebugAssetProfiler>().TakeSample());
 		Assert.Equal(enabled, log.Contains("Telemetry: AssetSummary (#Scene="));
 		Assert.Equal(enabled, TagText(tag).StartsWith("Watermark"));
 		Assert.Equal(enabled, SingletonManager.Get<DebugAssetProfiler>().HighWatermarkTotalBytes >= 64 * 64 * 4);

@@ -156,7 +156,7 @@ public class SocialJobTests
 			Program.Input("click OnFriendsButtonClicked");
 			Assert.NotNull(Shown<SocialInviteFriendsPopup>());
 
-			string log = ServicesLog(() => Program.Input("click OnFacebookButtonPressed"));
+			string log = World.Log(() => Program.Input("click OnFacebookButtonPressed"));
 			Assert.Contains("SocialRequestManager: Facebook is not logged in", log);
 
 			Program.Input("click OnCloseButtonPressed");
@@ -185,7 +185,7 @@ public class SocialJobTests
 			PlayToMapAfterTheTutorial();
 			Program.Input("click MapEnergyDisplay");
 			Assert.Contains("Ask for Energy", Labels("m_titleLabel"));
-			string log = ServicesLog(() => Program.Input("click OnBuyItem 07_icon_energy"));
+			string log = World.Log(() => Program.Input("click OnBuyItem 07_icon_energy"));
 			Assert.NotNull(Shown<SocialConnectPopup>());
 			Assert.DoesNotContain("SocialRequestManager", log);
 			Assert.Null(Shown<SocialSelectFriendsPopup>());
@@ -208,7 +208,7 @@ public class SocialJobTests
 			Program.Input("click OnPopupButton02Clicked");
 			Assert.NotNull(Shown<MapBorderPointAskFriendsPopup>());
 
-			string log = ServicesLog(() => Program.Input("click OnAskFriendsButtonClicked"));
+			string log = World.Log(() => Program.Input("click OnAskFriendsButtonClicked"));
 			Assert.NotNull(Shown<SocialConnectPopup>());
 			Assert.DoesNotContain("SocialRequestManager", log);
 		}
@@ -297,7 +297,7 @@ public class SocialJobTests
 		Program.Boot();
 		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
 		PlayToMap();
-		string log = ServicesLog(() =>
+		string log = World.Log(() =>
 		{
 			Program.Input("click OnLeaderboardsButtonClicked");
 			Program.Input("click OnAchievementButtonClicked");
@@ -332,7 +332,7 @@ public class SocialJobTests
 			Assert.NotNull(Shown<SocialShareConfirmDialog>());
 			Assert.Equal(new[] { "fb text" }, Labels("m_shareTextLabel"));
 
-			string log = ServicesLog(() =>
+			string log = World.Log(() =>
 			{
 				Program.Input("click OnOkButton");
 				Program.Input("frames 5");
@@ -372,7 +372,7 @@ public class SocialJobTests
 		World.Fresh();
 		Program.Boot();
 		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
-		string log = ServicesLog(() => PlayToMapAfterTheTutorial());
+		string log = World.Log(() => PlayToMapAfterTheTutorial());
 
 		Assert.Contains("PushManager: No push notification service; this device is not registered", log);
 		LocalNotificationManager local = SingletonManager.Get<LocalNotificationManager>();
@@ -406,7 +406,7 @@ public class SocialJobTests
 		Assert.Null(Shown<SocialRequestsScreen>());
 		Program.Input("click OnSettingsButtonClicked");
 		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "SettingsMenuMediator" && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
-		string log = ServicesLog(() => Program.Input("click LoginButtonPressed Facebook"));
+		string log = World.Log(() => Program.Input("click LoginButtonPressed Facebook"));
 		Assert.Contains("SetupNetworking: No connection", log);
 		Assert.DoesNotContain("Login", log);
 	}
@@ -453,22 +453,5 @@ public class SocialJobTests
 			Program.Input("click ENG_trainStation");
 			Assert.Equal(new[] { "7,000", "5,000" }, Labels("m_scoreLabel"));
 		}
-	}
-
-	// What the game writes to the console while it runs.
-	private static string ServicesLog(Action run)
-	{
-		System.IO.TextWriter console = Console.Out;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			run();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return log.ToString();
 	}
 }
