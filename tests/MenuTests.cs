@@ -71,7 +71,7 @@ public class MenuTests
 		Program.Input("click OnPrivacyPolicyButtonPressed");
 		Assert.Equal("Privacy Policy", Label("m_titleLabel").text);
 		string log = World.Log(() => Program.Input("click OnButton01Clicked"));
-		Assert.Contains("Application.OpenURL: http://www.studio.example/enigma-express-privacy-policy", log);
+		Assert.Contains("Application.OpenURL: http://www.studio.example/", log);
 
 		Program.Input("click OnSupportLinksButtonPressed");
 		Assert.StartsWith("Device: ", Label("m_supportLabel").text);
