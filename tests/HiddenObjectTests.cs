@@ -175,6 +175,24 @@ public class HiddenObjectTests
 	}
 
 	[Fact]
+	public void TheBankVaultTutorialRoundLeftBeforeItsBoxIsClosedGoesBackToItsPlayArrow()
+	{
+		BootToTitle();
+		Save().FindLocationStatus("ENG_bankVault").State = SaveGame.LocationState.FullyUnlocked;
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.BankVaultPlayArrow1);
+		PlayToTheMap();
+		Input("click OnPopupMainButtonClicked");
+		WaitForRound("ENG_bankVault");
+		PlayFromTheStartPopup();
+		Assert.NotNull(Object.FindObjectOfType<HOSTutorialBoxPopup>());
+
+		Input("key Escape", "frames 1", "click OnButton01Clicked");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Map" && !IsSwitching() && Object.FindObjectOfType<MapUnlockedLocationPopup>() != null, 600));
+		Assert.Equal(SaveGame.TutorialState.BankVaultPlayArrow1, TutorialHelper.GetTutorialState());
+		Assert.NotNull(Object.FindObjectOfType<HOSTutorialArrowPopup>());
+	}
+
+	[Fact]
 	public void ARoundFromTheMapSpendsEnergyScoresItsItemsAndGoesBackToTheMap()
 	{
 		BootToTitle();

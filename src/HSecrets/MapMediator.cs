@@ -534,6 +534,12 @@ namespace HSecrets
                     StartLockedLocationPopup("ENG_bankVault");
                     break;
 
+                case SaveGame.TutorialState.BankVaultHOS1_Started:
+                    // A round left before its box is closed starts again from its play arrow.
+                    TutorialHelper.SetTutorialState(SaveGame.TutorialState.BankVaultPlayArrow1);
+                    StartUnlockedLocationPopup("ENG_bankVault");
+                    break;
+
                 case SaveGame.TutorialState.BankVaultPlayArrow1:
                 case SaveGame.TutorialState.BankVaultHOS2_PlayArrow:
                     StartUnlockedLocationPopup("ENG_bankVault");
