@@ -62,6 +62,31 @@ public class SocialJobTests
 		return (GameObject)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 	}
 
+	// The train station's round, once its scene is ready: its start popup's Play, then every item
+	// the list shows found until the round is over.
+	private static void PlayTheRound()
+	{
+		Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "ENG_trainStation" && Object.FindObjectOfType<HOSMediator>() != null && Object.FindObjectOfType<HOSMediator>().IsReady && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		Program.Input("click OnMainButtonClicked");
+		HOSMediator round = Object.FindObjectOfType<HOSMediator>();
+		Assert.True(Engine.RunUntil(() => round.IsInPlayingGameState(), 300));
+		while (Engine.RunUntil(() => round.GetActiveItemForAutoPlayer() != null, 100))
+		{
+			Program.Input("click " + round.GetActiveItemForAutoPlayer().name);
+		}
+	}
+
+	// From the title, past the tutorial: a round at the train station from its unlocked location
+	// popup, played to its results.
+	private static void PlayARoundToTheResults()
+	{
+		PlayToMapAfterTheTutorial();
+		Program.Input("click ENG_trainStation");
+		Program.Input("click OnMainButtonClicked");
+		PlayTheRound();
+		Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<HOSMediator>().IsInShowingResultsState(), 1200));
+	}
+
 	// Another device's game syncing with the server stand-in: its player, with a location score.
 	// The answer's friends are the other players that the server holds.
 	private static Newtonsoft.Json.Linq.JArray SyncAnotherPlayer(string name, string locationName, int highScore)
@@ -268,6 +293,40 @@ public class SocialJobTests
 		Assert.True(Object.FindObjectOfType<MapMediator>().IsInNavigationState());
 	}
 
+	[Fact]
+	public void AnAcceptedCharacterChallengesRoundEndsInItsResultsPopupWhoseContinuePaysTheOutcomesCoins()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
+		SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
+		saveGame.IsCharacterChallengeScheduled = true;
+		saveGame.CharacterChallengeParsedTimeUTC = DateTime.UtcNow.AddDays(-2);
+		LocationHelper.GetLocationStatus("ENG_trainStation").CluesEarnt = SingletonManager.Get<SettingData>().MaximumUpgradeLevel;
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
+		Program.Input("click OnPlayClicked");
+		Assert.True(StudioServerRun.Until(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
+		Program.Input("click OnCloseButtonClicked");
+		Assert.True(Engine.RunUntil(() => Shown<FriendChallengeReceivedPopup>() != null, 60));
+		string target = Assert.Single(Labels("m_challengeLabel")).Replace("Beat ", string.Empty);
+		Program.Input("click OnAcceptButtonClicked");
+		PlayTheRound();
+
+		Assert.True(Engine.RunUntil(() => Shown<FriendChallengeResultsPopup>() != null, 1200));
+		Assert.Equal(new[] { "Blue Toad" }, Labels("m_friendProfileNameLabel"));
+		Assert.Equal(new[] { target }, Labels("m_friendResultsLabel"));
+		string score = Labels("m_scoreLabel").Last();
+		Assert.Equal(new[] { score + " points" }, Labels("m_userResultsLabel"));
+		// The character's target is drawn at random; beating it pays the winner's coins.
+		bool won = int.Parse(score.Replace(",", string.Empty)) > int.Parse(target.Replace(",", string.Empty).Replace(" points", string.Empty));
+		int coins = saveGame.PremiumCurrency;
+		Program.Input("click OnContinueButtonClicked");
+		Program.Input("frames 1");
+		Assert.Null(Shown<FriendChallengeResultsPopup>());
+		SettingData settingData = SingletonManager.Get<SettingData>();
+		Assert.Equal(coins + (won ? settingData.FriendChallengeCoinsForWin : settingData.FriendChallengeCoinsForLose), saveGame.PremiumCurrency);
+	}
+
 	// 4. Leaderboards.
 
 	[Fact]
@@ -342,6 +401,65 @@ public class SocialJobTests
 			Assert.Null(Shown<SocialShareConfirmDialog>());
 			Assert.Contains("Social (Provider=Facebook, Action=Share, Context=PassiveInviteFriends, Result=False)", log);
 			Assert.Contains("Social (Provider=Twitter, Action=Share, Context=PassiveInviteFriends, Result=False)", log);
+		}
+	}
+
+	[Fact]
+	public void ANewHighScoreAfterEnoughRoundsOffersTheExplicitShareWhoseFacebookShareIsRefusedSignedOut()
+	{
+		using (new StudioServerRun())
+		{
+			BootToTitle();
+			SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
+			saveGame.RoundsPlayedSinceLastShare = SingletonManager.Get<SettingData>().NumberOfRoundsBeforeExplicitShare;
+			PlayARoundToTheResults();
+			Assert.True(Engine.RunUntil(() => Shown<SocialExplicitShareDialog>() != null, 1200));
+			Assert.Contains("New High Score!", Labels("m_titleLabel"));
+			Assert.Equal(new[] { "You set a new high score!" }, Labels("m_messageLabel"));
+			Assert.Equal(0, saveGame.RoundsPlayedSinceLastShare);
+
+			Program.Input("click ShareToFacebook");
+			Program.Input("frames 1");
+			Assert.NotNull(Shown<SocialShareConfirmDialog>());
+			string log = World.Log(() =>
+			{
+				Program.Input("click OnOkButton");
+				Program.Input("frames 5");
+			});
+			Assert.Contains("Social (Provider=Facebook, Action=Share, Context=ExplicitOnInterestingResultNewHighscore, Result=False)", log);
+			Program.Input("click OnCloseButton");
+			Program.Input("frames 1");
+			Assert.Null(Shown<SocialExplicitShareDialog>());
+		}
+	}
+
+	[Fact]
+	public void TheResultsShareButtonSendsNoGiftToTheFriendAtTheSceneAndItsShareToTwitterIsRefusedSignedOut()
+	{
+		using (new StudioServerRun())
+		{
+			SyncAnotherPlayer("Ann", "ENG_trainStation", 7000);
+			BootToTitle();
+			Assert.True(StudioServerRun.Until(() => SingletonManager.Get<SocialManager>().FirstSyncComplete));
+			PlayARoundToTheResults();
+			HOSScorePanel panel = Object.FindObjectOfType<HOSScorePanel>();
+			Assert.True(Engine.RunUntil(() => Field(panel, "m_shareButtons").activeSelf, 1200));
+			// The results' leaderboard shows the friend at the scene, who has no Facebook id.
+			Assert.Contains("ANN", Labels("m_nameLabel"));
+			// A new high score, but fewer rounds since the last share than the setting asks: no
+			// explicit share.
+			Assert.Null(Shown<SocialExplicitShareDialog>());
+			Assert.Equal(1, SingletonManager.Get<SaveGameBehaviour>().Data.RoundsPlayedSinceLastShare);
+
+			string log = World.Log(() =>
+			{
+				Program.Input("click OnShareButtonPressed");
+				Program.Input("click ShareToTwitter");
+				Program.Input("frames 5");
+			});
+			Assert.Contains("HOSShowingResultsState: OnShareButtonPressed", log);
+			Assert.DoesNotContain("SendPremiumCurrencyGiftRequests", log);
+			Assert.Contains("Social (Provider=Twitter, Action=Share, Context=PassiveHOSPlayedGameShare, Result=False)", log);
 		}
 	}
 
