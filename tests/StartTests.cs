@@ -88,4 +88,24 @@ public class StartTests
 		Assert.Equal("TitleScreenHD", Application.loadedLevelName);
 		Assert.Single(Object.FindObjectsOfType<HSecrets.SceneManager>());
 	}
+
+	[Fact]
+	public void TheKeyholeIntoTheFirstRoundFinishesAndItsLoadingScreenShowsATip()
+	{
+		World.Fresh();
+		Program.Boot();
+		Assert.True(Engine.RunUntil(() => PlayerPrefs.GetInt("GameRunCount") == 1, 1000));
+		Program.Input("click OnPlayClicked");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Map" && !Object.FindObjectOfType<HSecrets.SceneManager>().IsSwitching(), 600));
+
+		// The intro dialogue over the map, then the tutorial's round.
+		Program.Input("click ENG_trainStation");
+		foreach (string line in new[] { "OnButtonNextLineClicked", "OnButtonOptionAClicked", "OnButtonNextLineClicked" })
+		{
+			Engine.RunFrames(150);
+			Program.Input("click " + line);
+		}
+		Assert.True(Engine.RunUntil(() => Label("Tip") != null && Label("Tip").gameObject.activeInHierarchy && Label("Tip").text.Length > 0, 300));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "ENG_trainStation" && !Object.FindObjectOfType<HSecrets.SceneManager>().IsSwitching(), 600));
+	}
 }
