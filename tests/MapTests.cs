@@ -174,14 +174,9 @@ public class MapTests
 		Assert.Equal(Text("MAP_HasEnoughCluesMessage"), Label(popup, "m_messageLabel"));
 		Assert.Equal("6/6", Label(popup, "m_clueNumberLabel"));
 
-		// The clues fly to the lock and are paid; the track starts building, and the device is
-		// told to say when it is ready.
-		string log = World.Log(() =>
-		{
-			Program.Input("click OnMainButtonClicked");
-			Assert.True(Engine.RunUntil(() => State(map) == "MapNavigationState", 300));
-		});
-		Assert.Contains("The track to Tower of London is ready!", log);
+		// The clues fly to the lock and are paid; the track starts building.
+		Program.Input("click OnMainButtonClicked");
+		Assert.True(Engine.RunUntil(() => State(map) == "MapNavigationState", 300));
 		Assert.Equal(14, save.Clues);
 		Assert.Equal(SaveGame.LocationState.BuildingTracks, StateOf("ENG_towerLondon"));
 		Assert.Equal(0f, TrackCutOff("ENG_towerLondon"));

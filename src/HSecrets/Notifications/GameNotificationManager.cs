@@ -48,7 +48,7 @@ namespace HSecrets.Notifications
 			try
 			{
 				var localisationManager = SingletonManager.Get<LocalisationBehaviour> ();
-				var newLocationName = localisationManager.GetText(LocationHelper.GetLocationDisplayName(locationName));
+				var newLocationName = localisationManager.GetText(locationName);
 
 				var message = this.GetMessage ("NOTIFY_TrackBuiltMessage", "NOTIFY_TrackBuiltMessageWithName", newLocationName);
 
@@ -120,7 +120,7 @@ namespace HSecrets.Notifications
 			try
 			{
 				var localisationManager = SingletonManager.Get<LocalisationBehaviour> ();
-				var newLocationName = localisationManager.GetText(LocationHelper.GetLocationDisplayName(locationName));
+				var newLocationName = localisationManager.GetText(locationName);
 				
 				var message = this.GetMessage ("NOTIFY_LeaderboardPassedMessage", "NOTIFY_LeaderboardPassedMessageWithName", newLocationName);
 
