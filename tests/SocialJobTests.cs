@@ -267,13 +267,13 @@ public class SocialJobTests
 		}
 	}
 
-	[Fact]
-	public void ADueCharacterChallengeShowsItsReceivedPopupWhichCanBeDeclined()
+	// From the boot to the map past the tutorial, with a save game whose character challenge time
+	// has come and a location of all clues earnt.
+	private static SaveGame ToTheMapWithACharacterChallengeDue()
 	{
 		World.Fresh();
 		Program.Boot();
 		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
-		// A save game whose challenge time has come, with a location of all clues earnt.
 		SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
 		saveGame.IsCharacterChallengeScheduled = true;
 		saveGame.CharacterChallengeParsedTimeUTC = DateTime.UtcNow.AddDays(-2);
@@ -282,6 +282,13 @@ public class SocialJobTests
 		Program.Input("click OnPlayClicked");
 		Assert.True(StudioServerRun.Until(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
 		Program.Input("click OnCloseButtonClicked");
+		return saveGame;
+	}
+
+	[Fact]
+	public void ADueCharacterChallengeShowsItsReceivedPopupWhichCanBeDeclined()
+	{
+		ToTheMapWithACharacterChallengeDue();
 
 		Assert.True(Engine.RunUntil(() => Shown<FriendChallengeReceivedPopup>() != null, 60));
 		Assert.Contains("Challenge Received", Labels("m_titleLabel"));
@@ -296,17 +303,7 @@ public class SocialJobTests
 	[Fact]
 	public void AnAcceptedCharacterChallengesRoundEndsInItsResultsPopupWhoseContinuePaysTheOutcomesCoins()
 	{
-		World.Fresh();
-		Program.Boot();
-		Assert.True(StudioServerRun.Until(() => PlayerPrefs.GetInt("GameRunCount") == 1));
-		SaveGame saveGame = SingletonManager.Get<SaveGameBehaviour>().Data;
-		saveGame.IsCharacterChallengeScheduled = true;
-		saveGame.CharacterChallengeParsedTimeUTC = DateTime.UtcNow.AddDays(-2);
-		LocationHelper.GetLocationStatus("ENG_trainStation").CluesEarnt = SingletonManager.Get<SettingData>().MaximumUpgradeLevel;
-		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
-		Program.Input("click OnPlayClicked");
-		Assert.True(StudioServerRun.Until(() => Object.FindObjectOfType<WelcomeBackPopup>() != null && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching()));
-		Program.Input("click OnCloseButtonClicked");
+		SaveGame saveGame = ToTheMapWithACharacterChallengeDue();
 		Assert.True(Engine.RunUntil(() => Shown<FriendChallengeReceivedPopup>() != null, 60));
 		string target = Assert.Single(Labels("m_challengeLabel")).Replace("Beat ", string.Empty);
 		Program.Input("click OnAcceptButtonClicked");
