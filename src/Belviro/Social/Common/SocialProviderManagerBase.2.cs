@@ -8,7 +8,7 @@ namespace Belviro.Social.Common
     using Belviro.Core;
     
     /// <summary>
-    /// The part of the manager that picks its provider and subscribes to the provider's events.
+    /// Represents an abstract social provider manager.
     /// </summary>
     public abstract partial class SocialProviderManagerBase<T>
     {
@@ -25,7 +25,7 @@ namespace Belviro.Social.Common
 
             if (m_provider == null)
             {
-                Logging.LogWarning(ProviderName + ": Failed to find a provider");
+                Logging.LogWarning(ProviderName + ": Failed to find a GameCircle provider");
             }
             else
             {
