@@ -211,7 +211,9 @@ namespace StudioServer
 		private JObject Sync(JObject request)
 		{
 			JObject profile = (JObject)request["SocialData"]["PlayerProfile"];
-			Player player = Find(profile, (Guid)profile["UserId"], (string)request["DeviceId"]) ?? Add(request);
+			Guid sentUserId = (Guid)profile["UserId"];
+			Player found = Find(profile, sentUserId, (string)request["DeviceId"]);
+			Player player = found ?? Add(request);
 			player.DeviceId = (string)request["DeviceId"];
 			Remember(player, profile);
 			// The location scores are kept, each at its highest.
@@ -241,7 +243,7 @@ namespace StudioServer
 			{
 				["RequestId"] = request["RequestId"],
 				["UserId"] = player.UserId,
-				["HasMergedUserIds"] = false,
+				["HasMergedUserIds"] = found != null && sentUserId != Guid.Empty && found.UserId != sentUserId,
 				["SocialData"] = new JObject { ["PlayerProfile"] = profile, ["Friends"] = friends },
 			};
 		}
@@ -268,7 +270,7 @@ namespace StudioServer
 			{
 				["RequestId"] = request["RequestId"],
 				["UserId"] = player != null ? player.UserId : Guid.Empty,
-				["HasUserIdChanged"] = false,
+				["HasUserIdChanged"] = player != null && player.UserId != (Guid)request["UserId"],
 				["HasDeletedDeviceIdFile"] = deleteSave && (bool)request["DeleteDeviceIdFile"],
 				["HasDeletedUserIdFile"] = deleteSave && (bool)request["DeleteUserIdFile"],
 				["HasDeletedDbProgress"] = clearProgress,
