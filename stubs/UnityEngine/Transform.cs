@@ -35,7 +35,7 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform parent, bool worldPositionStays)
+		private void SetParent(Transform parent, bool worldPositionStays)
 		{
 			if (ReferenceEquals(parent, null) || parent.Internal_destroyed)
 			{
@@ -223,7 +223,7 @@ namespace UnityEngine
 		/// The world scale as the product of the local scales up the chain (rotation skew is
 		/// ignored, as in the engine's lossy value).
 		/// </summary>
-		public Vector3 lossyScale
+		private Vector3 lossyScale
 		{
 			get
 			{
