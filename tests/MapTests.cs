@@ -281,25 +281,6 @@ public class MapTests
 	}
 
 	[Fact]
-	public void ScheduledCharacterChallengeArrivesOnTheMapOnceItsTimeHasPassed()
-	{
-		SaveGame save = BootPastTutorial();
-		save.FindLocationStatus("ENG_trainStation").CluesEarnt = 5;
-		save.IsCharacterChallengeScheduled = true;
-		save.CharacterChallengeParsedTimeUTC = SetupNetworking.ServerTimeUtcNow.AddDays(-2);
-		MapMediator map = PlayToMap();
-		Program.Input("click OnCloseButtonClicked");
-
-		// The train station is the only completed location, so the character challenges it.
-		Assert.Equal("FriendChallengeState", State(map));
-		FriendChallengeReceivedPopup popup = Find<FriendChallengeReceivedPopup>();
-		Assert.Equal("Blue Toad", Label(popup, "m_profileNameLabel"));
-		Assert.Equal("Train Station", Label(popup, "m_locationLabel"));
-		// The next one is scheduled from now.
-		Assert.True(save.CharacterChallengeParsedTimeUTC > SetupNetworking.ServerTimeUtcNow.AddMinutes(-1));
-	}
-
-	[Fact]
 	public void ShortOfCluesTheLockStaysAndTheMapShowsWhereToEarnMore()
 	{
 		SaveGame save = BootPastTutorial();

@@ -288,13 +288,15 @@ public class SocialJobTests
 	[Fact]
 	public void ADueCharacterChallengeShowsItsReceivedPopupWhichCanBeDeclined()
 	{
-		ToTheMapWithACharacterChallengeDue();
+		SaveGame saveGame = ToTheMapWithACharacterChallengeDue();
 
 		Assert.True(Engine.RunUntil(() => Shown<FriendChallengeReceivedPopup>() != null, 60));
 		Assert.Contains("Challenge Received", Labels("m_titleLabel"));
 		Assert.Contains("Train Station", Labels("m_locationLabel"));
 		// The character's score to beat (A = 0 is a score challenge, B its target).
 		Assert.Matches("^Beat [1-9][0-9,]* points$", Assert.Single(Labels("m_challengeLabel")));
+		// The next one is scheduled from now.
+		Assert.True(saveGame.CharacterChallengeParsedTimeUTC > SetupNetworking.ServerTimeUtcNow.AddMinutes(-1));
 		Program.Input("click OnDeclineButtonClicked");
 		Assert.Null(Shown<FriendChallengeReceivedPopup>());
 		Assert.True(Object.FindObjectOfType<MapMediator>().IsInNavigationState());
