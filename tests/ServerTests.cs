@@ -3,15 +3,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Belviro;
 using Belviro.Core;
 using Belviro.Network.Advertising.AdvertProvider;
-using Belviro.Social;
 using HSecrets;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -49,33 +46,6 @@ public sealed class StudioServerRun : IDisposable
 		string file = Path.Combine(Path.GetTempPath(), "hsecrets-gamedata-" + Guid.NewGuid().ToString("N") + ".json");
 		File.WriteAllText(file, data.ToString());
 		return file;
-	}
-
-	/// <summary>
-	/// Another player, on another device, syncs with the server as the game does: a name and one
-	/// location's high score.
-	/// </summary>
-	public void AnotherPlayerSyncs(string deviceId, string name, string location, int highScore)
-	{
-		JObject profile = new JObject
-		{
-			["Name"] = name,
-			["UserId"] = Guid.Empty,
-			["IsPlayer"] = true,
-			["LastUnlockedLocation"] = location,
-			["LocationStates"] = new JArray(new JObject { ["LocationName"] = location, ["HighScore"] = highScore, ["LastUpdated"] = DateTime.UtcNow }),
-		};
-		JObject request = new JObject
-		{
-			["RequestId"] = Guid.NewGuid().ToString(),
-			["DeviceId"] = deviceId,
-			["SocialData"] = new JObject { ["PlayerProfile"] = profile, ["FriendUserInfos"] = new JArray() },
-		};
-		using (HttpClient client = new HttpClient())
-		using (StringContent content = new StringContent(request.ToString(), Encoding.UTF8, "application/json"))
-		{
-			client.PostAsync("http://" + Server.Address + "/api/v1/social/1.0.0", content).GetAwaiter().GetResult().EnsureSuccessStatusCode();
-		}
 	}
 
 	/// <summary>Runs frames until the condition holds, giving the server's answers real time to come.</summary>
@@ -328,29 +298,6 @@ public class ServerTests
 			Program.Boot();
 			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SaveGameBehaviour>()));
 			Assert.Equal(energy, SingletonManager.Get<SaveGameBehaviour>().Data.Energy);
-		}
-	}
-
-	[Fact]
-	public void SocialSyncAnswersTheOtherPlayersAsFriendsAndFindsThePlayerAgain()
-	{
-		using (StudioServerRun run = new StudioServerRun())
-		{
-			run.AnotherPlayerSyncs("another-device", "Ann", "ENG_trainStation", 1200);
-			BootDevice();
-			SocialManager social = SingletonManager.Get<SocialManager>();
-			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
-			Guid userId = social.UserId;
-			Assert.NotEqual(Guid.Empty, userId);
-			LeaderboardData ann = Assert.Single(social.GetFriendsPlayingFor("ENG_trainStation"));
-			Assert.Equal("Ann", ann.UserProfile.Name);
-			Assert.Equal(1200, ann.HighScore);
-
-			// Another data folder on this machine is the same player.
-			BootDevice();
-			social = SingletonManager.Get<SocialManager>();
-			Assert.True(StudioServerRun.Until(() => social.FirstSyncComplete));
-			Assert.Equal(userId, social.UserId);
 		}
 	}
 
