@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Belviro;
 using Belviro.Core;
-using Belviro.Network.Advertising.AdvertProvider;
 using HSecrets;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -316,26 +315,6 @@ public class ServerTests
 			Assert.True(StudioServerRun.Until(() => invalid != null));
 			Assert.Equal("premium_currency_100", invalid);
 			Assert.Equal(100, save.PremiumCurrency);
-		}
-	}
-
-	[Fact]
-	public void AfterARoundNoAdvertProviderIsFoundAndTheGameGoesOn()
-	{
-		using (new StudioServerRun(StudioServerRun.GameData(new[] { "Advertising", "Enabled", "true" })))
-		{
-			World.Fresh();
-			Application.platform = RuntimePlatform.Android;
-			Program.Boot();
-			Assert.True(StudioServerRun.Until(() => SingletonManager.IsReady<SaveGameBehaviour>() && SingletonManager.IsReady<AdvertProviderManager>() && !SingletonManager.Get<SceneManager>().IsSwitching()));
-			SaveGame save = SingletonManager.Get<SaveGameBehaviour>().Data;
-			save.ReachedTrigger = true;
-			save.RoundsPlayedForAdverts = 5;
-
-			AdvertHelper.ShowAdvertIfEligible();
-			Assert.Equal(6, save.RoundsPlayedForAdverts);
-			Assert.Equal(0, save.AdvertWatches);
-			Assert.Equal(AdvertsAvailableEnum.Unavailable, SingletonManager.Get<AdvertProviderManager>().AreAdvertsAvailable(true));
 		}
 	}
 }

@@ -109,7 +109,7 @@ public class StoreTests
 	}
 
 	// After a round the advert check counts the round but no advert is watched, for the reason
-	// the advert manager gives (online, ServerTests: no provider is found).
+	// the advert manager gives.
 	[Theory]
 	[InlineData(false, AdvertsAvailableEnum.ManagerDisabled)]
 	[InlineData(true, AdvertsAvailableEnum.NoNetwork)]
