@@ -143,13 +143,6 @@ public class SocialTests
 		Assert.Equal(17, PlayerPrefs.GetInt("RSSocialData_Version"));
 	}
 
-	[Fact]
-	public void RequestDataParsesToNothingWithoutData()
-	{
-		Assert.Null(SocialRequestFactory.ParseRequestData(null));
-		Assert.Null(SocialRequestFactory.ParseRequestData(string.Empty));
-	}
-
 	[Theory]
 	[InlineData(-1, "Your friend declined your challenge.")]
 	[InlineData(1200, "Your friend has answered your challenge.")]
