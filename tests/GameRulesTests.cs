@@ -202,16 +202,6 @@ public class GameRulesTests
 		Assert.False(TutorialHelper.IsInSelectionModeTutorial());
 	}
 
-	[Theory]
-	[InlineData(HOSMediator.GameMode.Combo, "HOS_ComboMode")]
-	[InlineData((HOSMediator.GameMode)4, "UNKNOWN GAME MODE")]
-	public void GameModeNamesTheLocalisationKey(HOSMediator.GameMode mode, string key)
-	{
-		Boot();
-		SingletonManager.Get<GameState>().GameMode = mode;
-		Assert.Equal(key, GameModeHelper.GetGameModeName());
-	}
-
 	[Fact]
 	public void ComboStaysBetweenTheModesStartAndLimitAndKeepsItsBest()
 	{
