@@ -265,6 +265,8 @@ public class MenuTests
 		Assert.True(ClickTo("JumpToTrainStation", "HOS_BaseScene"));
 		Assert.Equal("ENG_trainStation", SingletonManager.Get<GameState>().HiddenObjectSceneName);
 		Assert.Equal("ENG_trainStation", Save.CurrentLocationName);
+		Program.Input("click OnMainButtonClicked");   // a new game's round lists its items too
+		Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<HOSMediator>().GetActiveItemForAutoPlayer() != null, 300));
 	}
 
 	[Fact]

@@ -46,11 +46,12 @@ public class HOSPlayingGameState : I_HOSMediatorState
 
 			var tutorialState = TutorialHelper.GetTutorialState();
 
-			// Tutorial states not listed here leave zoom, wrong-click collider and hints off until
-			// a later popup button calls SetNormalStateForPlaying.
+			// The tutorial's round steps listed here leave zoom, wrong-click collider and hints off
+			// until a later popup button calls SetNormalStateForPlaying.
 			switch (tutorialState)
 			{
 				case SaveGame.TutorialState.Finished:
+				default:
 					if(TutorialHelper.IsInSelectionModeTutorial())
 					{
 						AddTutorialBoxWithButton(mediator, "HOS_Tutorial_DialogueBox_7_LN01_A", "HOS_Tutorial_DialogueButton_2");

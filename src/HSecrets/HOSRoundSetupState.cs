@@ -23,6 +23,7 @@ namespace HSecrets
             switch(tutorialState)
             {
 				case SaveGame.TutorialState.Finished:
+				default:
 				{
 					mediator.InitialisePowerups();
 
