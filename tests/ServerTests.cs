@@ -261,6 +261,7 @@ public class ServerTests
 			Program.Input("click OnOkButtonClicked");
 			Program.Input("frames 2");
 			Assert.Equal(Text("IAP_PurchaseFailed_Body"), Label("m_messageLabel"));
+			Assert.DoesNotContain("{0}", Label("m_messageLabel"));
 			Assert.Equal(100, save.PremiumCurrency);
 		}
 	}
