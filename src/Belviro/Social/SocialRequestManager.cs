@@ -132,7 +132,7 @@ namespace Belviro.Social
 		}
 
 		/// <summary>
-		/// Forgets the requests and deletes them on Facebook, so they do not come back.
+		/// Forgets the requests and deletes those Facebook sent on Facebook, so they do not come back.
 		/// </summary>
 		public void RemoveRequests(List<SocialRequest> requests)
 		{
@@ -150,7 +150,7 @@ namespace Belviro.Social
 				}
 
 				m_socialRequests.Remove(request);
-				if (!string.IsNullOrEmpty(request.UniqueId))
+				if (!string.IsNullOrEmpty(request.UniqueId) && (request.From == null || !request.From.IsNPC))
 				{
 					facebookRequests.Add(new FacebookRequest { Id = request.UniqueId });
 				}
