@@ -2,11 +2,11 @@ using System.IO;
 
 namespace Belviro
 {
-	public static class FileExtensions
-	{
-		public static byte[] ReadAllBytes(string path)
-		{
-			return File.ReadAllBytes(path);
-		}
-	}
+    public static class FileExtensions
+    {
+        public static byte[] ReadAllBytes(string path)
+        {
+            return File.ReadAllBytes(path);
+        }
+    }
 }
