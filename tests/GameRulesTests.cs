@@ -76,8 +76,8 @@ public class GameRulesTests
 		InGameCurrencyHelper.IncreaseCluesFromHOS(2.5f);
 		Assert.Equal(3, InGameCurrencyHelper.GetCurrentNumberOfClues());
 		Assert.Equal(3, SingletonManager.Get<GameState>().CluesEarntDuringHiddenObjectScene);
-		Assert.True(InGameCurrencyHelper.PlayerHasEnoughCluesToUnlockNextLocation());   // ENG_bankVault needs 3
-		InGameCurrencyHelper.DecreaseClues(1);
+		Assert.True(InGameCurrencyHelper.PlayerHasEnoughCluesToUnlockNextLocation());   // ENG_bankVault needs 1
+		InGameCurrencyHelper.DecreaseClues(3);
 		Assert.False(InGameCurrencyHelper.PlayerHasEnoughCluesToUnlockNextLocation());
 
 		save.Clues = 1000;

@@ -51,7 +51,7 @@ public class HiddenObjectTests
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Map" && !IsSwitching(), 600));
 	}
 
-	private static void WaitForRound(string level)
+	internal static void WaitForRound(string level)
 	{
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == level && Round() != null && Round().IsReady && !IsSwitching(), 600));
 	}
@@ -77,14 +77,14 @@ public class HiddenObjectTests
 		}
 	}
 
-	private static void PlayFromTheStartPopup()
+	internal static void PlayFromTheStartPopup()
 	{
 		Program.Input("click OnMainButtonClicked");
 		Assert.True(Engine.RunUntil(() => Round().IsInPlayingGameState() && Object.FindObjectOfType<HOSRoundAnticipationPopup>() == null, 300));
 	}
 
 	// The name of an item to find, once the list shows one.
-	private static string ActiveItem()
+	internal static string ActiveItem()
 	{
 		Assert.True(Engine.RunUntil(() => Round().GetActiveItemForAutoPlayer() != null, 200));
 		return Round().GetActiveItemForAutoPlayer().name;

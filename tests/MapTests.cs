@@ -39,9 +39,9 @@ public class MapTests
 		return save;
 	}
 
-	private static MapMediator PlayToMap()
+	private static MapMediator PlayToMap(string input = "click OnPlayClicked")
 	{
-		Program.Input("click OnPlayClicked");
+		Program.Input(input);
 		MapMediator map = null;
 		Assert.True(Engine.RunUntil(() => (map = UnityEngine.Object.FindObjectOfType<MapMediator>()) != null && map.IsReady && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching(), 600));
 		Program.Input("frames 30");
@@ -120,12 +120,27 @@ public class MapTests
 	}
 
 	[Fact]
-	public void InTheTutorialTheArrowedBankIsUnlockedWithCluesAndReachedOnceItsTrackIsBuilt()
+	public void InTheTutorialTheArrowedBankIsUnlockedWithTheTrainStationRoundsClueAndReachedOnceItsTrackIsBuilt()
 	{
 		SaveGame save = BootToTitle();
+		// The train station's tutorial round (left part way, it starts again from the map) wins a clue.
+		save.SetTutorialState(SaveGame.TutorialState.TrainStationHOSStarted);
+		Program.Input("click OnPlayClicked");
+		HiddenObjectTests.WaitForRound("ENG_trainStation");
+		HiddenObjectTests.PlayFromTheStartPopup();
+		Program.Input("click umbrella_1");
+		Program.Input("frames 60");
+		Program.Input("click OnHintSystemClicked");
+		Program.Input("click " + HiddenObjectTests.ActiveItem());
+		Program.Input("frames 60");
+		Program.Input("click OnButtonClicked");
+		Assert.True(Engine.RunUntil(() => Find<HOSScorePanel>() != null, 3000));
+		Assert.Equal(1, save.Clues);
+
+		// Past the dialogues in between (their own tests), the arrow is on the bank.
 		save.SetTutorialState(SaveGame.TutorialState.UnlockTheBankArrowOnMapAuto);
-		save.Clues = 3;
-		MapMediator map = PlayToMap();
+		Program.Input("frames 300");
+		MapMediator map = PlayToMap("click OnSkipButtonPressed");
 		Assert.NotNull(Find<HOSTutorialArrowPopup>());
 
 		// Only the arrowed location answers; its popup has no way out but unlocking.
@@ -133,7 +148,7 @@ public class MapTests
 		Assert.Equal("MapNavigationState", State(map));
 		Program.Input("click ENG_bankVault");
 		Program.Input("frames 30");
-		Assert.Equal("3/3", Label(Find<MapLockedLocationPopup>(), "m_clueNumberLabel"));
+		Assert.Equal("1/1", Label(Find<MapLockedLocationPopup>(), "m_clueNumberLabel"));
 		Program.Input("click OnCloseButtonClicked");
 		Assert.NotNull(Find<MapLockedLocationPopup>());
 		Program.Input("click OnMainButtonClicked");
