@@ -187,12 +187,12 @@ public class MapTests
 		Program.Input("frames 30");
 		MapLockedLocationPopup popup = Find<MapLockedLocationPopup>();
 		Assert.Equal(Text("MAP_HasEnoughCluesMessage"), Label(popup, "m_messageLabel"));
-		Assert.Equal("6/6", Label(popup, "m_clueNumberLabel"));
+		Assert.Equal("1/1", Label(popup, "m_clueNumberLabel"));
 
 		// The clues fly to the lock and are paid; the track starts building.
 		Program.Input("click OnMainButtonClicked");
 		Assert.True(Engine.RunUntil(() => State(map) == "MapNavigationState", 300));
-		Assert.Equal(14, save.Clues);
+		Assert.Equal(19, save.Clues);
 		Assert.Equal(SaveGame.LocationState.BuildingTracks, StateOf("ENG_towerLondon"));
 		Assert.Equal(0f, TrackCutOff("ENG_towerLondon"));
 
@@ -318,15 +318,14 @@ public class MapTests
 	public void ShortOfCluesTheLockStaysAndTheMapShowsWhereToEarnMore()
 	{
 		SaveGame save = BootPastTutorial();
-		save.Clues = 5;
 		MapMediator map = PlayToNavigation();
 
 		Program.Input("click ENG_towerLondon");
 		Program.Input("frames 30");
 		MapLockedLocationPopup popup = Find<MapLockedLocationPopup>();
-		Assert.Equal("5/6", Label(popup, "m_clueNumberLabel"));
+		Assert.Equal("0/1", Label(popup, "m_clueNumberLabel"));
 		Program.Input("click OnMainButtonClicked");
-		Assert.Equal(5, save.Clues);
+		Assert.Equal(0, save.Clues);
 		Assert.Equal(SaveGame.LocationState.Locked, StateOf("ENG_towerLondon"));
 		Assert.Equal("MapUnlockedLocationPopupState", State(map));
 		Assert.NotNull(Find<MapUnlockedLocationPopup>());
