@@ -368,6 +368,31 @@ public class HiddenObjectTests
 	}
 
 	[Fact]
+	public void ABorderChallengeRoundPlaysItsChallengesLocationAndAWinCountsAtTheBorder()
+	{
+		BootToTitle();
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
+		foreach (string location in new[] { "ENG_bankVault", "ENG_towerLondon", "ENG_border" })
+		{
+			Save().FindLocationStatus(location).State = SaveGame.LocationState.FullyUnlocked;
+		}
+		Save().ShouldShowPowerUpIntro = false;
+		PlayToTheMap();
+		Input("click OnCloseButtonClicked", "click ENG_border", "click OnPopupButton01Clicked", "click OnPlayButtonClicked");
+
+		// The first challenge: 20 items in 90 seconds at the train station.
+		WaitForRound("ENG_trainStation");
+		Assert.NotNull(Object.FindObjectOfType<CluePieceChallengePopup>());
+		Input("click OnButtonClicked");
+		PlayFromTheStartPopup();
+		Assert.Equal("1:30", Label("m_timeLabel"));
+		FindAllItems();
+		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState(), 1200));
+		Assert.Equal(1, Save().BorderPointChallengesCompleted);
+		Assert.Equal(0f, Save().FindLocationStatus("ENG_border").CluesEarnt);
+	}
+
+	[Fact]
 	public void TheBackKeyInARoundAsksFirstAndItsFirstButtonLeavesForTheMap()
 	{
 		BootToTitle();
