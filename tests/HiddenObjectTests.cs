@@ -356,15 +356,17 @@ public class HiddenObjectTests
 		BootToTitle();
 		StartRoundPastTheTutorial(HOSMediator.GameMode.ChainReaction);
 		PlayFromTheStartPopup();
-		Input("click " + ActiveItem());
-		Input("click " + ActiveItem());
+		for (int find = 1; find <= 5; find++)
+		{
+			Input("click " + ActiveItem());
+		}
 		Assert.Equal("0", Label("m_scoreLabel"));
 
 		// The item timer runs from the first find; its end sets the chain off, and each item in
-		// it scores with the chain's multiplier: 2 x (100 + 50 x 2).
+		// it scores with the chain's multiplier: 5 x (100 + 50 x 5).
 		Assert.True(Engine.RunUntil(() => Label("m_scoreLabel") != "0", 600));
 		Input("frames 120");
-		Assert.Equal("400", Label("m_scoreLabel"));
+		Assert.Equal("1,750", Label("m_scoreLabel"));
 	}
 
 	[Fact]
