@@ -51,7 +51,7 @@ public class HiddenObjectTests
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Map" && !IsSwitching(), 600));
 	}
 
-	private static void WaitForRound(string level)
+	internal static void WaitForRound(string level)
 	{
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == level && Round() != null && Round().IsReady && !IsSwitching(), 600));
 	}
@@ -77,14 +77,14 @@ public class HiddenObjectTests
 		}
 	}
 
-	private static void PlayFromTheStartPopup()
+	internal static void PlayFromTheStartPopup()
 	{
 		Program.Input("click OnMainButtonClicked");
 		Assert.True(Engine.RunUntil(() => Round().IsInPlayingGameState() && Object.FindObjectOfType<HOSRoundAnticipationPopup>() == null, 300));
 	}
 
 	// The name of an item to find, once the list shows one.
-	private static string ActiveItem()
+	internal static string ActiveItem()
 	{
 		Assert.True(Engine.RunUntil(() => Round().GetActiveItemForAutoPlayer() != null, 200));
 		return Round().GetActiveItemForAutoPlayer().name;
@@ -356,15 +356,42 @@ public class HiddenObjectTests
 		BootToTitle();
 		StartRoundPastTheTutorial(HOSMediator.GameMode.ChainReaction);
 		PlayFromTheStartPopup();
-		Input("click " + ActiveItem());
-		Input("click " + ActiveItem());
+		for (int find = 1; find <= 5; find++)
+		{
+			Input("click " + ActiveItem());
+		}
 		Assert.Equal("0", Label("m_scoreLabel"));
 
 		// The item timer runs from the first find; its end sets the chain off, and each item in
-		// it scores with the chain's multiplier: 2 x (100 + 50 x 2).
+		// it scores with the chain's multiplier: 5 x (100 + 50 x 5).
 		Assert.True(Engine.RunUntil(() => Label("m_scoreLabel") != "0", 600));
 		Input("frames 120");
-		Assert.Equal("400", Label("m_scoreLabel"));
+		Assert.Equal("1,750", Label("m_scoreLabel"));
+	}
+
+	[Fact]
+	public void ABorderChallengeRoundPlaysItsChallengesLocationAndAWinCountsAtTheBorder()
+	{
+		BootToTitle();
+		TutorialHelper.SetTutorialState(SaveGame.TutorialState.Finished);
+		foreach (string location in new[] { "ENG_bankVault", "ENG_towerLondon", "ENG_border" })
+		{
+			Save().FindLocationStatus(location).State = SaveGame.LocationState.FullyUnlocked;
+		}
+		Save().ShouldShowPowerUpIntro = false;
+		PlayToTheMap();
+		Input("click OnCloseButtonClicked", "click ENG_border", "click OnPopupButton01Clicked", "click OnPlayButtonClicked");
+
+		// The first challenge: 20 items in 90 seconds at the train station.
+		WaitForRound("ENG_trainStation");
+		Assert.NotNull(Object.FindObjectOfType<CluePieceChallengePopup>());
+		Input("click OnButtonClicked");
+		PlayFromTheStartPopup();
+		Assert.Equal("1:30", Label("m_timeLabel"));
+		FindAllItems();
+		Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState(), 1200));
+		Assert.Equal(1, Save().BorderPointChallengesCompleted);
+		Assert.Equal(0f, Save().FindLocationStatus("ENG_border").CluesEarnt);
 	}
 
 	[Fact]

@@ -39,9 +39,9 @@ public class MapTests
 		return save;
 	}
 
-	private static MapMediator PlayToMap()
+	private static MapMediator PlayToMap(string input = "click OnPlayClicked")
 	{
-		Program.Input("click OnPlayClicked");
+		Program.Input(input);
 		MapMediator map = null;
 		Assert.True(Engine.RunUntil(() => (map = UnityEngine.Object.FindObjectOfType<MapMediator>()) != null && map.IsReady && !SingletonManager.Get<HSecrets.SceneManager>().IsSwitching(), 600));
 		Program.Input("frames 30");
@@ -120,12 +120,27 @@ public class MapTests
 	}
 
 	[Fact]
-	public void InTheTutorialTheArrowedBankIsUnlockedWithCluesAndReachedOnceItsTrackIsBuilt()
+	public void InTheTutorialTheArrowedBankIsUnlockedWithTheTrainStationRoundsClueAndReachedOnceItsTrackIsBuilt()
 	{
 		SaveGame save = BootToTitle();
+		// The train station's tutorial round (left part way, it starts again from the map) wins a clue.
+		save.SetTutorialState(SaveGame.TutorialState.TrainStationHOSStarted);
+		Program.Input("click OnPlayClicked");
+		HiddenObjectTests.WaitForRound("ENG_trainStation");
+		HiddenObjectTests.PlayFromTheStartPopup();
+		Program.Input("click umbrella_1");
+		Program.Input("frames 60");
+		Program.Input("click OnHintSystemClicked");
+		Program.Input("click " + HiddenObjectTests.ActiveItem());
+		Program.Input("frames 60");
+		Program.Input("click OnButtonClicked");
+		Assert.True(Engine.RunUntil(() => Find<HOSScorePanel>() != null, 3000));
+		Assert.Equal(1, save.Clues);
+
+		// Past the dialogues in between (their own tests), the arrow is on the bank.
 		save.SetTutorialState(SaveGame.TutorialState.UnlockTheBankArrowOnMapAuto);
-		save.Clues = 3;
-		MapMediator map = PlayToMap();
+		Program.Input("frames 300");
+		MapMediator map = PlayToMap("click OnSkipButtonPressed");
 		Assert.NotNull(Find<HOSTutorialArrowPopup>());
 
 		// Only the arrowed location answers; its popup has no way out but unlocking.
@@ -133,7 +148,7 @@ public class MapTests
 		Assert.Equal("MapNavigationState", State(map));
 		Program.Input("click ENG_bankVault");
 		Program.Input("frames 30");
-		Assert.Equal("3/3", Label(Find<MapLockedLocationPopup>(), "m_clueNumberLabel"));
+		Assert.Equal("1/1", Label(Find<MapLockedLocationPopup>(), "m_clueNumberLabel"));
 		Program.Input("click OnCloseButtonClicked");
 		Assert.NotNull(Find<MapLockedLocationPopup>());
 		Program.Input("click OnMainButtonClicked");
@@ -172,12 +187,12 @@ public class MapTests
 		Program.Input("frames 30");
 		MapLockedLocationPopup popup = Find<MapLockedLocationPopup>();
 		Assert.Equal(Text("MAP_HasEnoughCluesMessage"), Label(popup, "m_messageLabel"));
-		Assert.Equal("6/6", Label(popup, "m_clueNumberLabel"));
+		Assert.Equal("1/1", Label(popup, "m_clueNumberLabel"));
 
 		// The clues fly to the lock and are paid; the track starts building.
 		Program.Input("click OnMainButtonClicked");
 		Assert.True(Engine.RunUntil(() => State(map) == "MapNavigationState", 300));
-		Assert.Equal(14, save.Clues);
+		Assert.Equal(19, save.Clues);
 		Assert.Equal(SaveGame.LocationState.BuildingTracks, StateOf("ENG_towerLondon"));
 		Assert.Equal(0f, TrackCutOff("ENG_towerLondon"));
 
@@ -284,15 +299,14 @@ public class MapTests
 	public void ShortOfCluesTheLockStaysAndTheMapShowsWhereToEarnMore()
 	{
 		SaveGame save = BootPastTutorial();
-		save.Clues = 5;
 		MapMediator map = PlayToNavigation();
 
 		Program.Input("click ENG_towerLondon");
 		Program.Input("frames 30");
 		MapLockedLocationPopup popup = Find<MapLockedLocationPopup>();
-		Assert.Equal("5/6", Label(popup, "m_clueNumberLabel"));
+		Assert.Equal("0/1", Label(popup, "m_clueNumberLabel"));
 		Program.Input("click OnMainButtonClicked");
-		Assert.Equal(5, save.Clues);
+		Assert.Equal(0, save.Clues);
 		Assert.Equal(SaveGame.LocationState.Locked, StateOf("ENG_towerLondon"));
 		Assert.Equal("MapUnlockedLocationPopupState", State(map));
 		Assert.NotNull(Find<MapUnlockedLocationPopup>());
