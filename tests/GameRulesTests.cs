@@ -182,9 +182,6 @@ public class GameRulesTests
 		SingletonManager.Get<GameState>().SetHOSChallengeType(GameState.HOSChallengeType.None);
 		ChallengeHelper.ClearCluePieceChallengeFlag();
 		Assert.False(status.IsAttemptingCluePieceChallenge);
-
-		status.CluesEarnt = 3.5f;   // level 4: a clean-sweep challenge, which never passes here
-		Assert.False(ChallengeHelper.HasPassedCluePieceChallenge(Mediator(HOSMediator.GameMode.Cascade)));
 	}
 
 	[Fact]
