@@ -174,7 +174,7 @@ public class GameRulesTests
 		Assert.True(ChallengeHelper.IsCluePieceChallengePendingAtCurrentLocation());
 		Assert.True(status.IsAttemptingCluePieceChallenge);
 		Assert.Equal(SettingData.RegularChallengeType.Multiplier, ChallengeHelper.GetCluePieceChallengeType());
-		Assert.Equal(5, ChallengeHelper.GetCluePieceChallengeTarget());
+		Assert.Equal(3, ChallengeHelper.GetCluePieceChallengeTarget());
 
 		// Another kind of challenge hides the stored flag.
 		SingletonManager.Get<GameState>().SetHOSChallengeType(GameState.HOSChallengeType.BorderPointChallenge);
