@@ -356,17 +356,23 @@ public class HiddenObjectTests
 		BootToTitle();
 		StartRoundPastTheTutorial(HOSMediator.GameMode.ChainReaction);
 		PlayFromTheStartPopup();
-		for (int find = 1; find <= 5; find++)
+		string log = World.Log(() =>
 		{
-			Input("click " + ActiveItem());
-		}
-		Assert.Equal("0", Label("m_scoreLabel"));
+			for (int find = 1; find <= 5; find++)
+			{
+				Input("click " + ActiveItem());
+			}
+			Assert.Equal("0", Label("m_scoreLabel"));
 
-		// The item timer runs from the first find; its end sets the chain off, and each item in
-		// it scores with the chain's multiplier: 5 x (100 + 50 x 5).
-		Assert.True(Engine.RunUntil(() => Label("m_scoreLabel") != "0", 600));
-		Input("frames 120");
-		Assert.Equal("1,750", Label("m_scoreLabel"));
+			// The item timer runs from the first find; its end sets the chain off, and each item
+			// in it scores with the chain's multiplier: 5 x (100 + 50 x 5).
+			Assert.True(Engine.RunUntil(() => Label("m_scoreLabel") != "0", 600));
+			Input("frames 120");
+			Assert.Equal("1,750", Label("m_scoreLabel"));
+			Assert.True(Engine.RunUntil(() => Round().IsInShowingResultsState(), 4000));
+		});
+		// Each found item and its score label has its own marker from the round's pools.
+		Assert.DoesNotContain("no spare objects", log);
 	}
 
 	[Fact]

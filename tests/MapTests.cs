@@ -241,6 +241,15 @@ public class MapTests
 		Assert.True(GameObject.Find("Train").activeSelf);
 		Assert.True(Engine.RunUntil(() => GameObject.Find("Wall").transform.localPosition.x == 10f, 300));
 		Assert.NotNull(Find<RateUsPopup>());
+
+		// Paris, the country's entrance, shows its name and takes no touch.
+		Program.Input("click OnCloseButtonClicked");
+		Assert.Equal("Paris", Label(GameObject.Find("FRA_entrance").GetComponent<MapLocationButton>(), "m_activeLabel"));
+		string log = World.Log(() => Program.Input("click FRA_entrance"));
+		Program.Input("frames 30");
+		Assert.Contains("nothing active named FRA_entrance", log);
+		Assert.Equal("MapNavigationState", State(map));
+		Assert.Null(Find<MapUnlockedLocationPopup>());
 	}
 
 	[Fact]

@@ -68,7 +68,8 @@ public class StartTests
 
 		Program.Input("key Escape");
 		Program.Input("frames 1");
-		Assert.NotNull(Object.FindObjectOfType<HSecrets.SettingsMenuConfirmationPopup>());
+		HSecrets.SettingsMenuConfirmationPopup popup = Object.FindObjectOfType<HSecrets.SettingsMenuConfirmationPopup>();
+		Assert.Equal(new[] { "Leave", "Are you sure you want to leave?", "Yes", "No" }, popup.GetComponentsInChildren<UILabel>().Select(label => label.text));
 		Assert.False(Engine.QuitRequested);
 
 		Program.Input("click OnButton01Clicked");

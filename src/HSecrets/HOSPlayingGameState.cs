@@ -46,12 +46,11 @@ public class HOSPlayingGameState : I_HOSMediatorState
 
 			var tutorialState = TutorialHelper.GetTutorialState();
 
-			// The tutorial's round steps listed here leave zoom, wrong-click collider and hints off
-			// until a later popup button calls SetNormalStateForPlaying.
+			// Tutorial states not listed here leave zoom, wrong-click collider and hints off until
+			// a later popup button calls SetNormalStateForPlaying.
 			switch (tutorialState)
 			{
 				case SaveGame.TutorialState.Finished:
-				default:
 					if(TutorialHelper.IsInSelectionModeTutorial())
 					{
 						AddTutorialBoxWithButton(mediator, "HOS_Tutorial_DialogueBox_7_LN01_A", "HOS_Tutorial_DialogueButton_2");

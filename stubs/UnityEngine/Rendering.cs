@@ -146,6 +146,7 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
+		[SerializeField]
 		private bool m_enabled = true;
 
 		public bool enabled
