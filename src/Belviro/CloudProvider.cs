@@ -236,7 +236,15 @@ namespace Belviro
                 T playerPrefsData = (T)null;
 
                 // Try to fetch from player prefs
-                playerPrefsData = LoadDataFromPlayerPrefs();
+                try
+                {
+                    playerPrefsData = LoadDataFromPlayerPrefs();
+                }
+                catch (Exception e)
+                {
+                    Logging.LogError("CloudProvider: Failed to parse PlayerPrefs data : " + e.ToString());
+                    playerPrefsData = null;
+                }
 
 
                 // Try fetch from default data
@@ -382,6 +390,7 @@ namespace Belviro
             else
             {
                 Logging.LogWarning("CloudProvider:Skipping blob data from cloud since networking is disabled");
+                UseDefaultData();
             }
         }
 
