@@ -122,9 +122,8 @@ namespace Belviro.Network.Advertising.AdvertProvider
         {
             get
             {
-                // The counter only grows in this class, so this stays true after the first
-                // request.
-                return m_requests > 0;
+                // Waiting while some requests have neither shown nor failed yet.
+                return m_requests > m_successfulRequests + m_unsuccessfulRequests;
             }
         }
 
