@@ -969,7 +969,7 @@ namespace Belviro.PlayerPrefs.Providers
                         Headers = customData,
                         SendClientCertificate = false,
                         ValidateServerCertificate = ValidateServerCertificate.Check,
-                        SslProtocol = SslProtocols.Tls,
+                        SslProtocol = SslProtocols.Tls12,
                         ContentType = ContentType.JSON,
                         Compress = true, // the file is compressed, but is not indicated by string REST content
                         Encrypt = true
