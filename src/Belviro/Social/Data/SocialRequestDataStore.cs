@@ -18,7 +18,7 @@ namespace Belviro.Social.Data
         /// </summary>
         protected override int Version
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         protected override string DataHashCode
