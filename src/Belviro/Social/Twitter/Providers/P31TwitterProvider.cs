@@ -40,6 +40,8 @@ namespace Belviro.Social.Twitter.Providers
 
         private bool m_shouldRun = true;
 
+        private bool m_requestLoopStarted;
+
         /// <summary>
         /// Pending requests in arrival order. A request stays in the list until it has completed,
         /// so AddAndWaitForRequestCoroutine uses its presence to mean "not finished yet".
@@ -98,7 +100,11 @@ namespace Belviro.Social.Twitter.Providers
             TwitterAndroid.init(m_oAuthConsumerKey, m_oAuthConsumerSecret, m_urlScheme);
             // Starts the loop that sends the queued requests. Every AddAndWaitForRequestCoroutine
             // waits on it forever if this loop is not running.
-            StartCoroutine(PerformRequestsCoroutine());
+            if (!m_requestLoopStarted)
+            {
+                m_requestLoopStarted = true;
+                StartCoroutine(PerformRequestsCoroutine());
+            }
             IsInitialised = true;
         }
 
