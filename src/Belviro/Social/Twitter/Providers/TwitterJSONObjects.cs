@@ -36,8 +36,8 @@ namespace Belviro.Social.Twitter.Providers
     public class TwitterUsersObject
     {
         public List<TwitterUserObject> users = null;
-        public int next_cursor = 0;
-        public int previous_cursor = 0;
+        public long next_cursor = 0;
+        public long previous_cursor = 0;
     }
 
 
