@@ -53,7 +53,7 @@ namespace HSecrets
 
             // Despite the variable name, the test-locale button stays visible only in the QA
             // profile.
-            var isDebugBuild = (SingletonManager.Get<ApplicationSettingsBehaviour>().ApplicationSettings.friendlyProfileName != ProfileFriendlyName.QA);
+            var isDebugBuild = (SingletonManager.Get<ApplicationSettingsBehaviour>().ApplicationSettings.friendlyProfileName == ProfileFriendlyName.QA);
             if (!isDebugBuild && m_testLocaleButton != null)
             {
                 m_testLocaleButton.SetActive(false);
