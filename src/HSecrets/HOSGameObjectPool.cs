@@ -77,7 +77,7 @@ namespace HSecrets
             gameObject.SetActive(false);
             var tweens = gameObject.GetComponents<iTween>();
             foreach(var tween in tweens) GameObject.Destroy(tween);
-            tweens = gameObject.GetComponentsInChildren<iTween>();
+            tweens = gameObject.GetComponentsInChildren<iTween>(true);
             foreach(var tween in tweens) GameObject.Destroy(tween);
 
             m_ActivePool.Remove(gameObject);
