@@ -151,7 +151,7 @@ namespace HSecrets
 			SaveGame.LocationState locationState = LocationHelper.GetLocationState(locationName);
 
 			//Minimise redundant GUI state changes
-			if (!m_lastLocationState.HasValue || m_lastLocationState.Value != locationState)
+			if (!m_lastLocationState.HasValue || m_lastLocationState.Value != locationState || leaderboards != null)
 			{
 				m_lastLocationState = locationState;
 
