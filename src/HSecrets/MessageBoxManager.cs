@@ -107,6 +107,12 @@ namespace HSecrets
 				yield return StartCoroutine( FadeOut() );
 			}
 			
+			// the box may have been hidden while the background was fading
+			if ( !m_messageBoxes.ContainsKey( messageBox ) || m_messageBoxes[ messageBox ] != messageBoxInstance )
+			{
+				yield break;
+			}
+
 			// add the message box to the list
 			m_messageBoxOrder.Add( messageBox );
 
