@@ -165,10 +165,9 @@ namespace HSecrets
 			{
 				// Unlike ClueUpgradeLevel, this reads SettingData without checking IsReady.
 				int maximumUpgradeLevel = SingletonManager.Get<SettingData>().MaximumUpgradeLevel;
-				// Level is floor(clues) + 1, so for values below the cap this comparison holds
-				// only when the fractional part is zero. For example 2.0 clues gives level 3 and 3
-				// <= 2.0 is false, while 2.5 gives 3 <= 2.5, also false.
-				bool needsMoreCluesForUpgrade = (this.ClueUpgradeLevel <= CluesEarnt);
+				// Level is floor(clues) + 1, so the zero-indexed level is compared with the clues
+				// earned. For example 2.0 clues gives level 3 and 2 <= 2.0 holds, as does 2 <= 2.5.
+				bool needsMoreCluesForUpgrade = ((this.ClueUpgradeLevel - 1) <= CluesEarnt);
 				bool isAtMaximumUpgradeLevel = (this.ClueUpgradeLevel == maximumUpgradeLevel);
 				
 				Logging.Log("SaveGame: CanBeUpgraded: ClueUpgradeLevel=" + this.ClueUpgradeLevel + ", CluesEarnt=" + CluesEarnt + ", maximumUpgradeLevel=" + maximumUpgradeLevel);
