@@ -223,6 +223,17 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void AGameAtTheLowestValidVersionStartsToTheTitle()
+	{
+		using (new StudioServerRun(StudioServerRun.GameData(new[] { "Version", "LowestValidVersion", "1.0.0" })))
+		{
+			World.Fresh();
+			Program.Boot();
+			Assert.True(StudioServerRun.Until(() => Application.loadedLevelName == "TitleScreenHD"));
+		}
+	}
+
+	[Fact]
 	public void AtTheFatalErrorOfANewerCloudSaveDeletingTheSaveStartsANewGame()
 	{
 		using (StudioServerRun run = new StudioServerRun(StudioServerRun.GameData(CloudSave)))

@@ -301,9 +301,9 @@ namespace HSecrets
                 return false;
             }
 
-            // The game is blocked when the current version is not newer than LowestValidVersion,
+            // The game is blocked when LowestValidVersion is newer than the current version,
             // as decided by GameVersionComparer.
-            if (!GameVersionComparer.IsCurrentVersionNewer(currentGameVersion, LowestValidVersion))
+            if (GameVersionComparer.IsCurrentVersionNewer(LowestValidVersion, currentGameVersion))
             {
                 Logging.LogError("SettingsData: ShouldDoForcedUpgrade: Detected a fatal error: Newer version of game is out and player need to upgrade (currentGameVersion=" + currentGameVersion + ", LowestValidVersion=" + LowestValidVersion + ")");
 
