@@ -152,6 +152,7 @@ public class MenuTests
 
 		Program.Input("click OnDeleteSaveGameButtonPressed");
 		Program.Input("click OnButton01Clicked");
+		Assert.DoesNotContain("Assert failed", World.Log(() => Program.Input("key Escape")));   // Back while the progress clears
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "SplashHD", 300));
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "TitleScreenHD" && SingletonManager.IsReady<SaveGameBehaviour>(), 1000));
 		Assert.Equal(100, Save.PremiumCurrency);

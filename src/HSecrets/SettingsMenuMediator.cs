@@ -557,7 +557,10 @@ namespace HSecrets
           }
         case InternalState.DeletingSaveGame:
           {
-            CancelDeletingSaveGame();
+            if (m_confirmationPopup != null)
+            {
+              CancelDeletingSaveGame();
+            }
             break;
           }
         case InternalState.ViewingSupportLinks:
