@@ -256,9 +256,8 @@ namespace HSecrets
                 m_progressText.text = progressText.ToString();
             }
             
-            // Waiting continues only while more than 10 services are registered and some are not
-            // ready; with 10 or fewer it stops at once.
-            return total > 10 && totalReady < total;
+            // Waiting continues while some registered services are not ready.
+            return totalReady < total;
         }
     }
 }
