@@ -76,15 +76,16 @@ public class SocialManagementMediator : SingletonBehaviour
 	}
 
 	/// <summary>
-	/// The callback is cleared after it runs, so it fires at most once for each request.
+	/// The callback is cleared before it runs, so it fires at most once for each request.
 	/// </summary>
 	private void RunCallback(bool result)
 	{
-		if (m_callback != null)
-		{
-			m_callback(result);
-		}
+		OnSocialRequestsSentHandler callback = m_callback;
 		m_callback = null;
+		if (callback != null)
+		{
+			callback(result);
+		}
 	}
 	
 	#endregion
