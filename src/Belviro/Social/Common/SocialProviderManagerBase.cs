@@ -36,7 +36,7 @@ namespace Belviro.Social.Common
 		private bool m_connectedToNetworking;
 
 		/// <summary>
-		/// Assigned by Initialise (SocialProviderManagerBase.2.cs); while it stays null, every
+		/// Assigned by Initialise (SocialProviderManagerBase.Initialise.cs); while it stays null, every
 		/// forwarding member returns its default and Login reports failure.
 		/// </summary>
 		private T m_provider = null;
