@@ -276,8 +276,8 @@ namespace Belviro
                 }
 
                 // Prefer the PlayerPrefs data over the asset data if it is valid
-                bool playerPrefsDataShouldNotFetchTimestamp = false;
-                if (playerPrefsData != null && IsDataVersionValid(playerPrefsData, playerPrefsDataShouldNotFetchTimestamp, "PlayerPrefs"))
+                bool checkPlayerPrefsTimestamp = false;
+                if (playerPrefsData != null && IsDataVersionValid(playerPrefsData, checkPlayerPrefsTimestamp, "PlayerPrefs"))
                 {
                     Logging.LogWarning("CloudProvider: Loaded default data from PlayerPrefs");
                     m_defaultGameDataSource = GameDataSource.PlayerPrefs;

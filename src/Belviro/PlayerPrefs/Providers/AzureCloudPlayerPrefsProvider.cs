@@ -936,7 +936,7 @@ namespace Belviro.PlayerPrefs.Providers
                 {
                     UserId = requestResponse.UserId;
 
-                    string gameAPIVersion = SetupNetworking.ServerTimeFormattedForHttpHeader;
+                    string httpDate = SetupNetworking.ServerTimeFormattedForHttpHeader;
 
                     if (!string.IsNullOrEmpty(requestResponse.FileUrlBase64))
                     {
@@ -958,7 +958,7 @@ namespace Belviro.PlayerPrefs.Providers
 
                     Dictionary<string, string> customData = new Dictionary<string, string>()
                     {
-                        {"date", gameAPIVersion},
+                        {"date", httpDate},
                         {"content-type", "application/json"},
                         {"accept-encoding", "gzip"},
                         {"host", fileUrl.Host}
@@ -1207,7 +1207,7 @@ namespace Belviro.PlayerPrefs.Providers
                         // have the save from the cloud, but its save by a newer game version than is currently being played
                         Logging.LogError(
                             "AzureCloudPlayerPrefsProvider: Detected a fatal error: Cloud save game was saved with a newer game version");
-                        string fraudMessage =
+                        string newerVersionMessage =
                             SingletonManager.Get<LocalisationBehaviour>()
                                 .GetText("FE_FatalErrorDlg_SaveGameNewerVersionMessage");
                         SingletonManager.Get<TelemetryManager>().LogError("AzureCloudPlayerPrefsProvider",
@@ -1215,7 +1215,7 @@ namespace Belviro.PlayerPrefs.Providers
                         ShowFatalError.ShowNow(
                             new FatalErrorParameters
                             {
-                                LocalisedErrorMessage = fraudMessage,
+                                LocalisedErrorMessage = newerVersionMessage,
                                 ShowDeleteSaveGameButton = true,
                                 ShowSupportButton = true,
                                 ShowWebsiteButton = true
