@@ -168,11 +168,11 @@ public static class BorderPointHelper
 	{
 		// The completed count doubles as the index of the active challenge; it must stay below the
 		// total.
-		int locationNumber = GetSaveGame().BorderPointChallengesCompleted;
+		int challengeIndex = GetSaveGame().BorderPointChallengesCompleted;
 
-		DebugUtils.Assert(locationNumber < GetSaveGame().BorderPointChallengeCount, "Trying to get out of range border point challenge data");
+		DebugUtils.Assert(challengeIndex < GetSaveGame().BorderPointChallengeCount, "Trying to get out of range border point challenge data");
 
-		return GetCurrentBorderPointTaskData().BorderPointChallenges[locationNumber];
+		return GetCurrentBorderPointTaskData().BorderPointChallenges[challengeIndex];
 	}
 
 	/// <summary>
@@ -181,13 +181,13 @@ public static class BorderPointHelper
 	/// </summary>
 	static SettingData.BorderPointChallengeData GetCurrentBorderPointChallengeData(bool challengeWasPassed)
 	{
-		int locationNumber = GetSaveGame().BorderPointChallengesCompleted;
+		int challengeIndex = GetSaveGame().BorderPointChallengesCompleted;
 		if (challengeWasPassed)
-			--locationNumber;
+			--challengeIndex;
 
-		DebugUtils.Assert(locationNumber < GetSaveGame().BorderPointChallengeCount, "Trying to get out of range border point challenge data");
+		DebugUtils.Assert(challengeIndex < GetSaveGame().BorderPointChallengeCount, "Trying to get out of range border point challenge data");
 
-		return GetCurrentBorderPointTaskData().BorderPointChallenges[locationNumber];
+		return GetCurrentBorderPointTaskData().BorderPointChallenges[challengeIndex];
 	}
 
 	/// <summary>

@@ -51,10 +51,9 @@ namespace HSecrets
             // be ready first.
             while (!SingletonManager.IsReady<LocalisationBehaviour>()) {yield return null;}
 
-            // Despite the variable name, the test-locale button stays visible only in the QA
-            // profile.
-            var isDebugBuild = (SingletonManager.Get<ApplicationSettingsBehaviour>().ApplicationSettings.friendlyProfileName == ProfileFriendlyName.QA);
-            if (!isDebugBuild && m_testLocaleButton != null)
+            // The test-locale button stays visible only in the QA profile.
+            var isQAProfile = (SingletonManager.Get<ApplicationSettingsBehaviour>().ApplicationSettings.friendlyProfileName == ProfileFriendlyName.QA);
+            if (!isQAProfile && m_testLocaleButton != null)
             {
                 m_testLocaleButton.SetActive(false);
             }

@@ -71,10 +71,8 @@ namespace HSecrets
 
 		private void CommonInitialise(bool wasChallengedByFriend)
 		{
-			// Despite its name, showSocialShare being true means a character challenge is in
-			// progress, and in that case sharing is hidden.
-			bool showSocialShare = ChallengeHelper.IsAttemptingCharacterChallenge();
-			if (showSocialShare)
+			bool isCharacterChallenge = ChallengeHelper.IsAttemptingCharacterChallenge();
+			if (isCharacterChallenge)
 			{
 				//we don't want to show social function when challenging characters
 				if (m_socialShare != null)

@@ -122,10 +122,9 @@ namespace HSecrets
                 {
                     if (timeToNextEnergy.Value.TotalSeconds > 0)
                     {
-                        // Despite its name this holds total minutes. For 1h 5m 30s it gives 65,
-                        // which makes a "65:30" style countdown.
-                        int hours = timeToNextEnergy.Value.Minutes + (timeToNextEnergy.Value.Hours * 60);
-                        string next_label_text = string.Format(m_localisedNext, hours, timeToNextEnergy.Value.Seconds);
+                        // Total minutes: for 1h 5m 30s it gives 65, which makes a "65:30" style countdown.
+                        int minutes = timeToNextEnergy.Value.Minutes + (timeToNextEnergy.Value.Hours * 60);
+                        string next_label_text = string.Format(m_localisedNext, minutes, timeToNextEnergy.Value.Seconds);
 
                         // The label text is set only when the string changes, so NGUI does not
                         // rebuild the label every tick.

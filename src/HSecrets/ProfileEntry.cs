@@ -87,10 +87,10 @@ namespace HSecrets
 
             if (m_profilePicLabel != null)
             {
-                int profileBackgroundNGuiDepth = m_nguiDepthForProfiles + (baseNGuiDepth + 1);
-                if (m_profilePicLabel.depth != profileBackgroundNGuiDepth)
+                int profileLabelNGuiDepth = m_nguiDepthForProfiles + (baseNGuiDepth + 1);
+                if (m_profilePicLabel.depth != profileLabelNGuiDepth)
                 {
-                    m_profilePicLabel.depth = profileBackgroundNGuiDepth;
+                    m_profilePicLabel.depth = profileLabelNGuiDepth;
                 }
             }
 

@@ -167,12 +167,12 @@ namespace HSecrets
 				int maximumUpgradeLevel = SingletonManager.Get<SettingData>().MaximumUpgradeLevel;
 				// Level is floor(clues) + 1, so the zero-indexed level is compared with the clues
 				// earned. For example 2.0 clues gives level 3 and 2 <= 2.0 holds, as does 2 <= 2.5.
-				bool needsMoreCluesForUpgrade = ((this.ClueUpgradeLevel - 1) <= CluesEarnt);
+				bool hasCluesForUpgrade = ((this.ClueUpgradeLevel - 1) <= CluesEarnt);
 				bool isAtMaximumUpgradeLevel = (this.ClueUpgradeLevel == maximumUpgradeLevel);
 				
 				Logging.Log("SaveGame: CanBeUpgraded: ClueUpgradeLevel=" + this.ClueUpgradeLevel + ", CluesEarnt=" + CluesEarnt + ", maximumUpgradeLevel=" + maximumUpgradeLevel);
 
-				return (needsMoreCluesForUpgrade && isAtMaximumUpgradeLevel == false);
+				return (hasCluesForUpgrade && isAtMaximumUpgradeLevel == false);
 			}
 		} // LocationStatus
 
@@ -707,13 +707,13 @@ namespace HSecrets
 			TimeSpan? timeToFullEnergy = new TimeSpan?(TimeSpan.FromSeconds(0));
 			if (energyNeeded > 0)
 			{
-				// Despite its name, this value is in seconds. For example, 5 units at 360 seconds
-				// each is 1800 seconds; with 600 seconds passed, 1200 seconds remain.
-				int totalCentiSecondsNeeded = energyNeeded * energyIncreaseSecondsPerUnit;
-				totalCentiSecondsNeeded -= totalSecondsPassed;
-				if (totalCentiSecondsNeeded > 0)
+				// For example, 5 units at 360 seconds each is 1800 seconds; with 600 seconds passed,
+				// 1200 seconds remain.
+				int totalSecondsNeeded = energyNeeded * energyIncreaseSecondsPerUnit;
+				totalSecondsNeeded -= totalSecondsPassed;
+				if (totalSecondsNeeded > 0)
 				{
-					timeToFullEnergy = new TimeSpan?(TimeSpan.FromSeconds(totalCentiSecondsNeeded));
+					timeToFullEnergy = new TimeSpan?(TimeSpan.FromSeconds(totalSecondsNeeded));
 				}
 			}
 			return timeToFullEnergy;

@@ -11,14 +11,14 @@ public class TestCounter : MonoBehaviour
 
     void Awake()
     {
-        StartCoroutine(SplashWaitingCoroutine());
+        StartCoroutine(UpdateTimeLabelCoroutine());
     }
 
     /// <summary>
     /// Writes Time.time, seconds since start, to the label every frame until the object is disabled
     /// or destroyed.
     /// </summary>
-    IEnumerator SplashWaitingCoroutine()
+    IEnumerator UpdateTimeLabelCoroutine()
     {
         while(true)
         {
