@@ -4,8 +4,8 @@ using UnityEngine;
 namespace HSecrets
 {
     /// <summary>
-    /// ImageData and ImageUrl are separate image sources, and per ImageUrl's comment an implementer
-    /// may supply either. GetShareText lets the text differ per SocialProviderType.
+    /// ImageData and ImageUrl are separate image sources, and an implementer may supply either.
+    /// GetShareText lets the text differ per SocialProviderType.
     /// </summary>
     public interface ISimpleSharePostToSocial
     {

@@ -54,7 +54,6 @@ namespace HSecrets
 
         protected override void AddVersionUpdaters()
         {
-            // Read into a local before deriving the key, per the existing note.
             string dataStoreKey = m_dataStoreKey;               // COPY BECAUSE OF UNITY
             byte[] key = DataCypher.DecodeKey(dataStoreKey);
             byte[] safeKey = DataCypher.GetSafeKey(key);

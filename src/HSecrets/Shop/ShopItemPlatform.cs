@@ -8,8 +8,8 @@ namespace HSecrets.Shop
     public enum ShopItemPlatform
     {
         /// <summary>
-        /// All is 0, so an unset platform field reads as All. Per its comment, AndroidOnly covers
-        /// both Android stores.
+        /// All is 0, so an unset platform field reads as All. AndroidOnly covers both
+        /// Android stores.
         /// </summary>
         All = 0,
         /// <summary>

@@ -33,8 +33,8 @@ namespace Shared.JsonFx.Json
         /// </summary>
         string FileExtension
         {
-            // Per IDataWriterProvider's comments, one Find overload selects writers by file
-            // extension and the other by Accept and Content-Type headers.
+            // One IDataWriterProvider.Find overload selects writers by file extension and the other
+            // by Accept and Content-Type headers.
             get;
         }
 

@@ -11,8 +11,7 @@ namespace Shared.JsonFx.Json
         /// </summary>
         IDataWriter DefaultDataWriter
         {
-            // Per its comment, this is the fallback writer when no Accept or Content-Type headers
-            // are found. Both Find overloads return only the first matching writer when several
+            // Both Find overloads return only the first matching writer when several
             // match.
             get;
         }
