@@ -86,7 +86,7 @@ public static class FB
 	}
 
 	/// <summary>
-	/// A null callback only clears the one asked for before; there is nothing to answer then.
+	/// A null callback is allowed; there is nothing to answer then.
 	/// </summary>
 	public static void GetDeepLink(FacebookDelegate callback)
 	{

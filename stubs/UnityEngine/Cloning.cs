@@ -12,7 +12,7 @@ namespace UnityEngine
 {
 	internal static class Cloning
 	{
-		private const int MaxDepth = 7;
+		internal const int MaxDepth = 7;
 
 		private static readonly Dictionary<Type, FieldInfo[]> s_copiedFields = new Dictionary<Type, FieldInfo[]>();
 		private static readonly Dictionary<Type, FieldInfo[]> s_serializedFields = new Dictionary<Type, FieldInfo[]>();

@@ -167,7 +167,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// The method to call for SendMessage/StartCoroutine/Invoke by name: one taking the value
+		/// The method to call for SendMessage/StartCoroutine by name: one taking the value
 		/// when a value is given and it fits, else one taking nothing.
 		/// </summary>
 		internal static MethodInfo FindCallable(Type type, string name, object value, bool hasValue)

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Object, the base of every engine object. It keeps a
 // name and an instance id, and follows Unity's null rules: a destroyed object compares equal to
-// null and converts to false. Destroy waits for the end of the frame, DestroyImmediate acts at
-// once; Instantiate copies a GameObject hierarchy (see Cloning.cs).
+// null and converts to false. Destroy and DestroyObject wait for the end of the frame;
+// Instantiate copies a GameObject hierarchy (see Cloning.cs).
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Quaternion (rotations, Euler angles in the
-// engine's Z-then-X-then-Y order) and Matrix4x4 (TRS, products, inverse, point/vector
+// engine's Z-then-X-then-Y order) and Matrix4x4 (TRS, products, inverse, point
 // transforms), computing for real.
 using System;
 using System.Globalization;
@@ -119,7 +119,7 @@ namespace UnityEngine
 
 	/// <summary>
 	/// A 4x4 matrix; fields are named m(row)(column). Points are column vectors, so
-	/// (A * B).MultiplyPoint(p) applies B first.
+	/// (A * B).MultiplyPoint3x4(p) applies B first.
 	/// </summary>
 	public struct Matrix4x4
 	{

@@ -150,7 +150,7 @@ namespace UnityEngine
 			{
 				return Activator.CreateInstance(type);
 			}
-			if (depth < 7 && Cloning.IsSerializableClass(type))
+			if (depth < Cloning.MaxDepth && Cloning.IsSerializableClass(type))
 			{
 				object instance = Cloning.CreateSerializable(type);
 				foreach (FieldInfo field in Cloning.SerializedFields(type))

@@ -23,7 +23,7 @@ namespace UnityEngine
 		private byte[] m_bytes = new byte[0];
 		private string m_error;
 
-		public WWW(string url) : this(url, null, (Dictionary<string, string>)null)
+		public WWW(string url) : this(url, null, null)
 		{
 		}
 
