@@ -19,7 +19,7 @@ namespace HSecrets
         /// </summary>
         public override void Start(HSecrets.HOSMediator mediator, bool wasRestarted)
         {
-            mediator.SendGameEvent((System.Enum)HOSGameEvent.ShopPopupStarted);
+            mediator.SendGameEvent(HOSGameEvent.ShopPopupStarted);
             mediator.InstantiateShopPopup();
         }
 
@@ -28,7 +28,7 @@ namespace HSecrets
         /// </summary>
         public override void Finish(HSecrets.HOSMediator mediator)
         {
-            mediator.SendGameEvent((System.Enum)HOSGameEvent.ShopPopupFinished);
+            mediator.SendGameEvent(HOSGameEvent.ShopPopupFinished);
             mediator.DestroyShopPopup();
         }
 
@@ -78,7 +78,7 @@ namespace HSecrets
         /// </summary>
         public override void OnPopupCloseButtonClicked(HSecrets.HOSMediator mediator)
         {
-            mediator.SendGameEvent((System.Enum)HOSGameEvent.GenericButtonPressed);
+            mediator.SendGameEvent(HOSGameEvent.GenericButtonPressed);
             mediator.GoBackToPreviousState();
         }
 

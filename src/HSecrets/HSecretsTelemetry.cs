@@ -45,7 +45,7 @@ namespace HSecrets
         private const string kReplayHOSParam_ItemNumberInChain = "ItemNumberInChain";
         private const string kReplayHOSParam_NarratorText = "NarratorText";
         private const string kReplayHOSParam_HasNarratorText = "HasNarratorText";
-        private const string kReplayHOSParam_PizzaPointsGainAmount = "PGCAmount";
+        private const string kReplayHOSParam_PremiumCurrencyGainAmount = "PGCAmount";
         private const string kResultHOSParam_RoundScore = "RoundScore";
         private const string kResultHOSParam_HighScore = "HighScore";
         private const string kResultHOSParam_TimeBonus = "TimeBonus";
@@ -127,7 +127,7 @@ namespace HSecrets
             int comboMultiplier = mediator.GetComboMultiplier();
             parameters.Add(kReplayHOSParam_ComboMultiplier, comboMultiplier.ToString(CultureInfo.InvariantCulture));
             int pgcDeltaAmount = item.GetPremiumCurrencyAmount();
-            parameters.Add(kReplayHOSParam_PizzaPointsGainAmount, pgcDeltaAmount.ToString(CultureInfo.InvariantCulture));
+            parameters.Add(kReplayHOSParam_PremiumCurrencyGainAmount, pgcDeltaAmount.ToString(CultureInfo.InvariantCulture));
             AddMediatorParams(mediator, parameters);
 
             parameters.Add(kReplayHOSParam_ItemWorldPosX, mousePosition.x.ToString(CultureInfo.InvariantCulture));

@@ -172,11 +172,11 @@ namespace HSecrets
                 
                 // Number of invite slots to add, e.g. 5 slots with 2 friends gives 3 invite slots
                 // named positions 03 to 05; zero or negative adds none.
-                int leaderboardEntryCount = numEntriesToCreate - leaderboard.Count;
+                int inviteSlotsToAdd = numEntriesToCreate - leaderboard.Count;
                 int numCreated = leaderboard.Count;
-                if (leaderboardEntryCount > 0)
+                if (inviteSlotsToAdd > 0)
                 {
-                    while (leaderboardEntryCount > 0)
+                    while (inviteSlotsToAdd > 0)
                     {
                         LeaderBoardEntry entry = GetOrCreateLeaderboardEntryFor(System.Guid.NewGuid(), numCreated + 1);
                         if (entry != null && !entry.IsInitialised)
@@ -185,7 +185,7 @@ namespace HSecrets
                         }
                         
                         numCreated++;
-                        leaderboardEntryCount--;
+                        inviteSlotsToAdd--;
                     }
                 }
 

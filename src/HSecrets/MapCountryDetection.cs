@@ -110,7 +110,7 @@ namespace HSecrets
 			}
 
 			if (mapState != null) {
-				SingletonManager.Get<GameEventRouter>().SendEvent(mapState, this.gameObject as GameObject);
+				SingletonManager.Get<GameEventRouter>().SendEvent(mapState, this.gameObject);
 			}
 
 			mapState = null;
@@ -136,7 +136,7 @@ namespace HSecrets
 			}
 
 			if (mapState != null) {
-				SingletonManager.Get<GameEventRouter>().SendEvent(mapState, this.gameObject as GameObject);
+				SingletonManager.Get<GameEventRouter>().SendEvent(mapState, this.gameObject);
 			}
 		}
 

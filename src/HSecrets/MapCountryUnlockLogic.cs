@@ -110,14 +110,14 @@ namespace HSecrets
 
         private void SetCountryUnlockRatioForFutureLocations(string countryIdentifier)
         {
-            bool foundFutureLocationSplineSegment = false;
+            bool foundCurrentCountry = false;
             foreach (CountryUnlockDetails countryUnlockDetails in m_countryUnlocks)
             {
                 if (countryIdentifier == countryUnlockDetails.CountryIdentifier)
                 {
-                    foundFutureLocationSplineSegment = true;
+                    foundCurrentCountry = true;
                 }
-                else if (foundFutureLocationSplineSegment)
+                else if (foundCurrentCountry)
                 {
                     foreach (Renderer saturatedMaterialRenderer in countryUnlockDetails.SaturatedMaterialRenderers)
                     {

@@ -19,22 +19,22 @@ namespace HSecrets
         /// Holds the location the tutorial arrow and camera are pinned to; stays empty after the
         /// tutorial, so only tutorial paths may read it.
         /// </summary>
-        private string TUTORIAL_LOCATION_NAME = string.Empty;
+        private string m_tutorialLocationName = string.Empty;
 
 
         private void SetTutorialLocationName(string locationName)
         {
-            TUTORIAL_LOCATION_NAME = locationName;
+            m_tutorialLocationName = locationName;
         }
 
         /// <summary>
         /// The name must be set before the camera move and arrow placement, since both read
-        /// TUTORIAL_LOCATION_NAME.
+        /// m_tutorialLocationName.
         /// </summary>
         private void SetTutorialLocationAndAddArrow(MapMediator mediator, string locationName)
         {
             SetTutorialLocationName(locationName);
-            mediator.SetCameraToLocation(TUTORIAL_LOCATION_NAME, cameraIsInstant: false);
+            mediator.SetCameraToLocation(m_tutorialLocationName, cameraIsInstant: false);
             mediator.InstantiateTutorialArrowPopup();
             UpdateTutorialArrowPosition(mediator);
         }
@@ -93,7 +93,7 @@ namespace HSecrets
         {                        
             if (!TutorialHelper.IsTutorialFinished() && TutorialHelper.GetTutorialState() != SaveGame.TutorialState.BuildingTracksToBank)
             {
-                mediator.SetCameraToLocation(TUTORIAL_LOCATION_NAME, false);
+                mediator.SetCameraToLocation(m_tutorialLocationName, false);
                 UpdateTutorialArrowPosition(mediator);
             }
         }
@@ -108,7 +108,7 @@ namespace HSecrets
             if (arrow != null)
             {
                 arrow.SetRotationDown();
-                Vector3 pos = mediator.GetLocationButtonPositionInGUISpace(TUTORIAL_LOCATION_NAME);
+                Vector3 pos = mediator.GetLocationButtonPositionInGUISpace(m_tutorialLocationName);
                 // Lifts the arrow 0.1 GUI units above the button so it points down at the location
                 // instead of covering it.
                 pos.y += ARROW_POSITION_OFFSET;
@@ -222,7 +222,7 @@ namespace HSecrets
 
         private void MoveToNextTutorialStateIfCorrectLocation(MapMediator mediator, string locationName, SaveGame.TutorialState nextTutorialState)
         {
-            if (locationName == TUTORIAL_LOCATION_NAME)
+            if (locationName == m_tutorialLocationName)
             {
                 MoveToNextTutorialState(mediator, nextTutorialState);
             }
@@ -234,7 +234,7 @@ namespace HSecrets
         /// </summary>
         private void MoveToNextTutorialState(MapMediator mediator, SaveGame.TutorialState nextState)
         {   
-            mediator.SetCameraToLocation(TUTORIAL_LOCATION_NAME, false);
+            mediator.SetCameraToLocation(m_tutorialLocationName, false);
             mediator.DestroyTutorialArrowPopup();
             TutorialHelper.SetTutorialState(nextState);
             mediator.StartTutorialStateFromInsideTutorial();

@@ -36,11 +36,11 @@ namespace HSecrets
         /// </summary>
         protected override void Awake()
         {
-            GameObject particlePrefab = null;
+            GameObject clueTrail = null;
 
-            particlePrefab = Instantiate(m_clueTrailPrefab) as GameObject;
-            particlePrefab.transform.parent = transform;
-            m_clueParticleSystems = particlePrefab.GetComponentsInChildren<ParticleSystem>();
+            clueTrail = Instantiate(m_clueTrailPrefab) as GameObject;
+            clueTrail.transform.parent = transform;
+            m_clueParticleSystems = clueTrail.GetComponentsInChildren<ParticleSystem>();
             DisableParticleSystems(m_clueParticleSystems);
 
             base.Awake();

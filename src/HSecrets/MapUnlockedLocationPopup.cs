@@ -173,8 +173,8 @@ namespace HSecrets
         public void SetupLocationPreview(string identifierName)
         {
             LocationPreviewMapping[] locationPreviewMappings = m_locationPreviewMappings;
-            int flagCount = locationPreviewMappings.Length;
-            for (int i = 0; i < flagCount; i++)
+            int mappingCount = locationPreviewMappings.Length;
+            for (int i = 0; i < mappingCount; i++)
             {
                 LocationPreviewMapping locationPreviewMapping = locationPreviewMappings[i];
                 if (locationPreviewMapping.IdentifierName == identifierName)
