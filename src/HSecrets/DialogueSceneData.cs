@@ -642,14 +642,14 @@ namespace HSecrets
 			// Each line owns two consecutive event values, starting at 5: line 0 gives 5 (A) and 6
 			// (B), line 3 gives 11 (A) and 12 (B). The DialogueSceneGameEvent enum must keep this
 			// layout for every line a scene can reach.
-			var lines = (5 + (2 * this.m_currentDialogueLineIndex));
-			var optionA = 0;
+			var lineAEvent = ((int)DialogueSceneGameEvent.DialogueLine_01_A + (2 * this.m_currentDialogueLineIndex));
+			var optionOffset = 0;
 			if (isOptionA == false)
 			{
-				optionA = 1;
+				optionOffset = 1;
 			}
 
-			var eventToTrigger = (DialogueSceneGameEvent)(lines + optionA);
+			var eventToTrigger = (DialogueSceneGameEvent)(lineAEvent + optionOffset);
 			return eventToTrigger;
 		}
 

@@ -24,7 +24,7 @@ namespace HSecrets
         /// A screenshot is attached in place of a static image, so ImageUrl and ImageData are null.
         /// </summary>
         public bool ShouldAttachScreenShot { get { return true; } }
-        public string ScreenshotUniqueIdentifier { get { return "HOSResultShare"; } }
+        public string ScreenshotUniqueIdentifier { get { return HOSScorePanel.ResultScreenshotUniqueId; } }
         public string LoginContext { get { return "ExplicitOnInterestingResultNewHighscore"; } }
         public byte[] ImageData { get { return null; } }
 

@@ -25,7 +25,7 @@ namespace HSecrets
         /// Uses the same screenshot identifier as the high score post.
         /// </summary>
         public bool ShouldAttachScreenShot { get { return true; } }
-        public string ScreenshotUniqueIdentifier { get { return "HOSResultShare"; } }
+        public string ScreenshotUniqueIdentifier { get { return HOSScorePanel.ResultScreenshotUniqueId; } }
         public string LoginContext { get { return "ExplicitOnInterestingResultPassedFriend"; } }
         public byte[] ImageData { get { return null; } }
 

@@ -35,7 +35,7 @@ namespace HSecrets
 		{
 			// The screenshot is taken and looked up under this key, so it has to match the one
 			// used when posting.
-			get { return "HOSResultShare"; }
+			get { return HOSScorePanel.ResultScreenshotUniqueId; }
 		}
 
 		public string LoginContext

@@ -45,7 +45,6 @@ namespace HSecrets
             try
             {
                 m_currentLocationName = locationName;
-                m_currentLocationName = locationName;
                 m_closeCallback = closeCallback;
 
                 //remove any out-of-date entries, e.g. from re-opening the popup

@@ -171,17 +171,17 @@ namespace HSecrets
 
             popup.ShowYouWinOrLose(m_challengeWasWon);
 
-            string leaveString = string.Empty;
+            string locationName = string.Empty;
 
             // The index is bounds-checked; out of range, an empty name is passed. For example,
             // with 5 locations L must be 0 to 4.
             if (MapMediator.Locations.Count > challengeRequestData.L && challengeRequestData.L >= 0)
             {
-                leaveString = MapMediator.Locations[challengeRequestData.L];
+                locationName = MapMediator.Locations[challengeRequestData.L];
             }
 
             popup.SetupShareInformation(m_challengeWasWon, challengeRequestData.A,
-                                        challengeRequestData.B, challengeRequestData.Id, userProfile, m_socialRequest.From, leaveString);
+                                        challengeRequestData.B, challengeRequestData.Id, userProfile, m_socialRequest.From, locationName);
 
             // Started last so the shot shows the fully filled popup.
             popup.StartTakeScreenshot();

@@ -859,14 +859,14 @@ namespace HSecrets
             Vector3 endPosition = Vector3.zero;
             HOSParticleTrail.TrailType particleTrailType = HOSParticleTrail.TrailType.Score;
 
-            bool impactAtStart = false;
+            bool scaleInOut = false;
             float moveTime = GetGUISettings().ParticleTrailSettings.MoveTime;
 
             if(item.IsToadLogo)
             {
                 endPosition = startPosition;
                 particleTrailType = HOSParticleTrail.TrailType.SuperScoreTrail;
-                impactAtStart = true;
+                scaleInOut = true;
 
                 moveTime = moveTime * 0.5f;
             }
@@ -899,9 +899,7 @@ namespace HSecrets
                 Logging.LogError(string.Format("Couldn't work out item type! - Base Score {0} - Combo Boost {1} - Time Boost {2}", item.GetBaseScore(), item.GetComboBoost(), item.GetTimeBoost()));
             }
 
-            // The argument order for the three impact and scale flags differs from
-            // TriggerParticleTrail's parameter names. The values are passed through in that order.
-            TriggerParticleTrail(startPosition, endPosition, particleTrailType, moveTime, false, true, impactAtStart);
+            TriggerParticleTrail(startPosition, endPosition, particleTrailType, moveTime, false, true, scaleInOut);
         }
 
         private void TriggerParticleTrail(Vector3 startPosition, Vector3 endPosition, HOSParticleTrail.TrailType trailType, float moveTime, bool impactAtStart, bool impactAtEnd, bool scaleInOut)

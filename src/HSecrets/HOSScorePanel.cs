@@ -593,8 +593,6 @@ namespace HSecrets
 				timeCounter -= Time.deltaTime;
 				if (timeCounter <= 0.0f)
 				{
-					// currentClueInt is declared inside the if above, so this line uses a name
-					// that is not in scope here.
 					Vector3 cluesPosition = m_cluePanel.GetCluePosition(currentClueInt + 1);
 
 					timeCounter += 0.1f;
