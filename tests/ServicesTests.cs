@@ -87,7 +87,7 @@ public class ServicesTests
 		return menu;
 	}
 
-	// The menu's own relabelling is MenuTests' job test; here the tips and a language without a table.
+	// MenuTests checks the menu's own relabelling; here the tips and a language without a table.
 	[Fact]
 	public void ChoosingALanguageReTextsTheTipsAndALanguageThatDoesNotShipKeepsTheOld()
 	{
@@ -198,9 +198,9 @@ public class ServicesTests
 		LocalNotificationManager local = SingletonManager.Get<LocalNotificationManager>();
 		List<LocalNotification> scheduled = (List<LocalNotification>)Field(local, "m_scheduledNotifications").GetValue(local);
 		SettingData settings = SingletonManager.Get<SettingData>();
-		int belowFull = saveGame.Energy - settings.MaximumCappedEnergyLevel;
+		int overCap = saveGame.Energy - settings.MaximumCappedEnergyLevel;
 
-		saveGame.DecreaseEnergy(belowFull + 5);   // refilled in 25 s
+		saveGame.DecreaseEnergy(overCap + 5);     // refilled in 25 s
 		saveGame.DecreaseEnergy(5);               // then in 50 s: the one reminder moves
 		LocalNotification notification = Assert.Single(scheduled);
 		Assert.InRange((notification.FireTimeUtc - DateTime.UtcNow).TotalSeconds, 10 * settings.EnergyIncreaseSecondsPerUnit - 30, 10 * settings.EnergyIncreaseSecondsPerUnit);
