@@ -165,14 +165,13 @@ namespace HSecrets
 			{
 				// Unlike ClueUpgradeLevel, this reads SettingData without checking IsReady.
 				int maximumUpgradeLevel = SingletonManager.Get<SettingData>().MaximumUpgradeLevel;
-				// Level is floor(clues) + 1, so the zero-indexed level is compared with the clues
-				// earned. For example 2.0 clues gives level 3 and 2 <= 2.0 holds, as does 2 <= 2.5.
-				bool hasCluesForUpgrade = ((this.ClueUpgradeLevel - 1) <= CluesEarnt);
+				// Level is floor(clues) + 1, so the clues earned always cover the level below it:
+				// a location can be upgraded until it reaches the maximum level.
 				bool isAtMaximumUpgradeLevel = (this.ClueUpgradeLevel == maximumUpgradeLevel);
 				
 				Logging.Log("SaveGame: CanBeUpgraded: ClueUpgradeLevel=" + this.ClueUpgradeLevel + ", CluesEarnt=" + CluesEarnt + ", maximumUpgradeLevel=" + maximumUpgradeLevel);
 
-				return (hasCluesForUpgrade && isAtMaximumUpgradeLevel == false);
+				return (isAtMaximumUpgradeLevel == false);
 			}
 		} // LocationStatus
 
